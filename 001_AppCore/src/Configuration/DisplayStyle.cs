@@ -1,0 +1,13 @@
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// Layout styles for displayed lists.
+    /// </summary>
+    public enum DisplayStyle
+    {
+        None,
+        List,
+        Grid,
+        GridTextOnly
+    }
+}

@@ -1,0 +1,10 @@
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// Selects one of three inline option presentations.
+    /// </summary>
+    public enum InlineOptionSelection
+    {
+        First, Second, Third
+    }
+}

@@ -1,0 +1,11 @@
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// Chooses between normal and inline navigation.
+    /// </summary>
+    public enum NavigationStyle
+    {
+        Normal,
+        Inline
+    }
+}

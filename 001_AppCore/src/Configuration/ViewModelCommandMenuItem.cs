@@ -1,0 +1,55 @@
+using System;
+using AppCore.Data.Entities;
+using AppCore.Data.Repositories;
+using MvvmCross.Commands;
+
+namespace AppCore.Configuration
+{
+    /// <summary>
+    /// Text, subtitle, context and visibility are read through delegates on every access, so they
+    /// track current state.
+    /// </summary>
+    public class ViewModelCommandMenuItem : IMenuItem
+    {
+	    private readonly Func<object> _getContext;
+	    private readonly Func<string> _getText;
+		private readonly Func<string> _getSubtitle;
+		private readonly Func<bool> _isVisible; 
+		
+		public string Text { get { return _getText.Invoke(); } }
+
+	    public string Subtitle { get { return _getSubtitle.Invoke(); } }
+
+		public string IconPath { get; private set; }
+
+	    public object Context { get { return _getContext.Invoke(); } }
+
+	    public MvxCommand Command { get; private set; }
+
+        /// <summary>
+        /// Every delegate must be non-null; each is invoked without a check.
+        /// </summary>
+        internal ViewModelCommandMenuItem(Func<object> getContext, 
+			Func<string> getText, 
+			Func<string> getSubtitle, 
+			string iconPath, 
+			Func<bool> isVisible, 
+			MvxCommand command)
+        {
+            _getContext = getContext;
+            _getText = getText;
+            _isVisible = isVisible;
+            _getSubtitle = getSubtitle;
+            Command = command;
+			IconPath = iconPath;
+        }
+
+		/// <summary>
+		/// The user and store arguments are ignored; visibility comes from the delegate.
+		/// </summary>
+		public bool IsVisible(User user, IKeyValueStore keyValueStore)
+		{
+			return _isVisible.Invoke ();
+		}
+    }
+}

@@ -1,0 +1,13 @@
+using AppCore.Adapters;
+
+namespace AppCore.Converters
+{
+    /// <summary>
+    /// Transitions between consecutive dispatch steps.
+    /// </summary>
+    public enum DispatchStepTransition
+    {
+        PrepareToPickup,
+        PickupToDelivery
+    }
+}

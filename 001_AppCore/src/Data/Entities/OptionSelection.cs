@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using MibeRex.Entities.Serialization;
+
+namespace AppCore.Data.Entities
+{
+    /// <summary>
+    /// Plain data holder; ParentOptionId is nullable.
+    /// </summary>
+    public class OptionSelection
+    {
+        public IList<OptionSelectionItem> Options { get; set; }
+
+        public IList<CustomFieldValue> CustomFieldValues { get; set; }
+
+        public long? ParentOptionId { get; set; }
+    }
+}

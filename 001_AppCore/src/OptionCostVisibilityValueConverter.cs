@@ -1,0 +1,8 @@
+using MvvmCross.Converters;
+     
+namespace AppCore
+{
+    public class OptionCostVisibilityValueConverter
+    {
+    }
+}
