@@ -276,13 +276,13 @@ namespace AppCoreUI.DroidResources {
 			private Transition() {
 			}
 			
-			public const int ChangeBounds = 0x7f130000;
-			public const int ChangeBoundsSlideTop = 0x7f130001;
-			public const int Fade = 0x7f130002;
-			public const int ReplaceToolbar = 0x7f130003;
-			public const int ScaleFade = 0x7f130004;
-			public const int SlideLeft = 0x7f130005;
-			public const int SlideRight = 0x7f130006;
+			public const int ChangeBounds = 0x7f110000;
+			public const int ChangeBoundsSlideTop = 0x7f110001;
+			public const int Fade = 0x7f110002;
+			public const int ReplaceToolbar = 0x7f110003;
+			public const int ScaleFade = 0x7f110004;
+			public const int SlideLeft = 0x7f110005;
+			public const int SlideRight = 0x7f110006;
 		}
 	}
 }
