@@ -197,7 +197,7 @@ namespace MellaniaApi
         }
 
         private static bool IsOpen(Vendor vendor, DateTime time) =>
-            Opening(vendor, time) is TimeRange range && time >= range.Start && time <= range.End;
+            Opening(vendor, time) is TimeRange range && time >= range.Start && time < range.End.AddMinutes(1);
 
         public List<RestaurantCalendar> Calendars(long vendorId, DateTime from, DateTime to)
         {
