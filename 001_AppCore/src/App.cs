@@ -14,7 +14,6 @@ using AppCore.Services;
 using AppCore.ViewModels;
 using MvvmCross;
 using MvvmCross.IoC;
-using MvvmCross.Logging;
 using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -98,7 +97,7 @@ namespace AppCore
 
             _basketValidationToken = _messenger.Subscribe<BasketValidationWarningMessage>(message =>
             {
-                _messageCourier.DeliverMessage(new UserMessagePayload(message.Message, onError: async (_) =>
+                _messageCourier.DeliverMessage(new UserMessagePayload(message.Message, action: async (_) =>
                 {
                     var navService = Mvx.IoCProvider.Resolve<IMvxNavigationService>() as OloNavigationService;
                     message.AfterCloseAction?.Invoke();

@@ -4,7 +4,6 @@ using AppCore.Configuration;
 using System;
 using System.Collections.Generic;
 using AppCore.ViewModels.Adapters;
-using AppCore.Helpers;
 using MvvmCross.ViewModels;
 using AppCore.Services;
 using MvvmCross.Commands;

@@ -10,6 +10,16 @@ namespace AppCore
         public UserMessagePayload ErrorPayload { get; set; }
 
         /// <summary>
+        /// Command result codes for a command stopped by invalid input or by a declined
+        /// confirmation; both differ from ViewModelBase.NoError and GeneralError.
+        /// </summary>
+        public static class InvalidReason
+        {
+            public const int Input = -2;
+            public const int Confirmation = -3;
+        }
+
+        /// <summary>
         /// Private constructor: results are created only through the Success and Failure factories.
         /// </summary>
         CommandValidationResult()

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using AppCore.Converters;
-using AppCore.Helpers;
 using MvvmCross.Localization;
      
 namespace AppCore

@@ -7,13 +7,8 @@ namespace AppCore
     using AppCore;
     using AppCore.Configuration;
     using AppCore.Extensions;
-    using AppCore.Attributes;
     using AppCore.Services;
-    using AppCore.Utilities;
     using AppCore.ViewModels.Base;
-    using AppCore.Services.Apis;
-    using AppCore.Exceptions;
-    using AppCore.Models;
     using AppCore.ViewModels;
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("RazorTemplatePreprocessor", "2.6.0.0")]

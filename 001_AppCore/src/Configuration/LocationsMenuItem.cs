@@ -1,6 +1,7 @@
 using AppCore.Data.Entities;
 using AppCore.Data.Repositories;
 using MibeRex.Entities;
+using User = AppCore.Data.Entities.User;
 
 namespace AppCore.Configuration
 {

@@ -10,7 +10,7 @@ namespace AppCore.Converters
         protected override SelectionStyle Convert(IMenuOption value, Type targetType, object parameter, CultureInfo culture)
         {
             // A null option falls back to Multiple.
-            return (value != null && value.IsSingleSelection) ? SelectionStyle.Single : SelectionStyle.Multiple;
+            return (value != null && value.IsSingleSelection) ? SelectionStyle.RadioButton : SelectionStyle.CheckBox;
         }
     }
 }

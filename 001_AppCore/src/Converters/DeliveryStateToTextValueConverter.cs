@@ -18,15 +18,15 @@ namespace AppCore.Converters
             // and a canceled state shows the error title.
             switch ((string)value)
             {
-                case DeliveryState.CANCELED:
+                case DeliveryState.Canceled:
                     return Language.GetText("DispatchStep_Error_Title");
-                case DeliveryState.DELIVERED:
+                case DeliveryState.Delivered:
                     return Language.GetText("DispatchStep_DeliveryFinished_Title");
-                case DeliveryState.PENDING:
+                case DeliveryState.Pending:
                     return Language.GetText("DispatchStep_Prepare_Title");
-                case DeliveryState.DELIVERY_IN_PROGRESS:
+                case DeliveryState.DeliveryInProgress:
                     return Language.GetText("DispatchStep_DeliveryInProgress_Title");
-                case DeliveryState.PICKUP_IN_PROGRESS:
+                case DeliveryState.PickupInProgress:
                     return Language.GetText("DispatchStep_Pickup_Title");
                 default:
                     return Language.GetText("DispatchStep_DeliveryInProgress_Title");

@@ -24,15 +24,15 @@ namespace AppCore.Converters
             switch ((string)viewModel.Delivery.Status)
             {
                 // A canceled delivery marks only the prepare step as canceled.
-                case DeliveryState.CANCELED:
+                case DeliveryState.Canceled:
                     return CANCEL_IMAGE;
-                case DeliveryState.PENDING:
+                case DeliveryState.Pending:
                     return viewModel.IsCanceled
                         ? CANCEL_IMAGE
                         : COMPLETED_IMAGE;
-                case DeliveryState.PICKUP_IN_PROGRESS:
-                case DeliveryState.DELIVERY_IN_PROGRESS:
-                case DeliveryState.DELIVERED:
+                case DeliveryState.PickupInProgress:
+                case DeliveryState.DeliveryInProgress:
+                case DeliveryState.Delivered:
                     return COMPLETED_IMAGE;
                 default:
                     return INACTIVE_IMAGE;
@@ -46,15 +46,15 @@ namespace AppCore.Converters
                 return INACTIVE_IMAGE;
             switch ((string)viewModel.Delivery.Status)
             {
-                case DeliveryState.CANCELED:
-                case DeliveryState.PENDING:
+                case DeliveryState.Canceled:
+                case DeliveryState.Pending:
                     return INACTIVE_IMAGE;
-                case DeliveryState.PICKUP_IN_PROGRESS:
+                case DeliveryState.PickupInProgress:
                     return viewModel.IsCanceled
                         ? CANCEL_IMAGE
                         : CURRENT_IMAGE;
-                case DeliveryState.DELIVERY_IN_PROGRESS:
-                case DeliveryState.DELIVERED:
+                case DeliveryState.DeliveryInProgress:
+                case DeliveryState.Delivered:
                     return COMPLETED_IMAGE;
                 default:
                     return INACTIVE_IMAGE;
@@ -67,15 +67,15 @@ namespace AppCore.Converters
                 return INACTIVE_IMAGE;
             switch ((string)viewModel.Delivery.Status)
             {
-                case DeliveryState.CANCELED:
-                case DeliveryState.PENDING:
-                case DeliveryState.PICKUP_IN_PROGRESS:
+                case DeliveryState.Canceled:
+                case DeliveryState.Pending:
+                case DeliveryState.PickupInProgress:
                     return INACTIVE_IMAGE;
-                case DeliveryState.DELIVERY_IN_PROGRESS:
+                case DeliveryState.DeliveryInProgress:
                     return viewModel.IsCanceled
                         ? CANCEL_IMAGE
                         : CURRENT_IMAGE;
-                case DeliveryState.DELIVERED:
+                case DeliveryState.Delivered:
                     return COMPLETED_IMAGE;
                 default:
                     return INACTIVE_IMAGE;

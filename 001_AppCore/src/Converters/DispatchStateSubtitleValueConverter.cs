@@ -26,19 +26,19 @@ namespace AppCore.Converters
          TimeMode timeMode = viewModel.Order.TimeMode;
          // With no delivery yet, the order is treated as PENDING, so the canceled flag and
          // advance-order scheduling still apply.
-         string orderStatus = (viewModel.Delivery != null) ? viewModel.Delivery.Status : OrderStatus.PENDING;
+         string orderStatus = (viewModel.Delivery != null) ? viewModel.Delivery.Status : DeliveryState.Pending;
          switch (orderStatus)
          {
-            case OrderStatus.INPROGRESS_PICKUP:
-            case OrderStatus.INPROGRESS_DELIVERY:
-            case OrderStatus.DELIVERED:
+            case DeliveryState.PickupInProgress:
+            case DeliveryState.DeliveryInProgress:
+            case DeliveryState.Delivered:
                break;
-            case OrderStatus.CANCELED:
+            case DeliveryState.Canceled:
                return viewModel.Language.GetText(ERROR_KEY);
-            case OrderStatus.PENDING:
+            case DeliveryState.Pending:
                if (viewModel.IsCanceled)
                   return viewModel.Language.GetText(ERROR_KEY);
-               else if (timeMode == TimeMode.ADVANCE)
+               else if (timeMode == TimeMode.Advance)
                   return FormatAdvanceOrderScheduledDescription(viewModel.Order, viewModel.Language);
                else
                   return FormatPrepareDescription(viewModel.Language);
@@ -58,17 +58,17 @@ namespace AppCore.Converters
 
 			switch (loStatus)
 			{
-				case OrderStatus.CANCELED:
-				case OrderStatus.PENDING:
+				case DeliveryState.Canceled:
+				case DeliveryState.Pending:
 					return "";
-				case OrderStatus.INPROGRESS_PICKUP:
+				case DeliveryState.PickupInProgress:
 					// IsCanceled is only consulted while pickup is in progress; later statuses
 					// always show the finished text.
 					return viewModel.IsCanceled ?
 						 viewModel.Language.GetText(ERROR_KEY) :
 						 FormatPickupDescription(PICKUP_IN_PROGRESS_KEY, viewModel.Delivery.DeliveryService, viewModel.Language);
-				case OrderStatus.INPROGRESS_DELIVERY:
-				case OrderStatus.DELIVERED:
+				case DeliveryState.DeliveryInProgress:
+				case DeliveryState.Delivered:
 					return FormatPickupDescription(PICKUP_FINISHED_KEY, viewModel.Delivery.DeliveryService, viewModel.Language);
 			}
 			return "";
@@ -82,14 +82,14 @@ namespace AppCore.Converters
 
 			switch (loStatus)
 			{
-				case OrderStatus.CANCELED:
-				case OrderStatus.PENDING:
-				case OrderStatus.INPROGRESS_PICKUP:
+				case DeliveryState.Canceled:
+				case DeliveryState.Pending:
+				case DeliveryState.PickupInProgress:
 					return "";
-				case OrderStatus.INPROGRESS_DELIVERY:
+				case DeliveryState.DeliveryInProgress:
 					// Once DELIVERED, the finished text is shown even if IsCanceled is set.
 					return viewModel.IsCanceled ? viewModel.Language.GetText(ERROR_KEY) : viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);
-				case OrderStatus.DELIVERED:
+				case DeliveryState.Delivered:
 					return viewModel.Language.GetText(DELIVERY_FINISHED_KEY);
 			}
 			return "";

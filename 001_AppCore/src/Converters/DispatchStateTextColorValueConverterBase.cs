@@ -27,12 +27,12 @@ namespace AppCore.Converters
 
 			switch (loStatus)
 			{
-				case MibeRex.Entities.OrderStatus.CANCELED:
-				case MibeRex.Entities.OrderStatus.PENDING:
+				case MibeRex.Entities.DeliveryState.Canceled:
+				case MibeRex.Entities.DeliveryState.Pending:
 					return InactiveColor;
-				case MibeRex.Entities.OrderStatus.INPROGRESS_PICKUP:
-				case MibeRex.Entities.OrderStatus.INPROGRESS_DELIVERY:
-				case MibeRex.Entities.OrderStatus.DELIVERED:
+				case MibeRex.Entities.DeliveryState.PickupInProgress:
+				case MibeRex.Entities.DeliveryState.DeliveryInProgress:
+				case MibeRex.Entities.DeliveryState.Delivered:
 					return ActiveColor;
 			}
 			// Unrecognized statuses render inactive.
@@ -47,12 +47,12 @@ namespace AppCore.Converters
 
 			switch (loStatus)
 			{
-				case MibeRex.Entities.OrderStatus.CANCELED:
-				case MibeRex.Entities.OrderStatus.PENDING:
-				case MibeRex.Entities.OrderStatus.INPROGRESS_PICKUP:
+				case MibeRex.Entities.DeliveryState.Canceled:
+				case MibeRex.Entities.DeliveryState.Pending:
+				case MibeRex.Entities.DeliveryState.PickupInProgress:
 					return InactiveColor;
-				case MibeRex.Entities.OrderStatus.INPROGRESS_DELIVERY:
-				case MibeRex.Entities.OrderStatus.DELIVERED:
+				case MibeRex.Entities.DeliveryState.DeliveryInProgress:
+				case MibeRex.Entities.DeliveryState.Delivered:
 					return ActiveColor;
 			}
 			return InactiveColor;

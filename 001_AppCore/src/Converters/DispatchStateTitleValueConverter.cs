@@ -27,13 +27,13 @@ namespace AppCore.Converters
 
 			switch (loStatus)
 			{
-				case OrderStatus.INPROGRESS_PICKUP:
-				case OrderStatus.INPROGRESS_DELIVERY:
-				case OrderStatus.DELIVERED:
+				case DeliveryState.PickupInProgress:
+				case DeliveryState.DeliveryInProgress:
+				case DeliveryState.Delivered:
 					break;
-				case OrderStatus.CANCELED:
+				case DeliveryState.Canceled:
 					return viewModel.Language.GetText(ERROR_KEY);
-				case OrderStatus.PENDING:
+				case DeliveryState.Pending:
 					// An order canceled before pickup starts shows the error title on the Prepare
 					// step.
 					return viewModel.Language.GetText(viewModel.IsCanceled ? ERROR_KEY : PREPARE_KEY);
@@ -50,13 +50,13 @@ namespace AppCore.Converters
 			string loStatus = viewModel.Delivery.Status;
 			switch (loStatus)
 			{
-				case OrderStatus.INPROGRESS_DELIVERY:
-				case OrderStatus.DELIVERED:
+				case DeliveryState.DeliveryInProgress:
+				case DeliveryState.Delivered:
 					break;
-				case OrderStatus.CANCELED:
-				case OrderStatus.PENDING:
+				case DeliveryState.Canceled:
+				case DeliveryState.Pending:
 					return viewModel.Language.GetText(PICKUP_KEY);
-				case OrderStatus.INPROGRESS_PICKUP:
+				case DeliveryState.PickupInProgress:
 					// Cancellation during pickup moves the error title to the Pickup step.
 					return viewModel.Language.GetText(viewModel.IsCanceled ? ERROR_KEY : PICKUP_KEY);
 				default:
@@ -72,14 +72,14 @@ namespace AppCore.Converters
 			string loStatus = viewModel.Delivery.Status;
 			switch (loStatus)
 			{
-				case OrderStatus.CANCELED:
-				case OrderStatus.PENDING:
-				case OrderStatus.INPROGRESS_PICKUP:
+				case DeliveryState.Canceled:
+				case DeliveryState.Pending:
+				case DeliveryState.PickupInProgress:
 					// Before delivery starts, this step already shows the in-progress title.
 					return viewModel.Language.GetText(DELIVERY_IN_PROGRESS_KEY);
-				case OrderStatus.INPROGRESS_DELIVERY:
+				case DeliveryState.DeliveryInProgress:
 					return viewModel.Language.GetText(viewModel.IsCanceled ? ERROR_KEY : DELIVERY_IN_PROGRESS_KEY);
-				case OrderStatus.DELIVERED:
+				case DeliveryState.Delivered:
 					// DELIVERED ignores IsCanceled.
 					return viewModel.Language.GetText(DELIVERY_FINISHED_KEY);
 			}

@@ -37,12 +37,12 @@ namespace AppCore.Converters
 			string loStatus = delivery.Status;
 			switch (loStatus)
 			{
-				case OrderStatus.CANCELED:
-				case OrderStatus.PENDING:
+				case DeliveryState.Canceled:
+				case DeliveryState.Pending:
 					return IncompleteColor;
-				case OrderStatus.INPROGRESS_PICKUP:
-				case OrderStatus.INPROGRESS_DELIVERY:
-				case OrderStatus.DELIVERED:
+				case DeliveryState.PickupInProgress:
+				case DeliveryState.DeliveryInProgress:
+				case DeliveryState.Delivered:
 					return CompleteColor;
 			}
 			// An unrecognized status counts as complete here, while the delivery connector treats
@@ -55,12 +55,12 @@ namespace AppCore.Converters
 			string loStatus = delivery.Status;
 			switch (loStatus)
 			{
-				case OrderStatus.CANCELED:
-				case OrderStatus.PENDING:
-				case OrderStatus.INPROGRESS_PICKUP:
+				case DeliveryState.Canceled:
+				case DeliveryState.Pending:
+				case DeliveryState.PickupInProgress:
 					return IncompleteColor;
-				case OrderStatus.INPROGRESS_DELIVERY:
-				case OrderStatus.DELIVERED:
+				case DeliveryState.DeliveryInProgress:
+				case DeliveryState.Delivered:
 					return CompleteColor;
 			}
 			return IncompleteColor;

@@ -40,7 +40,7 @@ namespace AppCore.Extensions
 		{
 			// The combined mode looks up the brand's delivery label; SingleOrDefault throws if the
 			// brand lists the same mode twice.
-			var brandInfo = brand?.DeliveryModes?.SingleOrDefault(deliveryMode => deliveryMode.Type == (mode == "multidelivery" ? DeliveryMode.Delivery : mode))?.Label;
+			var brandInfo = brand?.DeliveryModes?.SingleOrDefault(deliveryMode => deliveryMode.Type == (mode == "multidelivery" ? (DeliveryMode)DeliveryMode.Delivery : mode))?.Label;
 			if (string.IsNullOrEmpty(brandInfo))
 			{
 				var defaultDelivery = language.GetText("DisplayExtension_Delivery_Default");

@@ -11,7 +11,7 @@ namespace AppCore.Extensions
 	{
 		public static string GetFriendlyTimeDescription(this Basket basket, IMvxLanguageBinder language, Restaurant restaurant)
 		{
-			switch (basket.TimeMode)
+			switch ((object)basket.TimeMode)
 			{
 				case TimeMode m when m == TimeMode.ASAP:
 					var minutes = 0;

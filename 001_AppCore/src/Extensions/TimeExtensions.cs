@@ -14,7 +14,7 @@ namespace AppCore.Extensions
         /// because zero makes the modulo throw DivideByZeroException. Seconds are dropped and the
         /// result has Kind Unspecified.
         /// </summary>
-        public static DateTime ToNearestMinuteInterval(this DateTime dateTime, int minutesInterval, RoundingMode mode)
+        public static DateTime ToNearestMinuteInterval(this DateTime dateTime, int minutesInterval, RoundingMode mode = RoundingMode.Auto)
         {
             switch (mode)
             {
@@ -24,7 +24,7 @@ namespace AppCore.Extensions
                 case RoundingMode.Down:
                     return RoundDownToNearestMinuteInterval(dateTime, minutesInterval);
 
-                case RoundingMode.Near:
+                case RoundingMode.Auto:
                 default:
                     var mid = minutesInterval / 2; // Round to nearest will round to whichever interval is closest.
                     // Only the minute is compared. With interval 15, mid is 7, so 10:37 rounds

@@ -1,6 +1,5 @@
 using AppCore.Extensions;
 using AppCore.Instrumentation.Diagnostics;
-using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using System.Diagnostics;
 using System.Net.Http;

@@ -66,7 +66,7 @@ namespace AppCore.Logging
                 if (_stateManager.CurrentBasket != null)
                     customData.Add("Basket", _stateManager.CurrentBasket.Id);
 
-                OloApiException oloApiEx = ex as OloApiException;
+                MellaniaApiException oloApiEx = ex as MellaniaApiException;
                 if (oloApiEx != null)
                 {
                     // API exceptions add their error code, message, request URI, method and
@@ -92,8 +92,8 @@ namespace AppCore.Logging
                 return false;
 
             // API errors are stored only when their code is 100 or less.
-            if (ex is OloApiException)
-                return (int)((OloApiException)ex).Error.Code <= 100;
+            if (ex is MellaniaApiException)
+                return (int)((MellaniaApiException)ex).Error.Code <= 100;
 
             // Name resolution and connect failures usually mean no connection, so they are not
             // stored.

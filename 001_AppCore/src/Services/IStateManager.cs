@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using AppCore.Data.Entities;
 using AppCore.ViewModels.Adapters;
 using MibeRex.Entities;
-using MibeRex.Entities.Constants;
 using AppCore.ViewModels.Adapters.Checkout;
+using User = AppCore.Data.Entities.User;
 
 namespace AppCore.Services
 {

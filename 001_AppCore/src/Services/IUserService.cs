@@ -5,6 +5,7 @@ using MibeRex;
 using MibeRex.Entities;
 using AppCore.Data.Entities;
 using AppCore.ViewModels.Adapters;
+using User = AppCore.Data.Entities.User;
 
 namespace AppCore.Services
 {

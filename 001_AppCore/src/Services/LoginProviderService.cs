@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Logging;
 using MvvmCross;

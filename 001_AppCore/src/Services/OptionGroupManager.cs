@@ -2,7 +2,6 @@ using AppCore.Configuration;
 using AppCore.Data.Entities;
 using AppCore.Extensions;
 using AppCore.Messaging.Messages;
-using AppCore.Utilities;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Vendor;
 using AppCore.ViewModels;

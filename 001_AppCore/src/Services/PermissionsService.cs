@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
 using AppCore.Logging;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using AppCore.Caching;
 using AppCore.Configuration;
 using AppCore.Data.Entities;
-using AppCore.Exceptions;
 using AppCore.Extensions;
 using MvvmCross;
 using MibeRex;
@@ -33,14 +32,14 @@ namespace AppCore.Services
 			_configuration = configuration;
 			// The menu and calendar caches hold only one restaurant each, so switching restaurants
 			// fetches them again.
-			_menuCache = new MemoryCache<long, IEnumerable<Category>>(clock, TimeSpan.FromMinutes(15), maxItems: 1);
-			_restaurantCache = new MemoryCache<long, Restaurant>(clock, TimeSpan.FromMinutes(60), maxItems: 25);
-			_calendarCache = new MemoryCache<long, IList<RestaurantCalendar>>(clock, TimeSpan.FromMinutes(60), maxItems: 1);
+			_menuCache = new MemoryCache<long, IEnumerable<Category>>(clock, TimeSpan.FromMinutes(15), entryLimit: 1);
+			_restaurantCache = new MemoryCache<long, Restaurant>(clock, TimeSpan.FromMinutes(60), entryLimit: 25);
+			_calendarCache = new MemoryCache<long, IList<RestaurantCalendar>>(clock, TimeSpan.FromMinutes(60), entryLimit: 1);
 			// Tasks are cached rather than values so that GetOptionGroup can await either a cached
 			// or a fetched result the same way.
-			_optionGroupCache = new MemoryCache<long, Task<OptionGroup>>(clock, TimeSpan.FromMinutes(5), maxItems: 20);
-			_disclaimerCache = new MemoryCache<long, IEnumerable<MenuItemLabelDisclaimer>>(clock, TimeSpan.FromMinutes(10), maxItems: 3);
-			_brandCache = new MemoryCache<string, Brand>(clock, TimeSpan.FromMinutes(60), maxItems: 1);
+			_optionGroupCache = new MemoryCache<long, Task<OptionGroup>>(clock, TimeSpan.FromMinutes(5), entryLimit: 20);
+			_disclaimerCache = new MemoryCache<long, IEnumerable<MenuItemLabelDisclaimer>>(clock, TimeSpan.FromMinutes(10), entryLimit: 3);
+			_brandCache = new MemoryCache<string, Brand>(clock, TimeSpan.FromMinutes(60), entryLimit: 1);
 		}
 
 		public async Task<Brand> GetBrand()

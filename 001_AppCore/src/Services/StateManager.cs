@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using AppCore.Configuration;
 using AppCore.Data.Entities;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
 using AppCore.ViewModels.Adapters.Checkout;
 using MvvmCross.Plugin.Messenger;
 using MibeRex.Entities;
 using MibeRex.Extensions;
-using MibeRex.Infrastructure.Extensions;
+using User = AppCore.Data.Entities.User;
 
 namespace AppCore.Services
 {

@@ -1,6 +1,6 @@
 using AppCore.Configuration;
 using AppCore.Data.Entities;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
 using AppCore.ViewModels.Adapters;
@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using User = AppCore.Data.Entities.User;
 
 namespace AppCore.Services
 {

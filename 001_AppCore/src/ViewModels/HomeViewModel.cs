@@ -149,21 +149,21 @@ namespace AppCore.ViewModels
 							// send user to the order details screen that handles the checkin
 							await NavigationService.Navigate<OrderDetailsViewModel, OrderDetailsViewModel.NavigationParameters>(
 								new OrderDetailsViewModel.NavigationParameters(order.Id));
-						} else if(order.Status == OrderState.PendingManualFire.Value) {
+						} else if(order.Status == OrderState.PendingManualFire) {
 							// this order is waiting to be fired manually
 							await NavigationService.Navigate<RecentOrdersViewModel, RecentOrdersViewModel.NavigationParameters>(
 								new RecentOrdersViewModel.NavigationParameters(
-									modalView: true,
-									orderState: OrderState.PendingManualFire,
-									autoStartTimer: false)
+									shouldFilter: true,
+									filterState: OrderState.PendingManualFire,
+									filterByPendingCheckIn: false)
 							);
 						} else {
 							// this is an in progress curbside order that still needs a check-in
 							await NavigationService.Navigate<RecentOrdersViewModel, RecentOrdersViewModel.NavigationParameters>(
 								new RecentOrdersViewModel.NavigationParameters(
-									modalView: true,
-									orderState: OrderState.InProgress,
-									autoStartTimer: true)
+									shouldFilter: true,
+									filterState: OrderState.InProgress,
+									filterByPendingCheckIn: true)
 							);
 						}
 					})),
@@ -262,7 +262,7 @@ namespace AppCore.ViewModels
                    // These queries are deferred, so each IsNullOrEmpty, Count and FirstOrDefault
                    // runs them again over recentOrders.
                    var recentOrdersPendingOloCurbsideCheckin = recentOrders.Where(x => x.PendingOloCheckin());
-                   var recentOrdersPendingManualFire = recentOrders.Where(x => x.Status == OrderState.PendingManualFire.Value);
+                   var recentOrdersPendingManualFire = recentOrders.Where(x => x.Status == OrderState.PendingManualFire);
                    
 				   if (!recentOrdersPendingOloCurbsideCheckin.IsNullOrEmpty()) {
                        _currentPendingFireCount = recentOrdersPendingOloCurbsideCheckin.Count();
@@ -280,7 +280,7 @@ namespace AppCore.ViewModels
 					   {
 						   var recentOrdersPendingCheckIn = recentOrders.Where(order =>
 					   StateManager.OrderIdsPendingCheckIn.Contains(order.OloId)
-					   && order.Status == OrderState.InProgress.Value
+					   && order.Status == OrderState.InProgress
 					   && Configuration.CurbsideSupportedHandoffModes.Contains(order.DeliveryMode)
 					   );
 
@@ -317,10 +317,10 @@ namespace AppCore.ViewModels
 
 				   if (recentOrder != null && (
 					   // was the pending fire order
-					   recentOrder.Status == OrderState.PendingManualFire.Value || recentOrder.PendingOloCheckin() || 
+					   recentOrder.Status == OrderState.PendingManualFire || recentOrder.PendingOloCheckin() || 
 					   // it was in progress, but we removed it from server
 					   (Configuration.CurbsideTrackingProvider == CurbsideTrackingProvider.FlyBuy
-					    && recentOrder.Status == OrderState.InProgress.Value
+					    && recentOrder.Status == OrderState.InProgress
 					    && await GetPendingCheckInStatusForOrderAsync(recentOrder)))) {
 
 					   // Only the stored order is known here, so at most one pending order can be
@@ -490,7 +490,7 @@ namespace AppCore.ViewModels
 							new VendorMenuViewModel.NavigationParameters(ClosestLocation.Id));
 					else
 						await NavigationService.Navigate<VendorInfoViewModel, VendorInfoViewModel.NavigationParameters>(
-							new VendorInfoViewModel.NavigationParameters(ClosestLocation.Id, loadMenuOnCommand: false));
+							new VendorInfoViewModel.NavigationParameters(ClosestLocation.Id, displayShowMenuItem: false));
 				});
 			}
 		}

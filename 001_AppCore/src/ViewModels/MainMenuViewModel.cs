@@ -44,8 +44,8 @@ namespace AppCore.ViewModels
 					() => CurrentUser,
 					() => Language.GetText("Login_Title"),
 					() => null,
-					source: "mainmenu_user.png",
-					useCase: () => CurrentUser == null,
+					iconPath: "mainmenu_user.png",
+					isVisible: () => CurrentUser == null,
 					command: new MvxAsyncCommand(async () => {
 						LogEvent("LoginView", "LoadedFromMainMenu", "");
 						// The login result is ignored here; the menu reacts through CurrentUser.
@@ -56,8 +56,8 @@ namespace AppCore.ViewModels
 					() => CurrentUser,
 					() => CurrentUser == null ? "" : $"{CurrentUser.FirstName} {CurrentUser.LastName}",
 					() => Language.GetText("MainMenuViewModel_ProfileAndSettings"),
-					source: "mainmenu_user.png",
-					useCase: () => CurrentUser != null,
+					iconPath: "mainmenu_user.png",
+					isVisible: () => CurrentUser != null,
 					command: new MvxAsyncCommand(async () => {
 						await NavigationService.Navigate<UserMenuViewModel>();
 					})

@@ -122,7 +122,7 @@ namespace AppCore.ViewModels
 
                 case LocationsMenuItem locationMenuItem:
                     await NavigationService.Navigate<FindLocationsViewModel, FindLocationsViewModel.NavigationParameters>(
-                        FindLocationsViewModel.NavigationParameters.CreateMenuNavigation(locationMenuItem.OrderMode, loadLocationsFromApi: true));
+                        FindLocationsViewModel.NavigationParameters.CreateMenuNavigation(locationMenuItem.OrderMode, firedFromLocationsMenu: true));
                     break;
 
                 case StartOrderMenuItem startOrderMenuItem:

@@ -1,5 +1,4 @@
 using MibeRex.Entities;
-using MibeRex.Entities.Serialization;
 
 namespace AppCore.Data.Entities
 {

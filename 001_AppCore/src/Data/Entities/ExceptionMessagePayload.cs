@@ -25,6 +25,6 @@ namespace AppCore.Data.Entities
         public bool UserFriendly =>
             Exception is UserFacingException ||
             Exception is NetworkCircuitBreakerException ||
-            (Exception is OloApiException oloApiException && oloApiException.IsCustomerFriendlyError);
+            (Exception is MellaniaApiException oloApiException && oloApiException.IsCustomerFriendlyError);
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using MibeRex.Entities.Serialization;
 
 namespace AppCore.Data.Entities
 {

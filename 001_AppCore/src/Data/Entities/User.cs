@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using MibeRex.Entities;
-using MibeRex.Entities.Serialization;
 
 namespace AppCore.Data.Entities
 {

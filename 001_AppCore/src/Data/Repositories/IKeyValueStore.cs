@@ -1,4 +1,4 @@
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using Newtonsoft.Json;
 
 namespace AppCore.Data.Repositories

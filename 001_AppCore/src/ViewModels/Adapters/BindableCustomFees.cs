@@ -1,5 +1,4 @@
 using AppCore.Extensions;
-using AppCore.Localization;
 using AppCore.Messaging.Messages;
 using AppCore.Services;
 using MvvmCross.Commands;

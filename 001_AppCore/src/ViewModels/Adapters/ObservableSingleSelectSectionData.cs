@@ -13,7 +13,7 @@ namespace AppCore.ViewModels.Adapters
     {
         private bool _visible = true;
         private object _section;
-        private ObservableSingleSelectCollection<T> _items = new ObservableSingleSelectCollection<T>(Enumerable.Empty<T>());
+        private ObservableSingleSelectCollection<T> _items = new ObservableSingleSelectCollection<T>(Enumerable.Empty<T>(), null);
 
         public bool Visible
         {

@@ -234,7 +234,7 @@ namespace AppCore.ViewModels.Base
         /// The ready time is hidden for held, completed and canceled orders, and whenever no ready
         /// time is known.
         /// </summary>
-        public bool ShowReadyAt => Order.Status.NotIn("pending manual fire", "completed", "canceled") &&
+        public bool ShowReadyAt => Order.Status.NotIn<OrderState>("pending manual fire", "completed", "canceled") &&
                                    Order.ReadyTime.HasValue;
 
         public bool ShowCustomerHandoffCharge => Order.CustomerHandoffCharge > 0;
@@ -277,7 +277,7 @@ namespace AppCore.ViewModels.Base
 
         public string FlyBuyCustomerToken => StateManager.FlyBuyCustomerToken;
 
-        private GuestUserDetails _guestUserDetails => _keyValueStore.Get<GuestUserDetails>(KeyValuePair.StoreKey.GuestUserDetails);
+        private GuestUserDetails _guestUserDetails => _keyValueStore.Get<GuestUserDetails>(Data.Entities.KeyValuePair.StoreKey.GuestUserDetails);
 
         public string UserFullName
         {
@@ -536,7 +536,7 @@ namespace AppCore.ViewModels.Base
                     await SafeOperation(
                         async () => { result = await this.BeginManualFireOrder(Order, Restaurant); },
                         () => IsManuallyFiringOrder,
-                        successCallback: successCallback);
+                        onSuccess: successCallback);
                 }, () => !IsManuallyFiringOrder));
 
         public ICommand OloCurbisdeArrivedCommand => _oloCurbisdeArrivedCommand ?? (_oloCurbisdeArrivedCommand =
@@ -580,7 +580,7 @@ namespace AppCore.ViewModels.Base
                                 // is left to another step.
                                 if (Order.Status == "pending manual fire" && !DeliveryModeSelectionDeferred)
                                 {
-                                    var isManualFireSuccessful = await UserService.ManualFireOrder(Order);
+                                    var isManualFireSuccessful = await UserService.ManualFireOrder(Order, null, null);
                                     if (!isManualFireSuccessful)
                                     {
                                         return OperationResult.ShowError(Language.GetText("ManualFire_ErrorMessage"));
@@ -777,7 +777,7 @@ namespace AppCore.ViewModels.Base
                             await UserService.ConvertToAccount(Order.Id, Password);
                         }),
                         () => IsCreatingAccount,
-                        successCallback: SupportsOloAuthentication ? successCallback : null);
+                        onSuccess: SupportsOloAuthentication ? successCallback : null);
                 },
                 ValidatePassword,
                 (obj) => !IsCreatingAccount));
@@ -820,7 +820,7 @@ namespace AppCore.ViewModels.Base
                         await UserService.ConvertToAccount(Order.Id, password);
                     }),
                         () => IsCreatingAccount,
-                        successCallback: OnCreateAccountSuccess);
+                        onSuccess: OnCreateAccountSuccess);
                 }));
 
         private OperationResult OnCreateAccountSuccess()
@@ -865,7 +865,7 @@ namespace AppCore.ViewModels.Base
                             favorite = await BasketService.SaveOrderAsFavorite(Order.Id, FavoriteName);
                         }),
                         () => IsSavingFavorite,
-                        successCallback: successCallback);
+                        onSuccess: successCallback);
                 },
                 this.ValidateSaveFavorite));
 
@@ -928,7 +928,7 @@ namespace AppCore.ViewModels.Base
                             favorite = await BasketService.SaveOrderAsFavorite(Order.Id, FavoriteName);
                         }),
                         () => IsSavingFavorite,
-                        successCallback: successCallback);
+                        onSuccess: successCallback);
                 }));
 
         public ICommand ReOrderCommand => _reorderCommand ?? (_reorderCommand =

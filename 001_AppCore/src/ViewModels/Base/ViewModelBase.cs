@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using AppCore.Commands;
 using AppCore.Configuration;
-using AppCore.Controls;
 using AppCore.Data.Entities;
 using AppCore.Extensions;
 using AppCore.Instrumentation.Metrics;
@@ -150,7 +149,7 @@ namespace AppCore.ViewModels.Base
         
         public bool DoesBasketExist => CurrentBasket != null;
         
-        public User CurrentUser
+        public Data.Entities.User CurrentUser
         {
             get { return UserService.CurrentUser; }
         }
@@ -499,7 +498,7 @@ namespace AppCore.ViewModels.Base
                 else
                     await ReportSilentError(exceptionPayload);
 
-                var apiError = ex as OloApiException;
+                var apiError = ex as MellaniaApiException;
                 if (apiError != null && apiError.Error.Code == ErrorCode.SessionExpired)
                 {
                     BasketService.CloseBasket();
@@ -570,7 +569,7 @@ namespace AppCore.ViewModels.Base
                 else
                     await ReportSilentError(exceptionPayload);
 
-                var apiError = ex as OloApiException;
+                var apiError = ex as MellaniaApiException;
                 // An expired session closes the basket and clears the user before resetting the
                 // stack to home, so the home screen never sees stale basket or user state.
                 if (apiError != null && apiError.Error.Code == ErrorCode.SessionExpired)

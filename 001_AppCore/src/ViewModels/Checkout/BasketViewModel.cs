@@ -220,7 +220,7 @@ namespace AppCore.ViewModels.Checkout
 
                 CustomFees = BasketService.GetBindableCustomFees();
 
-            }, exceptionHandler: InitResultError, successCallback: InitResultSuccess);
+            }, errorHandler: InitResultError, onSuccess: InitResultSuccess);
 
             // base.Initialize runs only when a basket still exists; the operation above may have
             // failed and left state cleared.
@@ -471,7 +471,7 @@ namespace AppCore.ViewModels.Checkout
                 await BasketService.ModifyRewards(LoyaltyScheme.Membership.Id, new List<string>(), appliedOffer);
             },
                 () => BasketUpdateInProgress,
-                successCallback: SuccessCallback
+                onSuccess: SuccessCallback
             );
         }
 
@@ -559,7 +559,7 @@ namespace AppCore.ViewModels.Checkout
                     CurrentCommand = LoyaltyCommand;
                 },
                     () => BasketUpdateInProgress,
-                    successCallback: SuccessCallback
+                    onSuccess: SuccessCallback
                     );
             });
         }
@@ -588,7 +588,7 @@ namespace AppCore.ViewModels.Checkout
                     schemes = await BasketService.CreateLoyaltyMembership(LoyaltyScheme.Id, membershipNumber);
                 },
                 () => BasketUpdateInProgress,
-                successCallback: SuccessCallback
+                onSuccess: SuccessCallback
                 );
         }
 
@@ -669,7 +669,7 @@ namespace AppCore.ViewModels.Checkout
             await SafeOperation(
                 ProceedWithCoupon,
                 () => BasketUpdateInProgress,
-                successCallback: successCallback
+                onSuccess: successCallback
             );
         }
 
@@ -1061,7 +1061,7 @@ namespace AppCore.ViewModels.Checkout
                         await BasketService.RemoveBasketProduct(basketProduct.Id);
                     },
                     () => BasketUpdateInProgress,
-                    successCallback: () =>
+                    onSuccess: () =>
                     {
                         // The local list is trimmed at once so the item vanishes before any later
                         // basket refresh.
@@ -1230,12 +1230,12 @@ namespace AppCore.ViewModels.Checkout
 
         /// <summary>
         /// Returning true marks the failure handled here and reports it; any exception that is not
-        /// an OloApiException returns false and is left to the caller's normal error handling.
+        /// an MellaniaApiException returns false and is left to the caller's normal error handling.
         /// </summary>
         private bool BasketTransferErrorHandler(Exception exception)
         {
             // We only deal with Olo-specific Api exceptions in the app layer
-            if (!(exception is MibeRex.Exceptions.OloApiException))
+            if (!(exception is MibeRex.Exceptions.MellaniaApiException))
                 return false;
 
             ReportError(new ExceptionMessagePayload(exception));

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AppCore.Configuration;
-using AppCore.Events.WellKnown;
 using AppCore.Extensions;
 using AppCore.Logging;
 using AppCore.Services;
@@ -136,7 +135,7 @@ namespace AppCore.ViewModels.Checkout
 
                 // The basket tip is saved to the server first; the options are changed and
                 // returned only if that succeeds.
-                await SafeOperation(BasketService.SetTip(Tip), () => IsUpdatingBasket, successCallback: successCallback);
+                await SafeOperation(BasketService.SetTip(Tip), () => IsUpdatingBasket, onSuccessAsync: successCallback);
             }, Validate, _ => !IsUpdatingBasket));
 
         private CommandValidationResult Validate()

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using AppCore.Configuration;
 using AppCore.Data.Entities;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
 using AppCore.Logging;
@@ -78,7 +78,7 @@ namespace AppCore.ViewModels.Checkout
                     ContactNumber = _guestUserDetails?.ContactNumber;
                 }
 
-            }, successCallback: InitResultSuccess, errorCallback: InitResultError).ContinueWith(_ => base.Initialize());
+            }, onSuccess: InitResultSuccess, errorHandler: InitResultError).ContinueWith(_ => base.Initialize());
         }
 
         protected CommandValidationResult ValidateForContinue()
@@ -118,7 +118,7 @@ namespace AppCore.ViewModels.Checkout
             {
                 // Any failure reports the error and, once it is dismissed, clears the stack back
                 // to the home screen.
-                ReportError(new ExceptionMessagePayload(e, returnCallback: () => ClearStackAndShowViewModel<HomeViewModel, HomeViewModel.NavigationParameters>(null)));
+                ReportError(new ExceptionMessagePayload(e, task: () => ClearStackAndShowViewModel<HomeViewModel, HomeViewModel.NavigationParameters>(null)));
                 return Task.CompletedTask;
             }
         }

@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using AppCore.Configuration;
 using AppCore.Data.Entities;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
 using AppCore.Logging;

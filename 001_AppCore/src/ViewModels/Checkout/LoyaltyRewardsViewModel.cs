@@ -56,8 +56,8 @@ namespace AppCore.ViewModels.Checkout
 
                     InitSubViewModel(_parameters);
                 }),
-                initResultErrorCallback: InitResultError,
-                initResultSuccessCallback: InitResultSuccess);
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }

@@ -83,8 +83,8 @@ namespace AppCore.ViewModels.Checkout
                         .Select(field => new BindableCustomField(field))
                         .ToList();
                 }),
-                initResultErrorCallback: InitResultError,
-                initResultSuccessCallback: InitResultSuccess);
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
@@ -102,7 +102,7 @@ namespace AppCore.ViewModels.Checkout
                     result = await FinishManualFireOrder(_order, Mode.Mode, CustomFields);
                 }),
                 () => IsValidatingOrder,
-                successResultCallback: successCallback);
+                onSuccess: successCallback);
         }
 
         public void Prepare(NavigationParameters parameter)

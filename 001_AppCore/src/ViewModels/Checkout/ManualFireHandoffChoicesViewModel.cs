@@ -87,8 +87,8 @@ namespace AppCore.ViewModels.Checkout
                         .Select(mode => new HandoffMode(mode, vendor))
                         .ToList();
                 }),
-                initResultErrorCallback: InitResultError,
-                initResultSuccessCallback: InitResultSuccess);
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
@@ -126,7 +126,7 @@ namespace AppCore.ViewModels.Checkout
                             result = await FinishManualFireOrder(_order, handoffMode.Mode, null);
                         },
                         () => IsManuallyFiringOrder,
-                        successResultCallback: successCallback);
+                        onSuccess: successCallback);
 
                 }, 
                 _ => !IsManuallyFiringOrder));

@@ -6,7 +6,6 @@ using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Base;
 using MvvmCross;
-using AppCore.Messenger.Messages;
 using MvvmCross.Commands;
 using MvvmCross.Localization;
 using MvvmCross.Plugin.Messenger;

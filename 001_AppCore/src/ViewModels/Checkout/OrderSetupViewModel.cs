@@ -8,7 +8,6 @@ using AppCore.Data.Entities;
 using AppCore.Data.Logic;
 using AppCore.Extensions;
 using AppCore.Logging;
-using AppCore.Resources;
 using AppCore.Services;
 using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Vendor;
@@ -122,7 +121,7 @@ namespace AppCore.ViewModels.Checkout
                 // rule reapplies when the delivery mode changes.
                 StateManager.CurrentHandoffSelection.TimeMode =
                     SupportedTimeModes.Any(mode => mode == "asap") ? "asap".ToEntityType<TimeMode>() : SupportedTimeModes.First();
-            }), handleException: InitResultError, onSuccess: InitResultSuccess);
+            }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
@@ -677,7 +676,7 @@ namespace AppCore.ViewModels.Checkout
             // publishes the finished message so the view is not left waiting.
             await SafeOperation(Task.Run(async () => { await UserService.DeleteDeliveryAddress(address.Object.Id); }),
                 () => IsDeletingDeliveryAddress,
-                handleException: exception =>
+                errorHandler: exception =>
                 {
                     PublishCommandFinishedMessage(index);
                     return false;

@@ -12,7 +12,7 @@ namespace AppCore.ViewModels.Checkout
     /// <summary>
     /// Collects an amount to charge to a billing account and returns it as the screen result.
     /// </summary>
-    public class PayWithBillingAccountViewModel : PaymentOptionViewModelBase, IReturn<decimal>
+    public class PayWithBillingAccountViewModel : PaymentOptionViewModelBase, IReturn<decimal>, MvvmCross.ViewModels.IMvxViewModel<PayWithBillingAccountViewModel.NavigationParameters>
     {
         private NavigationParameters _parameters;
         private ICommand _addPaymentCommand;

@@ -11,7 +11,7 @@ namespace AppCore.ViewModels.Checkout
     /// <summary>
     /// Collects an amount for an outside payment method and returns it as the screen result.
     /// </summary>
-    public class PayWithExternalViewModel : PaymentOptionViewModelBase, IReturn<decimal>
+    public class PayWithExternalViewModel : PaymentOptionViewModelBase, IReturn<decimal>, MvvmCross.ViewModels.IMvxViewModel<PayWithExternalViewModel.NavigationParameters>
     {
         private NavigationParameters _parameters;
         private ICommand _addPaymentCommand;

@@ -12,14 +12,13 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using AppCore.Messages;
 
 namespace AppCore.ViewModels.Checkout
 {
     /// <summary>
     /// Collects new card details and an amount, validates them, and returns the filled account.
     /// </summary>
-    public class PayWithNewCreditCardViewModel : PaymentOptionViewModelBase, IReturn<CreditCardAccount>
+    public class PayWithNewCreditCardViewModel : PaymentOptionViewModelBase, IReturn<CreditCardAccount>, MvvmCross.ViewModels.IMvxViewModel<PayWithNewCreditCardViewModel.NavigationParameters>
     {
         private readonly IMvxJsonConverter _jsonConverter;
         private CreditCardAccount _account;

@@ -10,9 +10,7 @@ using System.Windows.Input;
 using MvvmCross.Base;
 using MvvmCross.ViewModels;
 using MibeRex.Entities;
-using MibeRex.Entities.Checkout;
 using AppCore.ViewModels.Base;
-using AppCore.Constants;
 
 namespace AppCore.ViewModels.Checkout
 {

@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using LanguageResources;
 using MvvmCross.ViewModels;
 using System.Collections.Specialized;
-using static LanguageResources.Language;
 using AppCore.Configuration;
 using AppCore.Services;
 using AppCore.Logging;
@@ -363,7 +361,7 @@ namespace AppCore.ViewModels.Checkout
                     {
                         removeOption = true;
                     }
-                }), () => IsDeletingBillingAccount, successCallback: successCallback);
+                }), () => IsDeletingBillingAccount, onSuccess: successCallback);
             }));
 
         #region Commands
@@ -448,7 +446,7 @@ namespace AppCore.ViewModels.Checkout
             // The balance-remaining message is only for split-capable restaurants with more than
             // one option. Otherwise the user is just asked to choose a payment.
             if (_restaurant.SupportsSplitPayments && PaymentOptions.Count() > 1)
-                return CommandValidationLocalizedFailure("PaymentOptions_BalanceRemaining", args: RemainingBalance.ToString("C"));
+                return CommandValidationLocalizedFailure("PaymentOptions_BalanceRemaining", languageParams: RemainingBalance.ToString("C"));
             
             return CommandValidationLocalizedFailure("PaymentOptions_ChoosePayment");
         }

@@ -5,10 +5,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using AppCore.Configuration;
 using AppCore.Data.Entities;
-using AppCore.Data.Entities.KeyValuePair;
+using static AppCore.Data.Entities.KeyValuePair;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
-using AppCore.Lifecycle.Messages;
 using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
@@ -157,7 +156,7 @@ namespace AppCore.ViewModels.Checkout
         public bool SupportsDispatchDeliveryChargeDescription => CurrentBasket.DeliveryMode == DeliveryMode.Dispatch;
 
         public bool SupportsCustomerHandoffCharge =>
-            CurrentBasket.DeliveryMode.In(DeliveryMode.Dispatch, DeliveryMode.Delivery) &&
+            CurrentBasket.DeliveryMode.In<DeliveryMode>(DeliveryMode.Dispatch, DeliveryMode.Delivery) &&
             CurrentBasket.CustomerHandoffCharge > 0;
 
         public string HandoffDescription => _restaurant?.GetHandoffLabel(CurrentBasket.DeliveryMode);
@@ -241,7 +240,7 @@ namespace AppCore.ViewModels.Checkout
         public ICommand DisplayDispatchInfoCommand=> _displayDispatchInfoCommand ?? (_displayDispatchInfoCommand = new MvxAsyncCommand(() =>
         {
             CurrentCommand = DisplayDispatchInfoCommand;
-            return DisplayInfoAsync(Language.GetText("PlaceOrder_AboutDispatch", DeliveryMode.Dispatch.GetFriendlyDescription(Restaurant)), Language.GetText("Dispatch_DeliveryChargeDescription"), () => SupportsDispatchDeliveryChargeDescription);
+            return DisplayInfoAsync(Language.GetText("PlaceOrder_AboutDispatch", ((DeliveryMode)DeliveryMode.Dispatch).GetFriendlyDescription(Restaurant)), Language.GetText("Dispatch_DeliveryChargeDescription"), () => SupportsDispatchDeliveryChargeDescription);
         }));
 
         private async Task DisplayInfoAsync(string title, string message, Func<bool> canShowInfo)
@@ -396,7 +395,7 @@ namespace AppCore.ViewModels.Checkout
             // Only API errors about credit cards are handled here. They send the user back to
             // payment options to correct the card details. Every other error returns false for the
             // default handling.
-            if (!(exception is OloApiException apiException)) return false;
+            if (!(exception is MellaniaApiException apiException)) return false;
 
             switch (apiException.Error.Code)
             {

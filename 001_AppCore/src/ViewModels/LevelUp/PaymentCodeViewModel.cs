@@ -5,7 +5,6 @@ using MvvmCross.Plugin.Messenger;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using AppCore.Extensions;
-using AppCore.Contracts;
 using MvvmCross.ViewModels;
 using AppCore.Configuration;
 

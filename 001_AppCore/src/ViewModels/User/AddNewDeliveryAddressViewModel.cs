@@ -2,9 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AppCore.Configuration;
-using AppCore.Contracts;
 using AppCore.Data.Logic;
-using AppCore.Exceptions;
 using AppCore.Extensions;
 using AppCore.Logging;
 using AppCore.Services;
@@ -66,7 +64,7 @@ namespace AppCore.ViewModels.User
                     // fallback to 0
                     _contactlessDeliveryRules.DeliveryInstructionsMaxApiLength = 0;
                 }
-            }), retryAction: InitResultError, successAction: InitResultSuccess);
+            }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
             // Runs after the brand lookup so the sub view model starts with the instruction length
             // rules already set.
             InitSubViewModel(_parameters);

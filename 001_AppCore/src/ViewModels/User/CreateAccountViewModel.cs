@@ -1,15 +1,11 @@
 using MvvmCross.Plugin.Messenger;
-using AppCore.Contracts;
 using System.Windows.Input;
 using AppCore.Services;
 using System.Collections.Generic;
 using AppCore.Logging;
 using AppCore.Extensions;
-using AppCore.Data.Processing;
 using System.Linq;
 using System;
-using AppCore.Entities.Local;
-using Location = MibeRex.Entities.Location;
 using AppCore.ViewModels.Base;
 using MibeRex.Entities;
 using MvvmCross.Commands;
@@ -190,7 +186,7 @@ namespace AppCore.ViewModels.User
                                                                contactOptions.Upsell,
                                                                contactOptions.EmailReceipts);
                     }
-                }), () => IsCreatingAccount, onSuccess: OnCreateAccountSuccess);
+                }), () => IsCreatingAccount, onSuccessAsync: OnCreateAccountSuccess);
             },
                 ValidateForm,
             obj => !IsCreatingAccount

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using AppCore.Helpers;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

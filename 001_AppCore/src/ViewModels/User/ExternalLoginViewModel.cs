@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using AppCore.Configuration;
-using AppCore.DialogResults;
 using AppCore.Helpers;
 using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Base;
-using AppCore.ViewModels.Shared;
 using MvvmCross.Localization;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;

@@ -11,7 +11,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using AppCore.Logging;
 using MibeRex.Entities;
-using AppCore.ViewModels.Popups.Base;
 
 namespace AppCore.ViewModels.User
 {
@@ -33,7 +32,7 @@ namespace AppCore.ViewModels.User
         /// <summary>
         /// Gets whether or not Advantage accepts username password authentication.
         /// </summary>
-        public bool SupportsMellaniaAuthentication => LoginProviderService.SupportsMellaniaAuthentication;
+        public bool SupportsOloAuthentication => LoginProviderService.SupportsOloAuthentication;
 
         private IList<LoginProviderSlug> _externalAuthenticationProviders;
         /// <summary>
@@ -189,7 +188,7 @@ namespace AppCore.ViewModels.User
             await SafeOperation(async () =>
             {
                 await SetExternalAuthData(provider);
-            }, expression: () => IsAuthenticating);
+            }, operationFlag: () => IsAuthenticating);
         }
         
         private bool _isAuthenticating;

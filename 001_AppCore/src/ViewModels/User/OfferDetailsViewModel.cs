@@ -148,7 +148,7 @@ namespace AppCore.ViewModels.User
                     if (CurrentBasket != null && CurrentBasket.Products.IsNullOrEmpty()) BasketService.CloseBasket();
                     await BasketService.ApplyOffer(Offer, VendorId);
                 }
-            }), expression: () => ApplyingOffer, successCallback: successCallback);
+            }), operationFlag: () => ApplyingOffer, onSuccess: successCallback);
         }));
 
         public void Prepare(NavigationParameters parameter)

@@ -2,7 +2,6 @@ using AppCore.Services;
 using AppCore.Configuration;
 using AppCore.Extensions;
 using AppCore.ViewModels.Base;
-using AppCore.ViewModels.Popups.Base;
 using AppCore.ViewModels.Vendor;
 using MvvmCross.Base;
 using MvvmCross.Commands;
@@ -63,7 +62,7 @@ namespace AppCore.ViewModels.User
                 // runs its null check.
                 Restaurant = restaurantTask.Result;
                 Offers = offersTask.Result;
-            }), onError: InitResultError, successCallback: InitResultSuccess);
+            }), errorHandler: InitResultError, onSuccess: InitResultSuccess);
             
             await base.Initialize();
         }
@@ -108,7 +107,7 @@ namespace AppCore.ViewModels.User
         public ICommand ShowInfoCommand => new MvxAsyncCommand(async () =>
         {
             await this.ShowPopupViewModel<VendorInfoViewModel, VendorInfoViewModel.NavigationParameters>(
-                new VendorInfoViewModel.NavigationParameters(Restaurant.Id, withMenu: false));
+                new VendorInfoViewModel.NavigationParameters(Restaurant.Id, displayShowMenuItem: false));
         });
 
         public IMvxAsyncCommand<LoyaltyReward> ViewOfferCommand => new MvxAsyncCommand<LoyaltyReward>(ViewOffer);

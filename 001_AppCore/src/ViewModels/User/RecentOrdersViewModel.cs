@@ -10,7 +10,6 @@ using AppCore.Services;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using MvvmCross.ViewModels;
-using OperationResult = AppCore.ViewModels.OperationResult;
 
 namespace AppCore.ViewModels.User
 {
@@ -75,8 +74,8 @@ namespace AppCore.ViewModels.User
                     RecentOrders = recentOrders.ToList();
                 }
             }),
-            resultFailureCallback: InitResultError,
-            resultSuccessCallback: InitResultSuccess);
+            errorHandler: InitResultError,
+            onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
@@ -115,7 +114,7 @@ namespace AppCore.ViewModels.User
                             result = await BeginManualFireOrder(order, vendor);
                         },
                         () => IsManuallyFiringOrder,
-                        successCallback: RetrieveResult);
+                        onSuccess: RetrieveResult);
                 },
                 (order) => !IsManuallyFiringOrder && order != null && order.Status == "pending manual fire"));
 

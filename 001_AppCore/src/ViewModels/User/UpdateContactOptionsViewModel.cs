@@ -7,7 +7,6 @@ using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
-using OperationResult = AppCore.ViewModels.OperationResult;
 
 namespace AppCore.ViewModels.User
 {
@@ -69,8 +68,8 @@ namespace AppCore.ViewModels.User
         public override async Task Initialize()
         {
             await SafeOperation(GetContactOptions,
-                resultFailureCallback: InitResultError,
-                resultSuccessCallback: InitResultSuccess);
+                errorHandler: InitResultError,
+                onSuccess: InitResultSuccess);
             await base.Initialize();
         }
 
@@ -88,7 +87,7 @@ namespace AppCore.ViewModels.User
         private async Task UpdateUserInfo()
         {
             await SafeOperation(UpdateUserContactOptions, () => IsUpdatingDetails,
-                successCallback: UpdateOfflineSuccess);
+                onSuccess: UpdateOfflineSuccess);
         }
 
         private OperationResult UpdateOfflineSuccess()

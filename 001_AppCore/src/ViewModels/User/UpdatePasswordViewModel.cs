@@ -8,7 +8,6 @@ using AppCore.Services;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using AppCore.Extensions;
-using OperationResult = AppCore.ViewModels.OperationResult;
 
 namespace AppCore.ViewModels.User
 {
@@ -78,7 +77,7 @@ namespace AppCore.ViewModels.User
         }
 
         private Task UpdatePassword(object obj, System.Threading.CancellationToken cancellationToken) => SafeOperation(()=>UserService.UpdatePassword(CurrentPassword, NewPassword), () => IsUpdatingPassword,
-            successCallback: OnUpdatePasswordSuccess);
+            onSuccess: OnUpdatePasswordSuccess);
 
         private OperationResult OnUpdatePasswordSuccess()
         {

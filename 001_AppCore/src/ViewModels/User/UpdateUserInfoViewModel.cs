@@ -8,7 +8,6 @@ using AppCore.Services;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
 using AppCore.Extensions;
-using OperationResult = AppCore.ViewModels.OperationResult;
 
 namespace AppCore.ViewModels.User
 {
@@ -115,7 +114,7 @@ namespace AppCore.ViewModels.User
             // IsUpdatingInfo is the busy flag, which also disables UpdateInfoCommand for the
             // duration.
             await SafeOperation(UpdateUserInfo, () => IsUpdatingInfo,
-                successCallback: HandleSuccess);
+                onSuccess: HandleSuccess);
         }
 
         private async Task NavigateBack()

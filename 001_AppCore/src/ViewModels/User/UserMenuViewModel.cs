@@ -7,7 +7,6 @@ using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Annotations;
 using AppCore.ViewModels.Base;
-using OperationResult = AppCore.ViewModels.OperationResult;
 using AppCore.ViewModels.Generic;
 
 namespace AppCore.ViewModels.User
@@ -43,7 +42,7 @@ namespace AppCore.ViewModels.User
         /// </summary>
         public bool SupportsExternalUpdate => UserService.GetUserProviderType() == LoginProviderType.ExternalAuth && !string.IsNullOrEmpty(this.Configuration.AccountUrl);
         
-        public ICommand LogoutCommand => new MvxAsyncCommand(() => SafeOperation(UserService.Logout, () => IsLoggingOut, successCallback: OnLogoutSuccess), () => !IsLoggingOut);
+        public ICommand LogoutCommand => new MvxAsyncCommand(() => SafeOperation(UserService.Logout, () => IsLoggingOut, onSuccessAsync: OnLogoutSuccess), () => !IsLoggingOut);
 
         /// <summary>
         /// The menu closes only after logout succeeds; a failed logout leaves it open.

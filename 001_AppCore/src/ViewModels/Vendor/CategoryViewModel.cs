@@ -91,7 +91,7 @@ namespace AppCore.ViewModels.Vendor
                 Disclaimers = disclaimersTask.Result?.Where(d => d.Disclaimer != null)?.ToList();
             }
 
-            await SafeOperation(Task.Run(getCategory), initFailedHandler: InitResultError, initSuccessHandler: InitResultSuccess);
+            await SafeOperation(Task.Run(getCategory), errorHandler: InitResultError, onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }

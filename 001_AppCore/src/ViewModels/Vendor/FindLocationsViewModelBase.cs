@@ -10,7 +10,6 @@ using AppCore.Services;
 using AppCore.Configuration;
 using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Adapters;
-using AppCore.ViewModels.Accounts;
 using AppCore.Messaging.Messages;
 using AppCore.Extensions;
 
@@ -23,14 +22,6 @@ using AppCore.Logging;
 
 namespace AppCore.ViewModels.Vendor
 {
-    #region LocationViewType
-    public enum LocationViewType
-    {
-        List,
-        Map
-    }
-    #endregion
-
     /// <summary>
     /// This abstract view model is base view model for location finding.
     /// It exposes properties of and handles search logic that most vendor pickers could use
@@ -389,7 +380,7 @@ namespace AppCore.ViewModels.Vendor
                             bindableRestaurants = await SearchBySlug(Address);
                         else
                             bindableRestaurants = await SearchByAddress(Address);
-                    }), () => IsSearchingByAddress, false, successCallback: successCallback);
+                    }), () => IsSearchingByAddress, false, onSuccess: successCallback);
 
                 }, () => !IsSearching));
             }
@@ -465,7 +456,7 @@ namespace AppCore.ViewModels.Vendor
                     };
 
                     await SafeOperation(Task.Run(async () => bindableRestaurants = await SearchByLocationAsync()),
-                        () => IsSearchingByLocation, false, successCallback: successCallback);
+                        () => IsSearchingByLocation, false, onSuccess: successCallback);
 
                 }, () => !IsSearching));
             }

@@ -123,8 +123,8 @@ namespace AppCore.ViewModels.Vendor
                 // list.
                 await this.SetOptionGroups(groups?.ToList(), null, true);
             }),
-            resultError: InitResultError,
-            resultSuccess: InitResultSuccess);
+            errorHandler: InitResultError,
+            onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
@@ -144,7 +144,7 @@ namespace AppCore.ViewModels.Vendor
                     optionSelection.CustomFieldValues,
                     ProductRecipientName),
                              () => IsAddingToBasket,
-                             resultSuccess: async () =>
+                             onSuccessAsync: async () =>
                              {
                                 // reset the product attributes
                                 this.StateManager.OptionGroupManagerCache = null;
@@ -178,7 +178,7 @@ namespace AppCore.ViewModels.Vendor
                 optionSelection.CustomFieldValues,
                 ProductRecipientName),
                          () => IsAddingToBasket,
-                         resultSuccess: async () =>
+                         onSuccessAsync: async () =>
                          {
                             // reset the product attributes
                             this.StateManager.OptionGroupManagerCache = null;

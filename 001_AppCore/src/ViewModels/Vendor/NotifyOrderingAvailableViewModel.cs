@@ -7,7 +7,6 @@ using AppCore.ViewModels;
 using AppCore.ViewModels.Base;
 using AppCore.Services;
 using AppCore.Configuration;
-using AppCore.Data.Services;
 using AppCore.Extensions;
 using System.Diagnostics.CodeAnalysis;
 using MibeRex.Entities;
@@ -76,8 +75,8 @@ namespace AppCore.ViewModels.Vendor
             // The fetch runs on a worker thread; Restaurant is assigned there, so its change
             // notice is raised off the UI thread.
             await SafeOperation(Task.Run(async () => await GetVendors()),
-                                 resultError: InitResultError,
-                                 resultSuccess: InitResultSuccess);
+                                 errorHandler: InitResultError,
+                                 onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
@@ -143,7 +142,7 @@ namespace AppCore.ViewModels.Vendor
                                                                 // Restaurant null.
                                                                 await SafeOperation(UserService.NotifyOrderingAvailable(Restaurant.Id, Email),
                                                                                     () => IsNotifyingOrderingAvailability,
-                                                                                    resultSuccess: OnNotifyOrderingAvailableSuccess);
+                                                                                    onSuccessAsync: OnNotifyOrderingAvailableSuccess);
                                                             },
                                                             Validate));
 

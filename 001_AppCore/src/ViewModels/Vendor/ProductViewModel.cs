@@ -99,8 +99,7 @@ namespace AppCore.ViewModels.Vendor
                 selectedOptions.CustomFieldValues,
                 RecipientName),
             () => IsAddingToBasket,
-            showLoadingIndicator: false,
-            onComplete: async () =>
+            onSuccessAsync: async () =>
             {
                 // The option cache is cleared only after a successful add. This means a failed add
                 // keeps the customer's choices for a retry.

@@ -205,7 +205,7 @@ namespace AppCore.ViewModels.Vendor
                     }
 
                     // There's only a single group here, so hacking it with the option group manager is a little hacky
-                    await _optionGroupManager.SetOptionGroups(new List<OptionGroup> {optionGroup});
+                    await _optionGroupManager.SetOptionGroups(new List<OptionGroup> {optionGroup}, null);
                     var menuOptionGroup = _optionGroupManager.OptionGroups.First();
                     // Only options whose IDs were passed in are quantified. Others in the group
                     // are ignored.

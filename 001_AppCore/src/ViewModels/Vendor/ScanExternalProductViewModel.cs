@@ -65,13 +65,13 @@ namespace AppCore.ViewModels.Vendor
                 await SafeOperation(
                     () => BasketService.AddScannedProductToBasket(code, _restaurantId),
                     () => IsAddingToBasket,
-                    onFailure: OnCodeScannedFailure,
-                    onSuccess: OnCodeScannedSuccess);
+                    errorHandler: OnCodeScannedFailure,
+                    onSuccessAsync: OnCodeScannedSuccess);
             });
 
         private bool OnCodeScannedFailure(Exception exception)
         {
-            ReportError(new ExceptionMessagePayload(exception, null, onOk: OnExit));
+            ReportError(new ExceptionMessagePayload(exception, null, task: OnExit));
             return true;
         }
 

@@ -10,6 +10,7 @@ using AppCore.Logging;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Base;
+using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using MibeRex.Entities;
@@ -145,13 +146,13 @@ namespace AppCore.ViewModels.Vendor
                     if (!_optionGroup.SupportsChoiceQuantities)
                         throw new Exception("Attempted to load SelectableOptionsViewModel but Option Group does not support choice quantities. VendorProductOptionGroupId: " + _parameters.OptionId);
 
-                    await SetOptionGroups(new List<OptionGroup> { _optionGroup }, synchronousUpdate: true);
+                    await SetOptionGroups(new List<OptionGroup> { _optionGroup });
                     // Only visible options are shown, grouped by display group name with empty
                     // keys first.
                     Options = OptionGroups.Single().Options.Where(o => o.IsVisible).GroupWithEmptyKeysFirst(o => o.DisplayGroupName);
                     SelectableOptionGroups = _optionGroupManager.BuildOptionGroups(Options);
                 }),
-                onFailure: InitResultError,
+                errorHandler: InitResultError,
                 onSuccess: InitResultSuccess);
 
 

@@ -8,7 +8,6 @@ using AppCore.Data.Entities;
 using AppCore.Extensions;
 using AppCore.Logging;
 using AppCore.Messaging.Messages;
-using AppCore.Models;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Base;
@@ -41,7 +40,7 @@ namespace AppCore.ViewModels.Vendor
             _phoneCallTask = phoneCallTask;
             _messenger = messenger;
             // Hours are shown for the business calendar until the view selects another type.
-            _selectedCalendarType = CalendarType.BUSINESS;
+            _selectedCalendarType = CalendarType.Business;
         }
 
         public class NavigationParameters
@@ -136,7 +135,7 @@ namespace AppCore.ViewModels.Vendor
         {
             // Loading runs on a worker thread inside SafeOperation, so a failed lookup ends in the
             // error init result rather than an unhandled exception.
-            await SafeOperation(Task.Run(async () => await InitializeRestaurant()), initResult: InitResultError, initSuccess: InitResultSuccess);
+            await SafeOperation(Task.Run(async () => await InitializeRestaurant()), errorHandler: InitResultError, onSuccess: InitResultSuccess);
             await base.Initialize();
         }
 
@@ -213,9 +212,9 @@ namespace AppCore.ViewModels.Vendor
                     // still shows the location as a favourite.
                     FavoriteLocation = default;
                 }
-            }), nameSource: () => IsUpdatingFavoriteLocation, successCallback: () =>
+            }), operationFlag: () => IsUpdatingFavoriteLocation, onSuccess: () =>
             {
-                var favoriteState = IsFavorite ? AccessibilityState.IsFavorite : AccessibilityState.NotFavorite;
+                var favoriteState = IsFavorite ? AccessibilityState.Favorite : AccessibilityState.NotFavorite;
                 // The accessibility payload is updated only when one exists and its state actually
                 // differs, which avoids a redundant property change.
                 if (!(FavoritePayload is null) && FavoritePayload.State != favoriteState)

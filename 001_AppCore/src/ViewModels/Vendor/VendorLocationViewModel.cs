@@ -1,6 +1,4 @@
-using AppCore.Exceptions;
 using AppCore.Logging;
-using AppCore.Models;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Base;
@@ -65,7 +63,7 @@ namespace AppCore.ViewModels.Vendor
 
         public async override Task Initialize()
         {
-            await SafeOperation(Task.Run(InitializeRestaurant), initResult: InitResultError, initSuccess: InitResultSuccess);
+            await SafeOperation(Task.Run(InitializeRestaurant), errorHandler: InitResultError, onSuccess: InitResultSuccess);
             await base.Initialize();
         }
 

@@ -2,7 +2,6 @@ using AppCore.Configuration;
 using AppCore.Data.Entities;
 using AppCore.Extensions;
 using AppCore.Logging;
-using AppCore.Models;
 using AppCore.Services;
 using AppCore.ViewModels.Adapters;
 using AppCore.ViewModels.Base;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using AppCore.Services.Settings.Entities;
 using AppCore.ViewModels.Checkout;
 
 namespace AppCore.ViewModels.Vendor
@@ -112,7 +110,7 @@ namespace AppCore.ViewModels.Vendor
 
         public async override Task Initialize()
         {
-            await SafeOperation(Task.Run(InitializeMenu), initResult: InitResultError, initSuccess: InitResultSuccess);
+            await SafeOperation(Task.Run(InitializeMenu), errorHandler: InitResultError, onSuccess: InitResultSuccess);
             await base.Initialize();
         }
 
@@ -131,7 +129,7 @@ namespace AppCore.ViewModels.Vendor
 
             // Restaurant.Id is used rather than the navigation parameter so this also works when
             // the screen was opened by slug.
-            var categories = (await _searchService.GetMenu(Restaurant.Id)).ToList();
+            var categories = (await _searchService.GetMenu(Restaurant.Id, CurrentBasket?.Id)).ToList();
             // Images are shown for every category if at least one category has a "mobile-app"
             // image. This keeps the list layout uniform.
             IncludeCategoryImages = categories.Any(wid => wid.Images?.GetImageUrl("mobile-app") != null);
