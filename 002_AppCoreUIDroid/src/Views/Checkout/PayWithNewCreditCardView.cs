@@ -1,0 +1,12 @@
+using AppCoreUI.DroidResources;
+
+namespace AppCoreUI.Droid.Views.Checkout
+{
+    /// <summary>
+    /// Payment with a new credit card; it differs from other payment options only in its layout.
+    /// </summary>
+    public class PayWithNewCreditCardView : PaymentOptionViewBase
+    {
+        protected override int LayoutId => Resource.Layout.Checkout_PayWithNewCreditCard;
+    }
+}
