@@ -58,6 +58,7 @@ namespace AppCore.ViewModels.Vendor
             });
 
             _locationViewType = LocationViewType.List;
+            PropertyChanged += OnPropertyChanged;
         }
         #endregion
 
