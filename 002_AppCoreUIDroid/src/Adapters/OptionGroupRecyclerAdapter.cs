@@ -13,7 +13,6 @@ using AppCore.ViewModels.Adapters;
 using AppCoreUI.Droid.Controls;
 using AppCoreUI.Droid.Extensions;
 using AppCoreUI.DroidResources;
-using AppCoreUI.ViewModels.Adapters;
 using MvvmCross.Commands;
 using MvvmCross.Droid.Support.V7.RecyclerView;
 using MvvmCross.ViewModels;

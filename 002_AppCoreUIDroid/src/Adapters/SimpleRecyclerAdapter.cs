@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Support.V7.Widget;
 using Android.Views;
 using AppCore;
-using AppCoreUI.Droid.Utils;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.RecyclerView;
 

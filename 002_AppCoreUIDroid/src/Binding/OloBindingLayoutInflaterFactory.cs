@@ -38,7 +38,7 @@ namespace AppCoreUI.Droid.Binding
                 textView.SetFontFromStyle(context, attrs);
 
                 // Android doesn't support drawable tinting in API levels below 23 or compat librariers below 24.
-                if (button != null && Build.VERSION.SdkInt < MarshmallowSdk)
+                if (button != null && (int)Build.VERSION.SdkInt < MarshmallowSdk)
                 {
                     button.TintDrawable(CompoundDrawableIndex.Left);
                 }

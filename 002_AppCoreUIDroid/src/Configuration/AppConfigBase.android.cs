@@ -75,9 +75,9 @@ namespace AppCoreUI.Droid.Configuration
         }
 
         /// <summary>
-        /// Always Production, whatever the subclass supplies.
+        /// Always Live (production), whatever the subclass supplies.
         /// </summary>
-        public AppCore.Configuration.Environment CurrentEnvironment => AppCore.Configuration.Environment.Production;
+        public AppCore.Configuration.Environment CurrentEnvironment => AppCore.Configuration.Environment.Live;
 
         internal EnvironmentKeys PlatformKeys => Keys;
 

@@ -215,7 +215,7 @@ namespace AppCoreUI.Droid.Views
         /// </summary>
         private void OnLoadingComplete(object s, EventArgs e)
         {
-            this.Activity?.RunOnUiThread(new Action(() =>
+            this.Activity?.RunOnUiThread(new System.Action(() =>
             {
                 OnLoadingComplete();
                 _loaded = true;
@@ -245,7 +245,7 @@ namespace AppCoreUI.Droid.Views
 
         private void OnLoadingDismissed(object s, EventArgs e)
         {
-            this.Activity?.RunOnUiThread(new Action(() => OnLoadingDismissed()));
+            this.Activity?.RunOnUiThread(new System.Action(() => OnLoadingDismissed()));
         }
 
         public override void OnStart()

@@ -106,6 +106,14 @@ namespace Android.Content
         void Cancel();
     }
 
+    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; }
+    }
+
     public class ContentResolver : Java.Lang.Object { }
 
     public class Intent : Java.Lang.Object

@@ -48,6 +48,34 @@ namespace Android.Graphics
         public override string ToString() => "#" + _argb.ToString("X8");
     }
 
+    public class Paint : Java.Lang.Object { }
+
+    public sealed class PorterDuff : Java.Lang.Object
+    {
+        public enum Mode { SrcIn = 5, Multiply = 13 }
+    }
+
+    public class ColorFilter : Java.Lang.Object { }
+
+    public class PorterDuffColorFilter : ColorFilter
+    {
+        public PorterDuffColorFilter(Color color, PorterDuff.Mode mode) { Color = color; Mode = mode; }
+        public Color Color { get; }
+        public PorterDuff.Mode Mode { get; }
+    }
+
+    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2 }
+
+    public sealed class Typeface : Java.Lang.Object
+    {
+        Typeface(string familyName, TypefaceStyle style) { FamilyName = familyName; Style = style; }
+
+        public string FamilyName { get; }
+        public TypefaceStyle Style { get; }
+
+        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface(familyName, style);
+    }
+
     public sealed class Bitmap : Java.Lang.Object
     {
         internal Bitmap(int width, int height)
@@ -92,6 +120,18 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         public Drawable Mutate() => this;
+
+        public ColorFilter ColorFilter { get; private set; }
+
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = new PorterDuffColorFilter(color, mode);
+    }
+
+    /// <summary>Keeps the drawable for each state set, in the order added (the first match wins).</summary>
+    public class StateListDrawable : Drawable
+    {
+        public System.Collections.Generic.List<(int[] StateSet, Drawable Drawable)> States { get; } = new System.Collections.Generic.List<(int[], Drawable)>();
+
+        public void AddState(int[] stateSet, Drawable drawable) => States.Add((stateSet, drawable));
     }
 
     public class ColorDrawable : Drawable

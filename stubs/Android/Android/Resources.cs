@@ -171,6 +171,19 @@ namespace Android.Content.Res
             }
         }
 
+        /// <summary>An item of a style in Resources/values (&lt;style name&gt;&lt;item name&gt;), or null.</summary>
+        internal static string ThemeItem(string style, string item)
+        {
+            var dir = System.IO.Path.Combine(Root, "values");
+            if (style == null || item == null || !Directory.Exists(dir))
+                return null;
+            return Directory.GetFiles(dir, "*.xml")
+                .SelectMany(file => XDocument.Load(file).Root.Elements("style"))
+                .Where(e => (string)e.Attribute("name") == style)
+                .SelectMany(e => e.Elements("item"))
+                .FirstOrDefault(e => (string)e.Attribute("name") == item)?.Value.Trim();
+        }
+
         /// <summary>A value by type and name ("string", "AppName"), following @type/name references.</summary>
         internal static string Value(string type, string name)
         {
@@ -282,8 +295,16 @@ namespace Android.Content.Res
         {
             internal int ResId { get; set; }
 
-            /// <summary>Theme attributes aren't modelled; nothing resolves.</summary>
-            public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs) => false;
+            /// <summary>Resolves a colour attribute from the theme's style items in Resources/values
+            /// (the theme set by SetTheme); other attributes don't resolve.</summary>
+            public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs)
+            {
+                var value = ResourceStore.ThemeItem(ResourceStore.NameOf("Style", ResId), ResourceStore.NameOf("Attribute", resid));
+                if (value == null)
+                    return false;
+                outValue.Data = (int)ResourceStore.ParseColor(value);
+                return true;
+            }
         }
     }
 

@@ -41,6 +41,8 @@ namespace Android
         {
             public const int ListChoiceIndicatorMultiple = 16843289;
             public const int ListChoiceIndicatorSingle = 16843290;
+            public const int StateEnabled = 16842910;
+            public const int StatePressed = 16842919;
         }
 
         public static class Id

@@ -21,6 +21,8 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
+    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
+
     public enum ImportantForAccessibility { Auto = 0, Yes = 1, No = 2, NoHideDescendants = 4 }
 
     [Flags]
@@ -153,6 +155,8 @@ namespace Android.Views
         }
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
+        public LayerType LayerType { get; private set; }
+        public void SetLayerType(LayerType layerType, Paint paint) => LayerType = layerType;
 
         public Java.Lang.Object GetTag(int key) => _keyedTags != null && _keyedTags.TryGetValue(key, out var tag) ? tag : null;
         public void SetTag(int key, Java.Lang.Object tag) => (_keyedTags ?? (_keyedTags = new Dictionary<int, Java.Lang.Object>()))[key] = tag;

@@ -126,6 +126,8 @@ namespace Android.Widget
         public void AddTextChangedListener(ITextWatcher watcher) => _watchers.Add(watcher);
         public void RemoveTextChangedListener(ITextWatcher watcher) => _watchers.Remove(watcher);
 
+        public Typeface Typeface { get; private set; }
+        public void SetTypeface(Typeface typeface) => Typeface = typeface;
         public void SetTextColor(Color color) => TextColors = new ColorStateList(new[] { new int[0] }, new[] { (int)color });
         public void SetFilters(IInputFilter[] filters) => _filters = filters ?? new IInputFilter[0];
         public IInputFilter[] GetFilters() => _filters;

@@ -204,6 +204,46 @@ namespace Android.Support.V7.App
         }
     }
 
+    /// <summary>A dialog with a title, a message and up to three buttons; a button's click runs its
+    /// handler and dismisses the dialog (GetButton gives the button, as on the device).</summary>
+    public class AlertDialog : Dialog
+    {
+        readonly Dictionary<int, Button> _buttons = new Dictionary<int, Button>();
+
+        AlertDialog(Context context) : base(context) { }
+
+        public string Title { get; private set; }
+        public string Message { get; private set; }
+
+        public Button GetButton(int whichButton) => _buttons.TryGetValue(whichButton, out var button) ? button : null;
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly AlertDialog _dialog;
+
+            public Builder(Context context) { _dialog = new AlertDialog(context); }
+
+            public Builder SetTitle(string title) { _dialog.Title = title; return this; }
+            public Builder SetMessage(string message) { _dialog.Message = message; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, text, handler);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, text, handler);
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Neutral, text, handler);
+            public AlertDialog Create() => _dialog;
+
+            Builder SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                var button = new Button(_dialog.Context) { Text = text };
+                button.Click += (sender, e) =>
+                {
+                    handler?.Invoke(_dialog, new DialogClickEventArgs((int)which));
+                    _dialog.Dismiss();
+                };
+                _dialog._buttons[(int)which] = button;
+                return this;
+            }
+        }
+    }
+
     public class ActionBarDrawerToggle : Java.Lang.Object, DrawerLayout.IDrawerListener
     {
         public ActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes) { }

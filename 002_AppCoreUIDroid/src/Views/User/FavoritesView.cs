@@ -8,8 +8,6 @@ using AppCore.ViewModels.User;
 using AppCoreUI.DroidResources;
 using AppCoreUI.Droid.Adapters;
 using AppCoreUI.Droid.Extensions;
-using AppCoreUI.Droid.Views.Basket;
-using AppCoreUI.Extensions;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MibeRex.Entities;

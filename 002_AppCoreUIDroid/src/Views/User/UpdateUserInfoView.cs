@@ -10,7 +10,6 @@ using Android.Widget;
 using AppCore.Annotations;
 using AppCore.ViewModels.User;
 using AppCoreUI.DroidResources;
-using AppCoreUI.Extensions;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 

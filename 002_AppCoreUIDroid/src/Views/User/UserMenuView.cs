@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Support.V4.Content;
 using Android.Views;
 using Android.Widget;
-using AppCore.Analytics;
 using AppCore.Extensions;
 using AppCore.ViewModels.User;
 using AppCoreUI.DroidResources;
