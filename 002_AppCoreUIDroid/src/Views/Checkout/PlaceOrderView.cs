@@ -88,7 +88,7 @@ namespace AppCoreUI.Droid.Views.Checkout
 
             var button = View?.FindViewById(Resource.Id.AddTipButton);
             // The delay lets the screen settle before focus moves.
-            button?.SetAdaFocus(delayMillis: 1000);
+            button?.SetAdaFocus(focusDelay: 1000);
         }
 
         private void ClickDispatchChargeDescription(object sender, EventArgs e)
