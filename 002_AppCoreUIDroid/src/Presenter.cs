@@ -490,7 +490,7 @@ namespace AppCoreUI.Droid
             // The modal host takes the view model of the screen underneath, or null when that
             // screen is not a FragmentBase<ViewModelBase>.
             ModalHostFragment.ViewModel = (CurrentNonModalFragment as FragmentBase<ViewModelBase>)?.ViewModel;
-            _messenger.Value?.Publish(new ModalViewChangedMessage(this, hidden: false, modal: true));
+            _messenger.Value?.Publish(new ModalViewChangedMessage(this, blocking: false, started: true));
         }
 
         Transition GetModalEnterTransition()
@@ -572,7 +572,7 @@ namespace AppCoreUI.Droid
             _isDismissingModal = false;
             // Publishes modal: false only after the host is gone and the flag is reset, so
             // subscribers see the final state.
-            _messenger.Value?.Publish(new ModalViewChangedMessage(this, hidden: false, modal: false));
+            _messenger.Value?.Publish(new ModalViewChangedMessage(this, blocking: false, started: false));
         }
 
         void UpdateToolbarFragment()

@@ -8,6 +8,7 @@ namespace AppCore.Configuration
         None,
         List,
         Grid,
-        GridTextOnly
+        GridTextOnly,
+        SingleColumn = List, TwoColumnWithImageGrid = Grid, TwoColumnWithTextGrid = GridTextOnly
     }
 }

@@ -5,6 +5,7 @@ namespace AppCore.Configuration
     /// </summary>
     public enum InlineOptionSelection
     {
-        First, Second, Third
+        First, Second, Third,
+        FirstButton = First, SecondButton = Second, ThirdButton = Third
     }
 }

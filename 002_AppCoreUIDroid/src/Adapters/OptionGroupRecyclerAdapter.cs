@@ -294,6 +294,8 @@ namespace AppCoreUI.Droid.Adapters
             }
         }
 
+        private View InflateFooterView(ViewGroup parent) => BindingContext.BindingInflate(_footerLayoutId.Value, parent, false);
+
         private static View InflateImageGridView(ViewGroup parent, IMvxAndroidBindingContext bindingContext)
         {
             var result = bindingContext.BindingInflate(ResX.Layout.Vendor_OptionGroup_SelectableOptionItem_ImageGrid, parent, false);

@@ -116,7 +116,7 @@ namespace AppCoreUI.Droid.Views
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
@@ -222,7 +222,7 @@ namespace AppCoreUI.Droid.Views
             // restored. Platform.Init still receives the bundle.
             base.OnCreate(null);
 
-            Platform.Init(this, bundle);
+            Xamarin.Essentials.Platform.Init(this, bundle);
             _analyticsEngine = Mvx.Resolve<IAnalyticsDispatcher>();
 
             _presenter = Mvx.IoCProvider.Resolve<Presenter>();

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Support.Constraints;
 using Android.Util;
-using MvvmCross.Logging;
 using AccessibilityEvent = Android.Views.Accessibility.EventTypes;
 using Android.Graphics.Drawables;
 using Android.Support.Design.Widget;

@@ -92,7 +92,7 @@ namespace WhiteLabelApp
 		/// Each read returns a new empty list, so callers cannot change a shared one.
 		/// </summary>
 		public override List<DeliveryMode> CurbsideSupportedHandoffModes => new List<DeliveryMode>(); // not supported
-		public override CurbsideTrackingProvider CurbsideTrackingProvider => CurbsideTrackingProvider.Default; //not supported
+		public override CurbsideTrackingProvider CurbsideTrackingProvider => CurbsideTrackingProvider.None; //not supported
 		public override string AppLinks => "";
 		public override bool DisplayRewardPoints => true;
 		public override bool EnableFirebaseAnalytics => true;

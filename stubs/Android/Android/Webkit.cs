@@ -52,6 +52,8 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => _client = client ?? new WebViewClient();
 
+        public void ClearCache(bool includeDiskFiles) { }
+
         public void LoadUrl(string url) => Looper.Run(() =>
         {
             _history.RemoveRange(_current + 1, _history.Count - _current - 1);

@@ -92,6 +92,9 @@ namespace Mindscape.Raygun4Net
 
         /// <summary>No sessions or crashes are reported.</summary>
         public void AttachPulse(Activity mainActivity) { }
+
+        /// <summary>The error is not sent anywhere.</summary>
+        public void Send(Exception exception, System.Collections.Generic.IList<string> tags, System.Collections.IDictionary userCustomData) { }
     }
 }
 

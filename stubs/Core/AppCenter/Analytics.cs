@@ -1,5 +1,16 @@
-// Replaces Microsoft.AppCenter.Analytics: a stand-in that records nothing.
+// Replaces Microsoft.AppCenter and its Analytics: a stand-in that starts nothing and records nothing.
+using System;
 using System.Collections.Generic;
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static void Start(string appSecret, params Type[] services)
+        {
+        }
+    }
+}
 
 namespace Microsoft.AppCenter.Analytics
 {

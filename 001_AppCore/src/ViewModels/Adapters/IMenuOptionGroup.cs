@@ -48,6 +48,7 @@ namespace AppCore.ViewModels.Adapters
     public enum SelectionStyle
     {
         CheckBox = 0,
-        RadioButton = 1
+        RadioButton = 1,
+        Multi = CheckBox, Single = RadioButton
     }
 }

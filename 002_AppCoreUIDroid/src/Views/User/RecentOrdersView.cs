@@ -3,6 +3,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AppCore.ViewModels.User;
+using AppCoreUI.Droid.Adapters;
 using AppCoreUI.DroidResources;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
