@@ -52,8 +52,9 @@ namespace Android.App
         static Application _current;
         readonly List<IActivityLifecycleCallbacks> _callbacks = new List<IActivityLifecycleCallbacks>();
 
-        public Application() { _current = this; }
-        public Application(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { _current = this; }
+        /// <summary>As the OS does before OnCreate, the application gets its base context at once.</summary>
+        public Application() { _current = this; Attach(new ContextImpl()); }
+        public Application(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { _current = this; Attach(new ContextImpl()); }
 
         /// <summary>The application object of the process (the last one created).</summary>
         public static Context Context => _current;

@@ -100,6 +100,11 @@ namespace Android.Content
         public override Java.Lang.Object GetSystemService(string name) => BaseContext != null ? BaseContext.GetSystemService(name) : base.GetSystemService(name);
     }
 
+    /// <summary>The base context the OS gives an application.</summary>
+    internal sealed class ContextImpl : Context
+    {
+    }
+
     public interface IDialogInterface
     {
         void Dismiss();

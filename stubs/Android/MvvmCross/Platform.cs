@@ -268,11 +268,28 @@ namespace MvvmCross.Platforms.Android.Core
 
         protected virtual IMvxStringToTypeParser CreateStringToTypeParser() => new StringToTypeParser();
 
-        /// <summary>Every converter of the ValueConverterAssemblies, by its name less "ValueConverter" or "Converter".</summary>
+        /// <summary>
+        /// Every converter of the ValueConverterAssemblies that the container can construct (its
+        /// constructor's arguments injected), by its class name less "ValueConverter" or "Converter".
+        /// </summary>
         protected virtual void FillValueConverters(IMvxValueConverterRegistry registry)
         {
-            foreach (var assembly in ValueConverterAssemblies.Distinct())
-                ((MvxValueConverterRegistry)registry).Fill(assembly);
+            var converters = ValueConverterAssemblies.Distinct().SelectMany(a => a.GetTypes())
+                .Where(t => typeof(IMvxValueConverter).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters);
+            foreach (var type in converters)
+            {
+                IMvxValueConverter converter;
+                try
+                {
+                    converter = (IMvxValueConverter)Mvx.IoCProvider.IoCConstruct(type);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                var suffix = new[] { "ValueConverter", "Converter" }.FirstOrDefault(x => type.Name.EndsWith(x, StringComparison.Ordinal) && type.Name.Length > x.Length);
+                registry.AddOrOverwrite(suffix == null ? type.Name : type.Name.Substring(0, type.Name.Length - suffix.Length), converter);
+            }
         }
 
         protected virtual void FillTargetFactories(IMvxTargetBindingFactoryRegistry registry)
