@@ -43,8 +43,8 @@ namespace Tests.Droid
                 Assert.IsType<HomeViewModel>(home.ViewModel);
                 Assert.True(home.IsResumed);
                 // The title is bound to the current user through the WelcomeText converter and the
-                // app's texts ("Welcome, {0}").
-                Assert.StartsWith("Welcome, ", home.Title);
+                // app's texts ("Welcome, {0}" with "Guest" for a guest).
+                Assert.Equal("Welcome, Guest", home.Title);
             }
             finally
             {
