@@ -33,7 +33,7 @@ namespace Tests.Droid
 
                 var clock = Stopwatch.StartNew();
                 HomeView home = null;
-                while (home == null && clock.Elapsed < TimeSpan.FromSeconds(20))
+                while ((home?.ViewModel as HomeViewModel)?.MenuItems?.Any() != true && clock.Elapsed < TimeSpan.FromSeconds(20))
                 {
                     await Task.Delay(50);
                     home = (ActivityStack.Top as AppContainerView)?.SupportFragmentManager.FindFragmentById(Resource.Id.ContentFrame) as HomeView;
@@ -45,6 +45,8 @@ namespace Tests.Droid
                 // The title is bound to the current user through the WelcomeText converter and the
                 // app's texts ("Welcome, {0}" with "Guest" for a guest).
                 Assert.Equal("Welcome, Guest", home.Title);
+                // A guest with no orders and no location sees only the start of a new order.
+                Assert.Equal(new[] { "Start new order" }, ((HomeViewModel) home.ViewModel).MenuItems.Select(item => item.Text));
             }
             finally
             {
