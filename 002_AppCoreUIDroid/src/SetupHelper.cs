@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -202,30 +203,44 @@ namespace AppCoreUI.Droid
 
         /// <summary>
         /// Dialogs on the activity on screen: a message with up to three buttons, whose tap gives
-        /// the result. Input, list and date dialogs offer their initial value with the positive button.
+        /// the result; input dialogs hold a text field, list dialogs their choices, and date dialogs
+        /// a field with the date and time ("yyyy-MM-dd HH:mm").
         /// </summary>
         class DialogInputService : IDialogInputService
         {
             public Task<ButtonType> GetChoiceAsync(DialogParameters parameters)
-                => Show<ButtonType>(parameters.Title, parameters.Message, (parameters.PositiveButton, ButtonType.Positive),
-                    (parameters.NegativeButton, ButtonType.Negative), (parameters.NeutralButton, ButtonType.Neutral));
+                => Show<ButtonType>(parameters.Title, parameters.Message, null, (parameters.PositiveButton, () => ButtonType.Positive),
+                    (parameters.NegativeButton, () => ButtonType.Negative), (parameters.NeutralButton, () => ButtonType.Neutral));
 
             public async Task<string> GetStringAsync(InputDialogParameters parameters, Func<string, bool> validateHandler = null)
             {
-                var input = await Show(parameters.Title, parameters.Message, (parameters.PositiveButton, parameters.InitialInput ?? ""),
-                    (parameters.NegativeButton, (string)null), (parameters.NeutralButton, (string)null));
+                EditText field = null;
+                var input = await Show(parameters.Title, parameters.Message,
+                    builder => builder.SetView(field = new EditText(builder.Context) { Text = parameters.InitialInput ?? "" }),
+                    (parameters.PositiveButton, () => field.Text), (parameters.NegativeButton, () => (string)null), (parameters.NeutralButton, () => (string)null));
                 return input != null && (validateHandler == null || validateHandler(input)) ? input : null;
             }
 
             public Task<int?> GetChoiceListAsync(ChoiceListDialogParameters parameters)
-                => Show(parameters.Title, string.Join("\n", parameters.Choices ?? new List<string>()),
-                    ("OK", parameters.SelectedIndex), (parameters.NeutralButton, (int?)null));
+            {
+                int? selected = parameters.SelectedIndex;
+                return Show(parameters.Title, null,
+                    builder => builder.SetSingleChoiceItems((parameters.Choices ?? new List<string>()).ToArray(), parameters.SelectedIndex ?? -1, (s, e) => selected = e.Which),
+                    ("OK", () => selected), (parameters.NeutralButton, () => (int?)null));
+            }
 
             public Task<DateTime?> GetDateTimeAsync(DateTimeDialogParameters parameters)
-                => Show(parameters.Title, null, (parameters.PositiveButton, parameters.InitialDate ?? parameters.MinimumDate ?? DateTime.Now),
-                    (parameters.NegativeButton, (DateTime?)null));
+            {
+                const string format = "yyyy-MM-dd HH:mm";
+                EditText field = null;
+                var initial = parameters.InitialDate ?? parameters.MinimumDate ?? DateTime.Now;
+                return Show(parameters.Title, null,
+                    builder => builder.SetView(field = new EditText(builder.Context) { Text = initial.ToString(format, CultureInfo.InvariantCulture) }),
+                    (parameters.PositiveButton, () => DateTime.TryParseExact(field.Text, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : (DateTime?)null),
+                    (parameters.NegativeButton, () => (DateTime?)null));
+            }
 
-            static Task<T> Show<T>(string title, string message, params (string Text, T Result)[] buttons)
+            static Task<T> Show<T>(string title, string message, Action<AlertDialog.Builder> content, params (string Text, Func<T> Result)[] buttons)
             {
                 var result = new TaskCompletionSource<T>();
                 var activity = CrossCurrentActivity.Current.Activity;
@@ -238,12 +253,13 @@ namespace AppCoreUI.Droid
                 activity.RunOnUiThread(() =>
                 {
                     var builder = new AlertDialog.Builder(activity).SetTitle(title).SetMessage(message);
+                    content?.Invoke(builder);
                     for (var i = 0; i < buttons.Length; i++)
                     {
                         var button = buttons[i];
                         if (string.IsNullOrEmpty(button.Text))
                             continue;
-                        EventHandler<DialogClickEventArgs> handler = (s, e) => result.TrySetResult(button.Result);
+                        EventHandler<DialogClickEventArgs> handler = (s, e) => result.TrySetResult(button.Result());
                         if (i == 0)
                             builder.SetPositiveButton(button.Text, handler);
                         else if (i == 1)

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Support.V7.App;
 using Android.Support.V4.App;
 using AppCore.ViewModels;
 using AppCoreUI.Droid.Views;
@@ -96,12 +97,35 @@ namespace Tests.Droid
         /// <summary>Runs a command as a tap does, and waits for an async command to finish.</summary>
         public static void Tap(ICommand command, object parameter = null)
         {
+            Assert.True(Begin(command, parameter).Wait(TimeSpan.FromSeconds(30)), "The command did not finish.");
+            Looper.MainLooper.RunQueued();
+        }
+
+        /// <summary>Starts a command as a tap does; the task ends when an async command does.</summary>
+        public static Task Begin(ICommand command, object parameter = null)
+        {
             var executeAsync = command.GetType().GetMethods().FirstOrDefault(method => method.Name == "ExecuteAsync" && method.GetParameters().Length == 1);
             if (executeAsync != null)
-                ((Task) executeAsync.Invoke(command, new[] { parameter })).Wait(TimeSpan.FromSeconds(30));
-            else
-                command.Execute(parameter);
+                return Task.Run(() => (Task) executeAsync.Invoke(command, new[] { parameter }));
+            command.Execute(parameter);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Waits for a dialog and answers it as a person does: types the text or checks the item,
+        /// then taps the button. Returns the dialog, whose title and message tell what it asked.
+        /// </summary>
+        public static AlertDialog Answer(DialogButtonType button = DialogButtonType.Positive, string text = null, int? item = null)
+        {
+            Until(() => AlertDialog.Latest?.IsShowing == true);
+            var dialog = AlertDialog.Latest;
+            if (text != null)
+                ((Android.Widget.EditText) dialog.View).Text = text;
+            if (item != null)
+                dialog.CheckItem(item.Value);
+            dialog.GetButton((int) button).PerformClick();
             Looper.MainLooper.RunQueued();
+            return dialog;
         }
     }
 }

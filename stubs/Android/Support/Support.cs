@@ -204,8 +204,9 @@ namespace Android.Support.V7.App
         }
     }
 
-    /// <summary>A dialog with a title, a message and up to three buttons; a button's click runs its
-    /// handler and dismisses the dialog (GetButton gives the button, as on the device).</summary>
+    /// <summary>A dialog with a title, a message or a view or single-choice items, and up to three
+    /// buttons; a button's click runs its handler and dismisses the dialog (GetButton gives the
+    /// button, as on the device).</summary>
     public class AlertDialog : Dialog
     {
         readonly Dictionary<int, Button> _buttons = new Dictionary<int, Button>();
@@ -214,6 +215,28 @@ namespace Android.Support.V7.App
 
         public string Title { get; private set; }
         public string Message { get; private set; }
+        /// <summary>The dialog's own content, such as a text field.</summary>
+        public View View { get; private set; }
+        /// <summary>The single-choice items, and the one checked.</summary>
+        public string[] Items { get; private set; }
+        public int CheckedItem { get; private set; } = -1;
+        EventHandler<DialogClickEventArgs> _itemHandler;
+
+        /// <summary>The latest dialog shown, for a host to read and answer.</summary>
+        public static AlertDialog Latest { get; private set; }
+
+        public override void Show()
+        {
+            base.Show();
+            Latest = this;
+        }
+
+        /// <summary>Checks an item, as a tap on it does.</summary>
+        public void CheckItem(int which)
+        {
+            CheckedItem = which;
+            _itemHandler?.Invoke(this, new DialogClickEventArgs(which));
+        }
 
         public Button GetButton(int whichButton) => _buttons.TryGetValue(whichButton, out var button) ? button : null;
 
@@ -223,11 +246,21 @@ namespace Android.Support.V7.App
 
             public Builder(Context context) { _dialog = new AlertDialog(context); }
 
+            public Context Context => _dialog.Context;
+
             public Builder SetTitle(string title) { _dialog.Title = title; return this; }
             public Builder SetMessage(string message) { _dialog.Message = message; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Positive, text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Negative, text, handler);
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(DialogButtonType.Neutral, text, handler);
+            public Builder SetView(View view) { _dialog.View = view; return this; }
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
+            {
+                _dialog.Items = items;
+                _dialog.CheckedItem = checkedItem;
+                _dialog._itemHandler = handler;
+                return this;
+            }
             public AlertDialog Create() => _dialog;
 
             Builder SetButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
