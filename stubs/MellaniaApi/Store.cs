@@ -306,7 +306,7 @@ namespace MellaniaApi
         /// <summary>The external provider's stand-in: signs a user of that provider in and returns the tokens.</summary>
         public (string Token, string External) ExternalSignIn(string provider)
         {
-            var token = GetOrCreateSso(JObject.FromObject(new { provider, providertoken = provider + "-user", emailaddress = provider + "-user@example.com" })).Value<string>("token");
+            var token = GetOrCreateSso(JObject.FromObject(new { provider, providertoken = provider + "-user", emailaddress = provider + "-user@example.com", firstname = "Sam", lastname = "Rivera" })).Value<string>("token");
             return (token, "ext-" + token);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -15,6 +16,8 @@ using AppCore.ViewModels;
 using AppCoreUI.Droid.Views;
 using MellaniaApi;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using MvvmCross.Commands;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Core;
 using WhiteLabelApp;
@@ -104,9 +107,14 @@ namespace Tests.Droid
         /// <summary>Starts a command as a tap does; the task ends when an async command does.</summary>
         public static Task Begin(ICommand command, object parameter = null)
         {
-            var executeAsync = command.GetType().GetMethods().FirstOrDefault(method => method.Name == "ExecuteAsync" && method.GetParameters().Length == 1);
-            if (executeAsync != null)
-                return Task.Run(() => (Task) executeAsync.Invoke(command, new[] { parameter }));
+            // Through a delegate: MethodInfo.Invoke adds a frame without a declaring type, which a tap
+            // never has and the app's API metrics (MetricsExtensions) take for granted.
+            if (command is MvxAsyncCommandBase)
+            {
+                var executeAsync = typeof(MvxAsyncCommandBase).GetMethod("ExecuteAsync", BindingFlags.NonPublic | BindingFlags.Instance);
+                var run = (Func<object, Task>) executeAsync.CreateDelegate(typeof(Func<object, Task>), command);
+                return Task.Run(() => run(parameter));
+            }
             command.Execute(parameter);
             return Task.CompletedTask;
         }
@@ -127,5 +135,8 @@ namespace Tests.Droid
             Looper.MainLooper.RunQueued();
             return dialog;
         }
+
+        /// <summary>The API replacement's state: seed data a test changes, what the server recorded.</summary>
+        public static Store ApiStore => Api.Value.Services.GetRequiredService<Store>();
     }
 }

@@ -65,12 +65,13 @@ namespace AppCore.Services
             .ToList();
 
         /// <summary>
-        /// Any slug other than olo, apple, facebook or google counts as external authentication.
+        /// Any slug other than mellania, olo, apple, facebook or google counts as external authentication.
         /// </summary>
         public LoginProviderType GetLoginProviderType(LoginProviderSlug provider)
         {
             switch (provider)
             {
+                case LoginProviderSlug.Mellania:
                 case "olo":
                     return LoginProviderType.Olo;
                 case "apple":

@@ -231,7 +231,7 @@ namespace Android.App
             }
 
             var previous = Top;
-            if (previous != null && previous.GetType() == intent.ActivityType && intent.Flags.HasFlag(ActivityFlags.SingleTop))
+            if (previous != null && previous.GetType() == intent.ActivityType && (intent.Flags.HasFlag(ActivityFlags.SingleTop) || AppPackage.LaunchMode(intent.ActivityType) is "singleTop" or "singleTask"))
             {
                 previous.PerformNewIntent(intent);
                 return;

@@ -31,6 +31,8 @@ namespace Android.Content
 
         internal static string Name => (string)Manifest.Value.Attribute("package") ?? "com.ralmevel.app";
         internal static string VersionName => (string)Manifest.Value.Attribute(ResourceStore.AndroidNs + "versionName") ?? "1.0";
+        internal static string LaunchMode(Type activity) => (string)Manifest.Value.Element("application")?.Elements("activity")
+            .FirstOrDefault(a => (string)a.Attribute(ResourceStore.AndroidNs + "name") == activity.FullName)?.Attribute(ResourceStore.AndroidNs + "launchMode");
         internal static readonly Dictionary<string, SharedPreferences> Preferences = new Dictionary<string, SharedPreferences>();
         internal static readonly Resources.Theme Theme = new Resources.Theme();
     }
