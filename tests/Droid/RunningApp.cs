@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -106,7 +107,14 @@ namespace Tests.Droid
         {
             var executeAsync = command.GetType().GetMethods().FirstOrDefault(method => method.Name == "ExecuteAsync" && method.GetParameters().Length == 1);
             if (executeAsync != null)
-                return Task.Run(() => (Task) executeAsync.Invoke(command, new[] { parameter }));
+            {
+                // Called through a delegate, not MethodInfo.Invoke: the app's request metrics read the
+                // declaring type of every frame on the stack, and reflection's invoke stubs have none.
+                var type = executeAsync.GetParameters()[0].ParameterType;
+                var execute = Delegate.CreateDelegate(typeof(Func<,>).MakeGenericType(type, typeof(Task)), command, executeAsync);
+                var call = (Func<object, Task>) typeof(RunningApp).GetMethod(nameof(Caller), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(type).Invoke(null, new object[] { execute });
+                return Task.Run(() => call(parameter));
+            }
             command.Execute(parameter);
             return Task.CompletedTask;
         }
@@ -127,5 +135,19 @@ namespace Tests.Droid
             Looper.MainLooper.RunQueued();
             return dialog;
         }
+
+        /// <summary>The views of a type on the screen of a view model, in layout order.</summary>
+        public static List<TView> ViewsOn<TView>(object viewModel) where TView : Android.Views.View =>
+            ViewsIn<TView>(Fragments().Last(fragment => fragment.ViewModel == viewModel).View);
+
+        /// <summary>The views of a type in a view and its children, in layout order.</summary>
+        public static List<TView> ViewsIn<TView>(Android.Views.View root) where TView : Android.Views.View
+        {
+            IEnumerable<Android.Views.View> Walk(Android.Views.View view) => new[] { view }.Concat(view is Android.Views.ViewGroup group
+                ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Walk(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());
+            return Walk(root).OfType<TView>().ToList();
+        }
+
+        private static Func<object, Task> Caller<T>(Delegate execute) => parameter => ((Func<T, Task>) execute)(parameter == null ? default : (T) parameter);
     }
 }

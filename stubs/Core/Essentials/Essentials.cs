@@ -3,6 +3,7 @@
 // are the device's: values are kept in memory and can be set by the host.
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -20,12 +21,23 @@ namespace Xamarin.Essentials
         public static bool IsMainThread
             => Dispatcher == null || MainThreadId == null || MainThreadId == Environment.CurrentManagedThreadId;
 
+        /// <summary>
+        /// The main thread's synchronization context, as a device's main thread has one; with no
+        /// loop of its own here, what is posted to it runs on the thread pool.
+        /// </summary>
+        private static readonly SynchronizationContext Context = new SynchronizationContext();
+
         public static void BeginInvokeOnMainThread(Action action)
         {
-            if (IsMainThread)
-                action();
-            else
+            if (!IsMainThread)
+            {
                 Dispatcher(action);
+                return;
+            }
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(previous ?? Context);
+            try { action(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
         }
 
         public static Task InvokeOnMainThreadAsync(Action action)
