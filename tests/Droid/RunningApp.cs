@@ -138,5 +138,17 @@ namespace Tests.Droid
 
         /// <summary>The API replacement's state: seed data a test changes, what the server recorded.</summary>
         public static Store ApiStore => Api.Value.Services.GetRequiredService<Store>();
+
+        /// <summary>The views of a type on the screen of a view model, in layout order.</summary>
+        public static List<TView> ViewsOn<TView>(object viewModel) where TView : Android.Views.View =>
+            ViewsIn<TView>(Fragments().Last(fragment => fragment.ViewModel == viewModel).View);
+
+        /// <summary>The views of a type in a view and its children, in layout order.</summary>
+        public static List<TView> ViewsIn<TView>(Android.Views.View root) where TView : Android.Views.View
+        {
+            IEnumerable<Android.Views.View> Walk(Android.Views.View view) => new[] { view }.Concat(view is Android.Views.ViewGroup group
+                ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Walk(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());
+            return Walk(root).OfType<TView>().ToList();
+        }
     }
 }
