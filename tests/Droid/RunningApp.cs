@@ -104,6 +104,15 @@ namespace Tests.Droid
         /// <summary>Starts a command as a tap does; the task ends when an async command does.</summary>
         public static Task Begin(ICommand command, object parameter = null)
         {
+            // MvvmCross's async commands run as a tap runs them, not through reflection: the app's
+            // request metrics read every frame's declaring type, which reflection's invoke stubs lack.
+            if (command is MvvmCross.Commands.MvxAsyncCommandBase running)
+                return Task.Run(async () =>
+                {
+                    command.Execute(parameter);
+                    while (running.IsRunning)
+                        await Task.Delay(20);
+                });
             var executeAsync = command.GetType().GetMethods().FirstOrDefault(method => method.Name == "ExecuteAsync" && method.GetParameters().Length == 1);
             if (executeAsync != null)
                 return Task.Run(() => (Task) executeAsync.Invoke(command, new[] { parameter }));

@@ -67,7 +67,7 @@ namespace AppCoreUI.Droid.Adapters
         protected override View InflateViewForHolder(ViewGroup parent, int viewType, IMvxAndroidBindingContext bindingContext)
         {
             // The view is not attached to the parent, because RecyclerView adds it itself.
-            var view = bindingContext.BindingInflate(viewType, parent, false);
+            var view = bindingContext.BindingInflate(ItemTemplateSelector.GetItemLayoutId(viewType), parent, false);
             OnItemViewInflated?.Invoke(
                 this,
                 new RecyclerViewItemInflatedEventArgs(view, viewType));

@@ -274,6 +274,7 @@ namespace AppCoreUI.DroidResources {
 			public const int Vendor_VendorMenu_CategoryItem = 0x7f0c005f;
 			public const int Vendor_VendorMenu_CustomerFacingMessage_Item = 0x7f0c0060;
 			public const int WebView = 0x7f0c0061;
+			public const int Vendor_FindLocations_TabItem = 0x7f0c0062;
 		}
 		
 		public partial class Menu {
