@@ -63,7 +63,7 @@ namespace Tests.Droid
         {
             var (app, orders) = SignedInWithOrders(null, Curbside);
 
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(i => i.Text == "Your recent orders"));
+            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
             var recent = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
             Assert.Equal(orders.Select(o => o.Id).Reverse(), recent.RecentOrders.Select(o => o.Id));
 
@@ -83,7 +83,7 @@ namespace Tests.Droid
             var order = Place(Mvx.IoCProvider.Resolve<IOloClient>(), null, null);
             var app = RunningApp.Start(keepData: true);
 
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.Single(i => i.Text == "Your recent orders"));
+            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
             var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
             Assert.Equal(order.Id, details.Order.Id);
 
@@ -100,7 +100,7 @@ namespace Tests.Droid
             // The user signs out elsewhere, so the app's token no longer works.
             Mvx.IoCProvider.Resolve<IOloClient>().RemoveAuthenticationTokenAsync(Mvx.IoCProvider.Resolve<IUserService>().CurrentUser.AuthToken).GetAwaiter().GetResult();
 
-            var opening = RunningApp.Begin(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(i => i.Text == "Your recent orders"));
+            var opening = RunningApp.Begin(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
             Assert.Equal("Something went wrong. Please try again.", RunningApp.Answer().Message);
             // The list whose load failed is not shown.
             RunningApp.Until(() => opening.IsCompleted);
@@ -111,7 +111,7 @@ namespace Tests.Droid
         public void J17_SaveAFavouriteReorderOrderTheFavouriteAndDeleteIt()
         {
             var (app, orders) = SignedInWithOrders((c, b) => c.AddProductBatchAsync(b, 103, 2, new Dictionary<long, int> { { 309, 1 } }, null, null, null).GetAwaiter().GetResult());
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(i => i.Text == "Your recent orders"));
+            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
             var recent = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
             RunningApp.Tap(recent.SelectOrderCommand, recent.RecentOrders[0]);
             var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
@@ -130,7 +130,7 @@ namespace Tests.Droid
             Assert.Equal(orders[0].SubTotal, basket.CurrentBasket.SubTotal);
 
             app = RunningApp.Start(keepData: true);
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(i => i.Text == "Your favorites"));
+            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your favorites"));
             var favorites = app.Shows<FavoritesViewModel>(vm => vm.Faves != null);
             var fave = Assert.Single(favorites.Faves);
             Assert.Equal("Usual", fave.Name);
@@ -151,7 +151,7 @@ namespace Tests.Droid
 
         private static OrderDetailsViewModel OpenRecentOrder(RunningApp app, int index)
         {
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(i => i.Text == "Your recent orders"));
+            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
             var recent = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
             RunningApp.Tap(recent.SelectOrderCommand, recent.RecentOrders[index]);
             return app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);

@@ -150,5 +150,13 @@ namespace Tests.Droid
                 ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Walk(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());
             return Walk(root).OfType<TView>().ToList();
         }
+
+        /// <summary>Waits until Home's menu holds the item (it fills as the home screen loads), and returns it.</summary>
+        public global::AppCore.Configuration.IMenuItem HomeItem(string text)
+        {
+            global::AppCore.Configuration.IMenuItem item = null;
+            Until(() => (item = Home.MenuItems?.ToArray().FirstOrDefault(i => i.Text == text)) != null);
+            return item;
+        }
     }
 }
