@@ -1,7 +1,8 @@
 // Stand-in for Android.App: the application, activities and their life cycle. StartActivity creates the
 // activity the intent names and runs OnCreate, OnStart, OnPostCreate, OnResume, OnPostResume (pausing
 // and stopping the one below); Finish runs OnPause, OnStop, OnDestroy and resumes the one below.
-// ActivityStack (stand-in only) holds the running activities so a host can see which one is on screen.
+// ActivityStack (stand-in only) holds the running activities so a host can see which one is on screen. An
+// intent that names no activity goes to the one whose manifest intent filter takes it, as its launchMode says.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -223,6 +224,7 @@ namespace Android.App
 
         internal static void Start(Intent intent, Context from) => Looper.Run(() =>
         {
+            intent.ActivityType = intent.ActivityType ?? AppPackage.Resolve(intent);
             if (intent.ActivityType == null)
             {
                 lock (External)
@@ -230,10 +232,16 @@ namespace Android.App
                 return;
             }
 
+            // singleTask: the running instance takes the intent, the ones above it finish; singleTop: the one on top.
             var previous = Top;
-            if (previous != null && previous.GetType() == intent.ActivityType && intent.Flags.HasFlag(ActivityFlags.SingleTop))
+            var launchMode = AppPackage.LaunchMode(intent.ActivityType);
+            var running = launchMode == "singleTask" ? Activities.LastOrDefault(a => a.GetType() == intent.ActivityType && !a.IsFinishing)
+                : previous?.GetType() == intent.ActivityType && (intent.Flags.HasFlag(ActivityFlags.SingleTop) || launchMode == "singleTop") ? previous : null;
+            if (running != null)
             {
-                previous.PerformNewIntent(intent);
+                foreach (var above in Activities.SkipWhile(a => a != running).Skip(1).Reverse())
+                    Finish(above);
+                running.PerformNewIntent(intent);
                 return;
             }
 

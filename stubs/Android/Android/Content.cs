@@ -31,6 +31,21 @@ namespace Android.Content
 
         internal static string Name => (string)Manifest.Value.Attribute("package") ?? "com.ralmevel.app";
         internal static string VersionName => (string)Manifest.Value.Attribute(ResourceStore.AndroidNs + "versionName") ?? "1.0";
+
+        static IEnumerable<XElement> Activities => Manifest.Value.Descendants("activity");
+        static string Attr(XElement element, string name) => (string)element.Attribute(ResourceStore.AndroidNs + name);
+
+        /// <summary>The activity whose intent filter takes an intent that names none (its action and data scheme).</summary>
+        internal static Type Resolve(Intent intent) => Activities
+            .Where(activity => activity.Elements("intent-filter").Any(filter =>
+                filter.Elements("action").Any(action => Attr(action, "name") == intent.Action)
+                && filter.Elements("data").Any(data => ResourceStore.Text(Attr(data, "scheme")) == intent.Data?.Scheme)))
+            .Select(activity => AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(Attr(activity, "name"))).FirstOrDefault(type => type != null))
+            .FirstOrDefault(type => type != null);
+
+        internal static string LaunchMode(Type activity) =>
+            Activities.Where(element => Attr(element, "name") == activity.FullName).Select(element => Attr(element, "launchMode")).FirstOrDefault();
+
         internal static readonly Dictionary<string, SharedPreferences> Preferences = new Dictionary<string, SharedPreferences>();
         internal static readonly Resources.Theme Theme = new Resources.Theme();
     }

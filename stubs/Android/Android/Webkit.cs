@@ -1,5 +1,6 @@
-// Stand-in for Android.Webkit: a web view that fetches nothing. LoadUrl records the address in its
-// history and tells the client the page started and finished loading.
+// Stand-in for Android.Webkit: a web view that fetches nothing from the web. LoadUrl records the address in
+// its history and tells the client the page started and finished loading; a file:///android_asset/ page
+// shows the shipped asset's text (PageText, stand-in only).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -50,6 +51,9 @@ namespace Android.Webkit
         public WebSettings Settings { get; } = new WebSettings();
         public string Url => _current >= 0 ? _history[_current] : null;
 
+        /// <summary>Stand-in only: the text of the page shown, read from the app's assets; null for other pages.</summary>
+        public string PageText { get; private set; }
+
         public void SetWebViewClient(WebViewClient client) => _client = client ?? new WebViewClient();
 
         public void ClearCache(bool includeDiskFiles) { }
@@ -73,6 +77,11 @@ namespace Android.Webkit
 
         void Loaded(string url)
         {
+            const string assets = "file:///android_asset/";
+            PageText = null;
+            if (url.StartsWith(assets, StringComparison.Ordinal))
+                using (var reader = new System.IO.StreamReader(Context.Assets.Open(url.Substring(assets.Length))))
+                    PageText = reader.ReadToEnd();
             _client.OnPageStarted(this, url, null);
             _client.DoUpdateVisitedHistory(this, url, false);
             _client.OnPageFinished(this, url);
