@@ -699,8 +699,6 @@ namespace MellaniaApi
             if (delivered && basket.DeliveryAddress == null) throw Fault.Customer("Please enter a delivery address.");
             if (delivered && basket.SubTotal < vendor.Info.MinimumDeliveryOrder)
                 throw Fault.Customer($"The minimum delivery order is {vendor.Info.MinimumDeliveryOrder:C}.");
-            if (basket.CustomFields.FirstOrDefault(f => f.IsRequired && Blank(f.Value) && Applies(f, basket.DeliveryMode)) is CustomField missing)
-                throw Fault.Customer("Please fill in " + missing.Label + ".");
         }
 
         public BasketValidation Validate(string id, bool upsell)
@@ -855,6 +853,9 @@ namespace MellaniaApi
             var basket = Totals(BasketOf(id));
             var vendor = Vendor(basket.VendorId);
             Check(basket);
+            // Required fields are asked for after validation (BasketCustomFieldsViewModel), so only the order needs them.
+            if (basket.CustomFields.FirstOrDefault(f => f.IsRequired && Blank(f.Value) && Applies(f, basket.DeliveryMode)) is CustomField missing)
+                throw Fault.Customer("Please fill in " + missing.Label + ".");
             Account account = null;
             if (s.Value<string>("usertype") == "user") account = User(s.Value<string>("authtoken"));
             else if (Blank(s.Value<string>("firstname")) || Blank(s.Value<string>("lastname")) || !(s.Value<string>("emailaddress") ?? "").Contains("@"))
@@ -863,6 +864,8 @@ namespace MellaniaApi
                 throw Fault.Customer("Please enter a phone number.");
             var payments = s["billingaccounts"]?.Children<JObject>().ToList() ?? new List<JObject>();
             if (!payments.Any()) throw Fault.Customer("Please choose a payment method.");
+            // Each line's amount includes its tip portion (OrderSubmissionBuilder), so together they pay the total.
+            if (payments.Sum(pay => pay.Value<decimal>("amount")) != basket.Total) throw Fault.Customer("The payments do not add up to the order's total.");
             var saves = new List<Action>();
             foreach (var pay in payments)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -14,7 +15,9 @@ using Android.Support.V4.App;
 using AppCore.ViewModels;
 using AppCoreUI.Droid.Views;
 using MellaniaApi;
+using MvvmCross.Commands;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Core;
 using WhiteLabelApp;
@@ -104,9 +107,14 @@ namespace Tests.Droid
         /// <summary>Starts a command as a tap does; the task ends when an async command does.</summary>
         public static Task Begin(ICommand command, object parameter = null)
         {
-            var executeAsync = command.GetType().GetMethods().FirstOrDefault(method => method.Name == "ExecuteAsync" && method.GetParameters().Length == 1);
-            if (executeAsync != null)
-                return Task.Run(() => (Task) executeAsync.Invoke(command, new[] { parameter }));
+            // A delegate, not MethodInfo.Invoke, whose stubs are stack frames without a declaring
+            // type: the app's API metrics walk the caller's frames and need one on each.
+            if (command is MvxAsyncCommandBase)
+            {
+                var executeAsync = (Func<object, Task>) Delegate.CreateDelegate(typeof(Func<object, Task>), command,
+                    typeof(MvxAsyncCommandBase).GetMethod("ExecuteAsync", BindingFlags.NonPublic | BindingFlags.Instance));
+                return Task.Run(() => executeAsync(parameter));
+            }
             command.Execute(parameter);
             return Task.CompletedTask;
         }
@@ -127,5 +135,8 @@ namespace Tests.Droid
             Looper.MainLooper.RunQueued();
             return dialog;
         }
+
+        /// <summary>The ordering API's state, where a test reads what the server recorded.</summary>
+        public static Store ApiState => Api.Value.Services.GetRequiredService<Store>();
     }
 }

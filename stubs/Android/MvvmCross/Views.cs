@@ -316,7 +316,8 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
 
         public override long GetItemId(int position) => position;
 
-        public override int GetItemViewType(int position) => ItemTemplateSelector?.GetItemViewType(GetItem(position)) ?? 0;
+        /// <summary>The item's layout id, as the selector maps its view type (adapters inflate the view type they get).</summary>
+        public override int GetItemViewType(int position) => ItemTemplateSelector?.GetItemLayoutId(ItemTemplateSelector.GetItemViewType(GetItem(position))) ?? 0;
 
         public override Android.Support.V7.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
@@ -327,7 +328,7 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         }
 
         protected virtual View InflateViewForHolder(ViewGroup parent, int viewType, IMvxAndroidBindingContext bindingContext)
-            => bindingContext.BindingInflate(ItemTemplateSelector?.GetItemLayoutId(viewType) ?? 0, parent, false);
+            => bindingContext.BindingInflate(viewType, parent, false);
 
         public override void OnBindViewHolder(Android.Support.V7.Widget.RecyclerView.ViewHolder holder, int position)
         {
