@@ -81,7 +81,7 @@ namespace Tests.Droid
             guest.Email = "ann@example.com";
             RunningApp.Tap(guest.ContinueGuestCheckoutCommand);
 
-            // J15: nothing chosen yet, then a new card (Luhn and expiry checked) takes the whole balance.
+            // J15: nothing chosen yet, then a new card (Luhn, zip, month and expiry checked) takes the whole balance.
             var options = app.Shows<PaymentOptionsViewModel>(vm => vm.PaymentOptions != null);
             RunningApp.Tap(options.ContinueCommand);
             Assert.Equal($"{4.59m:C} remains to be paid. Please add another payment method.", Message());
@@ -89,10 +89,16 @@ namespace Tests.Droid
             var card = app.Shows<PayWithNewCreditCardViewModel>(vm => !vm.IsLoading);
             // Typed into the view's fields: number, month, year, security code, zip.
             var fields = Fields(card);
-            Type(fields, "4111 1111 1111 1112", "12", "2020", "12a", "11001");
+            Type(fields, "4111 1111 1111 1112", "13", "2020", "12a", "");
             RunningApp.Tap(card.AddPaymentCommand);
             Assert.Equal("Please enter a valid card number.", Message());
             Type(fields, "4111 1111 1111 1111");
+            RunningApp.Tap(card.AddPaymentCommand);
+            Assert.Equal("Please enter a billing zip code.", Message());
+            Type(fields, null, null, null, null, "11001");
+            RunningApp.Tap(card.AddPaymentCommand);
+            Assert.Equal("Please enter a valid expiration month.", Message());
+            Type(fields, null, "12");
             RunningApp.Tap(card.AddPaymentCommand);
             Assert.Equal("The expiration date is in the past.", Message());
             Type(fields, null, null, (DateTime.Now.Year + 2).ToString());
