@@ -15,6 +15,7 @@ using Android.Support.V4.App;
 using AppCore.ViewModels;
 using AppCoreUI.Droid.Views;
 using MellaniaApi;
+using MvvmCross.Commands;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using MvvmCross.Commands;
