@@ -43,13 +43,13 @@ namespace Tests.AppCore
 
             var result = manager.ValidateOptions();
             Assert.False(result.IsValid);
-            Assert.Equal("OptionGroupManager_Validation_PleaseMakeSelectionFor", result.ErrorPayload.Message);
+            Assert.Equal("Please make a selection for Group 1.", result.ErrorPayload.Message);
             Assert.Equal(0, manager.ValidRequiredGroupsCount);
 
             await manager.ToggleOption(manager.OptionGroups[0].Options[0], null);
             await manager.ToggleOption(manager.OptionGroups[1].Options[0], null);
             result = manager.ValidateOptions();
-            Assert.Equal("OptionGroupManager_Validation_SelectBetweenXAndYForZ", result.ErrorPayload.Message);
+            Assert.Equal("Select between 2 and 3 for Group 2.", result.ErrorPayload.Message);
             Assert.Equal(1, manager.ValidRequiredGroupsCount);
 
             await manager.ToggleOption(manager.OptionGroups[1].Options[1], null);

@@ -18,8 +18,9 @@ namespace Tests.AppCore
     }
 
     /// <summary>
-    /// A fresh container with what the view model layer resolves: the messenger, the language (no
-    /// text file, so each text is its key), the thread service and a configuration of defaults.
+    /// A fresh container with what the view model layer resolves: the messenger, the language (the
+    /// app's texts: OptionGroupManager keeps the first binder for the process, which the running app
+    /// then shares), the thread service and a configuration of defaults.
     /// </summary>
     public static class TestContainer
     {
@@ -27,7 +28,7 @@ namespace Tests.AppCore
         {
             var ioc = MvxIoCProvider.Initialize();
             ioc.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
-            ioc.RegisterSingleton<IMvxResourceLoader>(new MvxFileResourceLoader(Path.GetTempPath()));
+            ioc.RegisterSingleton<IMvxResourceLoader>(new MvxFileResourceLoader(Path.Combine(System.AppContext.BaseDirectory, "Assets")));
             ioc.RegisterSingleton<IMvxTextProvider>(new TextProviderBuilder().TextProvider);
             ioc.RegisterSingleton<IMvxLanguageBinder>(new MvxLanguageBinder("Olo", "Language"));
             ioc.RegisterSingleton<IThreadService>(new ThreadService());

@@ -104,9 +104,15 @@ namespace Tests.Droid
         /// <summary>Starts a command as a tap does; the task ends when an async command does.</summary>
         public static Task Begin(ICommand command, object parameter = null)
         {
-            var executeAsync = command.GetType().GetMethods().FirstOrDefault(method => method.Name == "ExecuteAsync" && method.GetParameters().Length == 1);
-            if (executeAsync != null)
-                return Task.Run(() => (Task) executeAsync.Invoke(command, new[] { parameter }));
+            // Executed as a tap does, not by reflection, whose call stubs are frames without a
+            // declaring type on the stack that the app's request metrics walk.
+            if (command is MvvmCross.Commands.MvxAsyncCommandBase asyncCommand)
+                return Task.Run(async () =>
+                {
+                    command.Execute(parameter);
+                    while (asyncCommand.IsRunning)
+                        await Task.Delay(10);
+                });
             command.Execute(parameter);
             return Task.CompletedTask;
         }

@@ -132,7 +132,7 @@ namespace AppCore.ViewModels.Vendor
         public override async Task Initialize()
         {
             // Kickoff our search
-            await PerformInitialSearch();
+            await SafeOperation(PerformInitialSearch, errorHandler: InitResultError, onSuccess: InitResultSuccess);
             await base.Initialize();
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AppCore.Accessibility;
@@ -159,6 +160,9 @@ namespace AppCore.ViewModels.Vendor
             {
                 Restaurant = await _searchService.GetRestaurant(_parameters.VendorId);
             }
+            Hours = await _searchService.GetWeeklyHours(_parameters.VendorId);
+            if (CurrentUser != null)
+                FavoriteLocation = (await UserService.ListFavoriteLocations()).FirstOrDefault(IsFavoriteLocation);
         }
 
         /// <summary>

@@ -246,6 +246,7 @@ namespace AppCoreUI.DroidResources {
 			public const int Vendor_FindLocations = 0x7f0c0043;
 			public const int Vendor_FindLocations_Item = 0x7f0c0044;
 			public const int Vendor_FindLocations_Toolbar = 0x7f0c0045;
+			public const int Vendor_FindLocations_Toolbar_Tab = 0x7f0c0062;
 			public const int Vendor_GetLocationResult = 0x7f0c0046;
 			public const int Vendor_Info = 0x7f0c0047;
 			public const int Vendor_Info_WorkingHours = 0x7f0c0048;
