@@ -97,10 +97,11 @@ namespace Tests.Droid
         public void J16_AFailedLoadShowsItsError()
         {
             var (app, _) = SignedInWithOrders();
+            var recentOrders = app.HomeItem("Your recent orders");
             // The user signs out elsewhere, so the app's token no longer works.
             Mvx.IoCProvider.Resolve<IOloClient>().RemoveAuthenticationTokenAsync(Mvx.IoCProvider.Resolve<IUserService>().CurrentUser.AuthToken).GetAwaiter().GetResult();
 
-            var opening = RunningApp.Begin(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
+            var opening = RunningApp.Begin(app.Home.MenuItemSelectedCommand, recentOrders);
             Assert.Equal("Something went wrong. Please try again.", RunningApp.Answer().Message);
             // The list whose load failed is not shown.
             RunningApp.Until(() => opening.IsCompleted);
