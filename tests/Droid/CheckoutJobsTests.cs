@@ -70,7 +70,7 @@ namespace Tests.Droid
             RunningApp.Tap(upsell.ContinueCheckoutCommand);
             var custom = app.Shows<BasketCustomFieldsViewModel>(vm => vm.CustomFields != null);
             RunningApp.Tap(custom.ContinueCommand);
-            Assert.Equal("Please enter Car color.", Message());
+            Assert.Equal("Please enter Color.", Message());
             Type(Fields(custom), "Red");
             RunningApp.Tap(custom.ContinueCommand);
             var guest = app.Shows<GuestUserInfoViewModel>();
@@ -131,7 +131,7 @@ namespace Tests.Droid
             var order = RunningApp.ApiStore.Order(placed.Order.Id);
             Assert.Equal(new[] { "Fries", "Cookie" }, order.Basket.Products.Select(p => p.Name));
             Assert.Equal(6.59m, placed.Order.Total);
-            Assert.Equal("curbside", (string) placed.Order.DeliveryMode);
+            Assert.Equal(("curbside", "Curbside", "Red"), ((string) placed.Order.DeliveryMode, placed.HandoffDescription, placed.VehicleColor));
             Assert.Equal(order.Basket.EarliestReadyTime, placed.Order.ReadyTime);
             // The card was charged the total once, the tip being part of it.
             var payment = (JObject) order.Submission["billingaccounts"].Single();
