@@ -146,7 +146,7 @@ namespace Tests.Droid
 
             var email = Guid.NewGuid().ToString("N") + "@example.com";
             Assert.Equal("Please enter a valid email address.", Submit("Grace", "Hopper", "grace", "cobol-59", "cobol-59"));
-            Assert.Equal("Please enter a password.", Submit("Grace", "Hopper", email, "cobol", "cobol"));
+            Assert.Equal("Please enter a password of at least 7 characters.", Submit("Grace", "Hopper", email, "cobol", "cobol"));
             Assert.Equal("The passwords do not match.", Submit("Grace", "Hopper", email, "cobol-59", "cobol-60"));
             fields[4].Text = "cobol-59";
             Views<Button>(view).Single(button => !(button is CheckBox)).PerformClick();

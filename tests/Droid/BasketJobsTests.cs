@@ -109,7 +109,7 @@ namespace Tests.Droid
         public void J10_TheBasketGoesToDeliveryToANewAddressAndLater()
         {
             var basket = Basket(true, ("Sides", "Fries"));
-            Assert.Equal("This location does not deliver to the selected address.", Message(basket.ListAddressesCommand));
+            Assert.Equal("This order is not for delivery, so it has no delivery address.", Message(basket.ListAddressesCommand));
 
             var pick = RunningApp.Begin(basket.OrderTypeCommand);
             RunningApp.Answer(item: basket.SupportedDeliveryModes.IndexOf((DeliveryMode) "delivery"));
