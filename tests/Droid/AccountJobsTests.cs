@@ -5,6 +5,7 @@ using Android.App;
 using Android.Content;
 using Android.Widget;
 using AppCoreUI.Droid.Views;
+using AppCoreUI.DroidResources;
 using AppCore.ViewModels;
 using AppCore.ViewModels.User;
 using AppCore.Data.Repositories;
@@ -74,18 +75,23 @@ namespace Tests.Droid
             var mainMenu = OpenMainMenuItem(app, "Sign In");
             var login = app.Shows<LoginViewModel>();
 
-            login.Email = "ada.example.com";
-            Assert.Equal("Please enter a valid email address.", Message(login.LoginCommand));
-            login.Email = email;
-            Assert.Equal("Please enter your password.", Message(login.LoginCommand));
-            login.Password = "secret-13";
-            Assert.Equal("The email address or password is not correct.", Message(login.LoginCommand));
-            login.Password = "secret-12";
-            RunningApp.Tap(login.LoginCommand);
+            string SignInSays()
+            {
+                RunningApp.Click(login, "Sign In");
+                return RunningApp.Answer().Message;
+            }
+            RunningApp.Type(login, Resource.Id.Email, "ada.example.com");
+            Assert.Equal("Please enter a valid email address.", SignInSays());
+            RunningApp.Type(login, Resource.Id.Email, email);
+            Assert.Equal("Please enter your password.", SignInSays());
+            RunningApp.Type(login, Resource.Id.Password, "secret-13");
+            Assert.Equal("The email address or password is not correct.", SignInSays());
+            RunningApp.Type(login, Resource.Id.Password, "secret-12");
+            RunningApp.Click(login, "Sign In");
 
-            RunningApp.Until(() => mainMenu.MenuItems.First().Text == "Ada Lovelace");
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(mainMenu)).First() == "Ada Lovelace");
             app = RunningApp.Start(keepData: true);
-            Assert.Equal("Ada Lovelace", app.Shows<MainMenuViewModel>().MenuItems.First().Text);
+            Assert.Equal("Ada Lovelace", RunningApp.Texts(RunningApp.ViewOf(app.Shows<MainMenuViewModel>())).First());
         }
 
         /// <summary>

@@ -21,9 +21,9 @@ namespace Tests.Droid
             // app's texts ("Welcome, {0}" with "Guest" for a guest).
             Assert.Equal("Welcome, Guest", ((AppCoreUI.Droid.Views.HomeView) home).Title);
             // A guest with no orders and no location sees only the start of a new order.
-            Assert.Equal(new[] { "Start new order" }, app.Home.MenuItems.Select(item => item.Text));
+            Assert.Equal(new[] { "Start new order" }, RunningApp.Texts(home.View));
             var mainMenu = app.Shows<MainMenuViewModel>();
-            Assert.Equal(new[] { "Sign In", "Find Locations", "Feedback", "Privacy & Agreements" }, mainMenu.MenuItems.Select(item => item.Text));
+            Assert.Equal(new[] { "Sign In", "Find Locations", "Feedback", "Privacy & Agreements" }, RunningApp.Texts(RunningApp.ViewOf(mainMenu)));
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Tests.Droid
             app.StartActivity(new Intent(app, typeof(SplashScreenView)));
 
             var running = new RunningApp();
-            running.Home = running.Shows<HomeViewModel>(home => home.MenuItems?.Any() == true);
+            running.Home = running.Shows<HomeViewModel>(home => Texts(ViewOf(home)).Any());
             return running;
         }
 
@@ -151,6 +151,71 @@ namespace Tests.Droid
                 ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Walk(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());
             return Walk(root).OfType<TView>().ToList();
         }
+
+        /// <summary>The view of the view model on screen.</summary>
+        public static Android.Views.View ViewOf(object viewModel) =>
+            Fragments().Last(fragment => fragment.ViewModel == viewModel).View;
+
+        /// <summary>Whether the view and every view around it are visible.</summary>
+        public static bool IsShown(Android.Views.View view)
+        {
+            for (var shown = view; shown != null; shown = shown.Parent as Android.Views.View)
+                if (shown.Visibility != Android.Views.ViewStates.Visible)
+                    return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Taps a view as a person does: it must be shown and enabled, and the tap reaches the
+        /// nearest clickable view around it (a button, a recycler's row) or the row of a list that
+        /// holds it; then the work the tap queued runs. An async command the tap starts goes on:
+        /// wait for what it shows.
+        /// </summary>
+        public static void Click(Android.Views.View view)
+        {
+            Assert.True(IsShown(view), $"The {view.GetType().Name} is not shown.");
+            for (; view != null; view = view.Parent as Android.Views.View)
+            {
+                if (view.Clickable)
+                {
+                    Assert.True(view.Enabled, $"The {view.GetType().Name} is disabled.");
+                    Assert.True(view.PerformClick(), $"The {view.GetType().Name} takes no tap.");
+                    break;
+                }
+                if (view.Parent is Android.Widget.AdapterView list)
+                {
+                    var row = Enumerable.Range(0, list.ChildCount).First(i => list.GetChildAt(i) == view);
+                    Assert.True(list.PerformItemClick(view, row, row), "The list takes no tap.");
+                    break;
+                }
+            }
+            Assert.True(view != null, "Nothing there takes a tap.");
+            Looper.MainLooper.RunQueued();
+        }
+
+        /// <summary>Taps the shown text (a button's, a row's) on the view model's screen.</summary>
+        public static void Click(object viewModel, string text) => Click(Labelled(viewModel, text));
+
+        /// <summary>The one shown text view on the view model's screen that reads the text.</summary>
+        public static Android.Widget.TextView Labelled(object viewModel, string text)
+        {
+            Android.Widget.TextView found = null;
+            Until(() => (found = ViewsIn<Android.Widget.TextView>(ViewOf(viewModel)).SingleOrDefault(view => view.Text == text && IsShown(view))) != null);
+            return found;
+        }
+
+        /// <summary>Types the text into the field with the id on the view model's screen.</summary>
+        public static void Type(object viewModel, int fieldId, string text)
+        {
+            var field = ViewOf(viewModel).FindViewById<Android.Widget.EditText>(fieldId);
+            Assert.True(field != null && IsShown(field), "The field is not shown.");
+            field.Text = text;
+            Looper.MainLooper.RunQueued();
+        }
+
+        /// <summary>The shown texts in a view and its children, in layout order.</summary>
+        public static List<string> Texts(Android.Views.View view) =>
+            ViewsIn<Android.Widget.TextView>(view).Where(IsShown).Select(text => text.Text).ToList();
 
         /// <summary>Waits until Home's menu holds the item (it fills as the home screen loads), and returns it.</summary>
         public global::AppCore.Configuration.IMenuItem HomeItem(string text)

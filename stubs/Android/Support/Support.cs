@@ -410,7 +410,22 @@ namespace Android.Support.V7.Widget
             RemoveAllViews();
         }
 
-        void Layout() => Looper.Run(() =>
+        bool _layoutPending;
+
+        /// <summary>As on a device, the items are laid out after the UI operation that asked for it (inflating a layout, say) returns.</summary>
+        void Layout()
+        {
+            if (_layoutPending)
+                return;
+            _layoutPending = true;
+            Looper.MainLooper.Post(() =>
+            {
+                _layoutPending = false;
+                LayOutItems();
+            });
+        }
+
+        void LayOutItems() => Looper.Run(() =>
         {
             Clear();
             if (_adapter == null || _layout == null)

@@ -213,16 +213,15 @@ namespace MvvmCross.Binding.Bindings.Target
         public MvxEventCommandTargetBinding(object target, EventInfo eventInfo) : base(target)
         {
             _event = eventInfo;
-            var invoke = eventInfo.EventHandlerType.GetMethod("Invoke");
-            var parameters = invoke.GetParameters().Select(p => System.Linq.Expressions.Expression.Parameter(p.ParameterType)).ToArray();
-            var body = System.Linq.Expressions.Expression.Call(System.Linq.Expressions.Expression.Constant(this), typeof(MvxEventCommandTargetBinding).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance));
-            _handler = System.Linq.Expressions.Expression.Lambda(eventInfo.EventHandlerType, body, parameters).Compile();
+            // A plain delegate to OnEvent (its arguments taken as object and EventArgs), so a tap's
+            // call stack holds only methods of declared types, as on a device.
+            _handler = Delegate.CreateDelegate(eventInfo.EventHandlerType, this, typeof(MvxEventCommandTargetBinding).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance));
             _event.AddEventHandler(target, _handler);
         }
 
         public override Type TargetType => typeof(ICommand);
 
-        private void OnEvent()
+        private void OnEvent(object sender, EventArgs e)
         {
             if (_command != null && _command.CanExecute(null))
                 _command.Execute(null);
