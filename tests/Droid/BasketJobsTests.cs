@@ -33,20 +33,17 @@ namespace Tests.Droid
             _app = RunningApp.Start(deviceLocation: "40.7128,-74.006");
             if (signedIn)
                 SignIn();
-            RunningApp.Tap(_app.Home.MenuItemSelectedCommand, _app.Home.MenuItems.Single(item => item.Text == "Start new order"));
-            RunningApp.Tap(Loaded<OrderSetupViewModel>().ContinueCommand);
-            var locations = Loaded<FindLocationsViewModel>(vm => vm.FilteredRestaurants?.Any() == true);
-            RunningApp.Tap(locations.SelectRestaurantCommand, locations.FilteredRestaurants.Single(r => r.Id == 1));
+            RunningApp.Click(_app.Home, "Start new order");
+            RunningApp.Click(Loaded<OrderSetupViewModel>(), "Find a location");
+            RunningApp.Click(Loaded<FindLocationsViewModel>(vm => vm.FilteredRestaurants?.Any() == true), "Mellania Downtown");
             foreach (var (categoryName, name) in products)
             {
-                var menu = Loaded<VendorMenuViewModel>();
-                RunningApp.Tap(menu.SelectCategoryCommand, menu.Categories.Single(c => c.Name == categoryName));
-                var category = Loaded<CategoryViewModel>();
-                RunningApp.Tap(category.SelectProductCommand, category.Category.Products.Single(p => p.Name == name));
-                RunningApp.Tap(Loaded<ProductViewModel>().ContinueCommand);
+                RunningApp.Click(Loaded<VendorMenuViewModel>(), categoryName);
+                RunningApp.Click(Loaded<CategoryViewModel>(), name);
+                RunningApp.Click(Loaded<ProductViewModel>(), "Add to order");
                 RunningApp.Until(() => Loaded<VendorMenuViewModel>().CurrentBasket?.Products.Count(p => p.Name == name) == 1);
             }
-            RunningApp.Tap(Loaded<VendorMenuViewModel>().ViewCurrentBasketCommand);
+            RunningApp.ClickMenuItem(AppCoreUI.DroidResources.Resource.Id.ShowCurrentBasket);
             return Loaded<BasketViewModel>();
         }
 

@@ -140,9 +140,6 @@ namespace Tests.Droid
         /// <summary>The API replacement's state: seed data a test changes, what the server recorded.</summary>
         public static Store ApiStore => Api.Value.Services.GetRequiredService<Store>();
 
-        /// <summary>The views of a type on the screen of a view model, in layout order.</summary>
-        public static List<TView> ViewsOn<TView>(object viewModel) where TView : Android.Views.View =>
-            ViewsIn<TView>(Fragments().Last(fragment => fragment.ViewModel == viewModel).View);
 
         /// <summary>The views of a type in a view and its children, in layout order.</summary>
         public static List<TView> ViewsIn<TView>(Android.Views.View root) where TView : Android.Views.View
@@ -152,9 +149,13 @@ namespace Tests.Droid
             return Walk(root).OfType<TView>().ToList();
         }
 
-        /// <summary>The view of the view model on screen.</summary>
+        /// <summary>The view of the view model on screen (its latest, a toolbar's where it has one).</summary>
         public static Android.Views.View ViewOf(object viewModel) =>
             Fragments().Last(fragment => fragment.ViewModel == viewModel).View;
+
+        /// <summary>The views of a type on every screen of the view model (its view, its toolbar), in layout order.</summary>
+        public static List<TView> ViewsOn<TView>(object viewModel) where TView : Android.Views.View =>
+            Fragments().Where(fragment => fragment.ViewModel == viewModel).SelectMany(fragment => ViewsIn<TView>(fragment.View)).ToList();
 
         /// <summary>Whether the view and every view around it are visible.</summary>
         public static bool IsShown(Android.Views.View view)
@@ -196,18 +197,27 @@ namespace Tests.Droid
         /// <summary>Taps the shown text (a button's, a row's) on the view model's screen.</summary>
         public static void Click(object viewModel, string text) => Click(Labelled(viewModel, text));
 
+        /// <summary>Taps the item with the id in the toolbar's menu (the basket, say).</summary>
+        public static void ClickMenuItem(int itemId)
+        {
+            var toolbar = ActivityStack.Top.FindViewById<Android.Support.V7.Widget.Toolbar>(AppCoreUI.DroidResources.Resource.Id.Toolbar);
+            Assert.True(toolbar.Menu.FindItem(itemId)?.IsVisible == true, "The toolbar shows no such item.");
+            toolbar.Menu.PerformIdentifierAction(itemId, 0);
+            Looper.MainLooper.RunQueued();
+        }
+
         /// <summary>The one shown text view on the view model's screen that reads the text.</summary>
         public static Android.Widget.TextView Labelled(object viewModel, string text)
         {
             Android.Widget.TextView found = null;
-            Until(() => (found = ViewsIn<Android.Widget.TextView>(ViewOf(viewModel)).SingleOrDefault(view => view.Text == text && IsShown(view))) != null);
+            Until(() => (found = ViewsOn<Android.Widget.TextView>(viewModel).SingleOrDefault(view => view.Text == text && IsShown(view))) != null);
             return found;
         }
 
         /// <summary>Types the text into the field with the id on the view model's screen.</summary>
         public static void Type(object viewModel, int fieldId, string text)
         {
-            var field = ViewOf(viewModel).FindViewById<Android.Widget.EditText>(fieldId);
+            var field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Id == fieldId);
             Assert.True(field != null && IsShown(field), "The field is not shown.");
             field.Text = text;
             Looper.MainLooper.RunQueued();
