@@ -203,22 +203,30 @@ namespace AppCoreUI.Droid
 
         /// <summary>
         /// Dialogs on the activity on screen: a message with up to three buttons, whose tap gives
-        /// the result; input dialogs hold a text field, list dialogs their choices, and date dialogs
-        /// a field with the date and time ("yyyy-MM-dd HH:mm").
+        /// the result; input dialogs hold a text field (their positive button is disabled while the
+        /// caller's check refuses the text), list dialogs their choices, and date dialogs a field
+        /// with the date and time ("yyyy-MM-dd HH:mm").
         /// </summary>
         class DialogInputService : IDialogInputService
         {
             public Task<ButtonType> GetChoiceAsync(DialogParameters parameters)
-                => Show<ButtonType>(parameters.Title, parameters.Message, null, (parameters.PositiveButton, () => ButtonType.Positive),
+                => Show<ButtonType>(parameters.Title, parameters.Message, null, null, (parameters.PositiveButton, () => ButtonType.Positive),
                     (parameters.NegativeButton, () => ButtonType.Negative), (parameters.NeutralButton, () => ButtonType.Neutral));
 
-            public async Task<string> GetStringAsync(InputDialogParameters parameters, Func<string, bool> validateHandler = null)
+            public Task<string> GetStringAsync(InputDialogParameters parameters, Func<string, bool> validateHandler = null)
             {
                 EditText field = null;
-                var input = await Show(parameters.Title, parameters.Message,
+                return Show(parameters.Title, parameters.Message,
                     builder => builder.SetView(field = new EditText(builder.Context) { Text = parameters.InitialInput ?? "" }),
+                    dialog =>
+                    {
+                        var ok = dialog.GetButton((int)DialogButtonType.Positive);
+                        if (validateHandler == null || ok == null)
+                            return;
+                        ok.Enabled = validateHandler(field.Text);
+                        field.TextChanged += (s, e) => ok.Enabled = validateHandler(field.Text);
+                    },
                     (parameters.PositiveButton, () => field.Text), (parameters.NegativeButton, () => (string)null), (parameters.NeutralButton, () => (string)null));
-                return input != null && (validateHandler == null || validateHandler(input)) ? input : null;
             }
 
             public Task<int?> GetChoiceListAsync(ChoiceListDialogParameters parameters)
@@ -226,7 +234,7 @@ namespace AppCoreUI.Droid
                 int? selected = parameters.SelectedIndex;
                 return Show(parameters.Title, null,
                     builder => builder.SetSingleChoiceItems((parameters.Choices ?? new List<string>()).ToArray(), parameters.SelectedIndex ?? -1, (s, e) => selected = e.Which),
-                    ("OK", () => selected), (parameters.NeutralButton, () => (int?)null));
+                    null, ("OK", () => selected), (parameters.NeutralButton, () => (int?)null));
             }
 
             public Task<DateTime?> GetDateTimeAsync(DateTimeDialogParameters parameters)
@@ -236,11 +244,11 @@ namespace AppCoreUI.Droid
                 var initial = parameters.InitialDate ?? parameters.MinimumDate ?? DateTime.Now;
                 return Show(parameters.Title, null,
                     builder => builder.SetView(field = new EditText(builder.Context) { Text = initial.ToString(format, CultureInfo.InvariantCulture) }),
-                    (parameters.PositiveButton, () => DateTime.TryParseExact(field.Text, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : (DateTime?)null),
+                    null, (parameters.PositiveButton, () => DateTime.TryParseExact(field.Text, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : (DateTime?)null),
                     (parameters.NegativeButton, () => (DateTime?)null));
             }
 
-            static Task<T> Show<T>(string title, string message, Action<AlertDialog.Builder> content, params (string Text, Func<T> Result)[] buttons)
+            static Task<T> Show<T>(string title, string message, Action<AlertDialog.Builder> content, Action<AlertDialog> shown, params (string Text, Func<T> Result)[] buttons)
             {
                 var result = new TaskCompletionSource<T>();
                 var activity = CrossCurrentActivity.Current.Activity;
@@ -267,7 +275,9 @@ namespace AppCoreUI.Droid
                         else
                             builder.SetNeutralButton(button.Text, handler);
                     }
-                    builder.Create().Show();
+                    var dialog = builder.Create();
+                    dialog.Show();
+                    shown?.Invoke(dialog);
                 });
                 return result.Task;
             }

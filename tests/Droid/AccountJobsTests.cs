@@ -3,10 +3,12 @@ using System.Linq;
 using System.Net.Http;
 using Android.App;
 using Android.Content;
+using Android.Support.V7.App;
 using Android.Widget;
 using AppCoreUI.Droid.Views;
 using AppCoreUI.DroidResources;
 using AppCore.ViewModels;
+using AppCore.ViewModels.Generic;
 using AppCore.ViewModels.User;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
@@ -36,31 +38,27 @@ namespace Tests.Droid
             // Home loads the brand, with its sign-in providers, in the background.
             RunningApp.Until(() => Mvx.IoCProvider.Resolve<ILoginProviderService>().GetProviders().Any());
             var mainMenu = app.Shows<MainMenuViewModel>();
-            RunningApp.Tap(mainMenu.MenuItemSelectedCommand, mainMenu.MenuItems.First(item => item.Text == text));
+            RunningApp.Click(mainMenu, text);
             return mainMenu;
         }
 
-        private static MainMenuViewModel SignIn(RunningApp app, string email, string password = "secret-12")
+        /// <summary>The main menu's first row: the signed-in user's name, or "Sign In".</summary>
+        private static string FirstRow(MainMenuViewModel mainMenu) => RunningApp.Texts(RunningApp.ViewOf(mainMenu)).FirstOrDefault();
+
+        private static void SignIn(RunningApp app, string email, string password)
         {
-            var mainMenu = OpenMainMenuItem(app, "Sign In");
             var login = app.Shows<LoginViewModel>();
-            login.Email = email;
-            login.Password = password;
-            RunningApp.Tap(login.LoginCommand);
-            RunningApp.Until(() => mainMenu.CurrentUser != null);
-            return mainMenu;
+            RunningApp.Type(login, Resource.Id.Email, email);
+            RunningApp.Type(login, Resource.Id.Password, password);
+            RunningApp.Click(login, "Sign In");
         }
 
-        /// <summary>Runs a form's command and returns the message of the dialog it shows.</summary>
-        private static string Message(System.Windows.Input.ICommand command)
+        /// <summary>Taps the labelled view and returns the message of the dialog it shows.</summary>
+        private static string Says(object viewModel, string label)
         {
-            RunningApp.Tap(command);
+            RunningApp.Click(viewModel, label);
             return RunningApp.Answer().Message;
         }
-
-        private static T[] Views<T>(Android.Views.View view) where T : Android.Views.View =>
-            (view is T found ? new[] { found } : new T[0]).Concat(view is Android.Views.ViewGroup group
-                ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views<T>(group.GetChildAt(i))) : new T[0]).ToArray();
 
         /// <summary>
         /// J18: main menu "Sign In" opens the e-mail sign-in; a bad e-mail, an empty password and a
@@ -119,7 +117,7 @@ namespace Tests.Droid
                 Assert.StartsWith("ralmevel://externalauth/rewards?authtoken=", link);
                 Application.Context.StartActivity(new Intent(Application.Context, typeof(AppContainerView)).SetAction(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)));
 
-                RunningApp.Until(() => mainMenu.MenuItems.First().Text == "Sam Rivera");
+                RunningApp.Until(() => FirstRow(mainMenu) == "Sam Rivera");
             }
             finally
             {
@@ -129,42 +127,52 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J19: sign-in's "create account" opens the account form; typed into its fields, an
-        /// invalid e-mail, a short password and passwords that don't match show their messages;
-        /// then the server makes the account and the app signs it in.
+        /// J19: sign-in's "Create account" opens the account form; with no location chosen it
+        /// offers Canada and the United States, and the opt-in follows the country picked until
+        /// the user taps it; an invalid e-mail, a short password and passwords that don't match
+        /// show their messages; then the server makes the account and the app signs it in.
         /// </summary>
         [Fact]
         public void CreateAnAccount()
         {
             var app = RunningApp.Start();
             var mainMenu = OpenMainMenuItem(app, "Sign In");
-            RunningApp.Tap(app.Shows<LoginViewModel>().CreateAccountCommand);
+            RunningApp.Click(app.Shows<LoginViewModel>(), "Create account");
             var form = app.Shows<CreateAccountViewModel>();
-            var view = RunningApp.Fragments().Single(fragment => fragment.ViewModel == form).View;
-            var fields = Views<EditText>(view);
-            string Submit(params string[] typed)
-            {
-                for (var i = 0; i < typed.Length; i++)
-                    fields[i].Text = typed[i];
-                Views<Button>(view).Single(button => !(button is CheckBox)).PerformClick();
-                return RunningApp.Answer().Message;
-            }
+            var optIn = RunningApp.ViewsOn<CheckBox>(form).Single();
+
+            RunningApp.Click(form, "United States");
+            Assert.Equal(new[] { "Canada", "United States" }, RunningApp.Answer(item: 0).Items);
+            RunningApp.Labelled(form, "Canada");
+            RunningApp.Until(() => !optIn.Checked);
+            RunningApp.Click(form, "Send me rewards and deals");
+            Assert.True(optIn.Checked);
 
             var email = Guid.NewGuid().ToString("N") + "@example.com";
-            Assert.Equal("Please enter a valid email address.", Submit("Grace", "Hopper", "grace", "cobol-59", "cobol-59"));
-            Assert.Equal("Please enter a password of at least 7 characters.", Submit("Grace", "Hopper", email, "cobol", "cobol"));
-            Assert.Equal("The passwords do not match.", Submit("Grace", "Hopper", email, "cobol-59", "cobol-60"));
-            fields[4].Text = "cobol-59";
-            Views<Button>(view).Single(button => !(button is CheckBox)).PerformClick();
+            RunningApp.Type(form, "First name", "Grace");
+            RunningApp.Type(form, "Last name", "Hopper");
+            RunningApp.Type(form, "Email", "grace");
+            RunningApp.Type(form, "Password", "cobol-59");
+            RunningApp.Type(form, "Confirm password", "cobol-59");
+            Assert.Equal("Please enter a valid email address.", Says(form, "Create account"));
+            RunningApp.Type(form, "Email", email);
+            RunningApp.Type(form, "Password", "cobol");
+            RunningApp.Type(form, "Confirm password", "cobol");
+            Assert.Equal("Please enter a password of at least 7 characters.", Says(form, "Create account"));
+            RunningApp.Type(form, "Password", "cobol-59");
+            RunningApp.Type(form, "Confirm password", "cobol-60");
+            Assert.Equal("The passwords do not match.", Says(form, "Create account"));
+            RunningApp.Type(form, "Confirm password", "cobol-59");
+            RunningApp.Click(form, "Create account");
 
-            RunningApp.Until(() => mainMenu.MenuItems.First().Text == "Grace Hopper");
-            // The form's opt-in (on for a US restaurant or none) went to the new account's contact options.
+            RunningApp.Until(() => FirstRow(mainMenu) == "Grace Hopper");
             Assert.True(Client().GetContactOptionsAsync(mainMenu.CurrentUser.AuthToken).GetAwaiter().GetResult().OptIn);
         }
 
         /// <summary>
-        /// J19 for a guest order: the guest's "Your recent orders" opens the order, whose "create
-        /// account" asks for a password; the server turns the order's guest into an account.
+        /// J19 for a guest order: the guest's "Your recent orders" opens the order, whose create
+        /// account button asks for a password; OK stays disabled while the password is too short,
+        /// and a valid one has the server turn the order's guest into an account.
         /// </summary>
         [Fact]
         public void TurnAGuestOrderIntoAnAccount()
@@ -177,33 +185,40 @@ namespace Tests.Droid
             var app = RunningApp.Start();
             // As the app keeps a guest's order once it is placed.
             Mvx.IoCProvider.Resolve<IKeyValueStore>().UpdateMostRecentOrder(order, Mvx.IoCProvider.Resolve<IMvxMessenger>());
-            RunningApp.Until(() => app.Home.MenuItems.Any(item => item.Text == "Your recent orders"));
 
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(item => item.Text == "Your recent orders"));
+            RunningApp.Click(app.Home, "Your recent orders");
             var details = app.Shows<OrderDetailsViewModel>();
-            RunningApp.Begin(details.CreateAccountCommand);
+            // The order screen's layout (another screen's) gives its create account button no
+            // label yet: it is the screen's ninth button.
+            RunningApp.Click(RunningApp.ViewsOn<Button>(details)[8]);
+            RunningApp.Until(() => AlertDialog.Latest?.IsShowing == true && AlertDialog.Latest.Title == "Create account");
+            var prompt = AlertDialog.Latest;
+            ((EditText) prompt.View).Text = "enigma";
+            Assert.False(prompt.GetButton((int) DialogButtonType.Positive).Enabled);
             RunningApp.Answer(text: "enigma-1");
 
-            RunningApp.Until(() => app.Shows<MainMenuViewModel>().MenuItems.First().Text == "Alan Turing");
-            Assert.Contains(client.ListRecentOrdersAsync(details.CurrentUser.AuthToken).GetAwaiter().GetResult(), o => o.Id == order.Id);
+            var mainMenu = app.Shows<MainMenuViewModel>();
+            RunningApp.Until(() => FirstRow(mainMenu) == "Alan Turing");
+            Assert.Contains(client.ListRecentOrdersAsync(mainMenu.CurrentUser.AuthToken).GetAwaiter().GetResult(), o => o.Id == order.Id);
         }
 
         /// <summary>
-        /// J20: sign-in's "forgot password" takes an e-mail; an invalid one shows its message, a
-        /// valid one goes to the server, which starts the reset, and the screen closes.
+        /// J20: sign-in's "Forgot Password" asks for an e-mail; an invalid one shows its message,
+        /// a valid one goes to the server, which starts the reset, and the screen closes.
         /// </summary>
         [Fact]
         public void ResetAForgottenPassword()
         {
             var app = RunningApp.Start();
             OpenMainMenuItem(app, "Sign In");
-            RunningApp.Tap(app.Shows<LoginViewModel>().ForgotPasswordCommand);
+            RunningApp.Click(app.Shows<LoginViewModel>(), "Forgot Password");
             var forgot = app.Shows<ForgotPasswordViewModel>();
+            RunningApp.Labelled(forgot, "Enter your email address and we will send you a link to reset your password.");
 
-            forgot.Email = "ada";
-            Assert.Equal("Please enter a valid email address.", Message(forgot.ResetPasswordCommand));
-            forgot.Email = "ada@example.com";
-            RunningApp.Tap(forgot.ResetPasswordCommand);
+            RunningApp.Type(forgot, Resource.Id.Email, "ada");
+            Assert.Equal("Please enter a valid email address.", Says(forgot, "Submit"));
+            RunningApp.Type(forgot, Resource.Id.Email, "ada@example.com");
+            RunningApp.Click(forgot, "Submit");
 
             RunningApp.Until(() => RunningApp.Fragments().All(fragment => fragment.ViewModel != forgot));
             lock (RunningApp.ApiStore)
@@ -211,58 +226,66 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J21: the signed-in user's menu: the name and e-mail change (a blank name is refused),
-        /// the contact options are saved, the password changes (short, unmatched and wrong ones are
-        /// refused) and asks for a new sign-in, and signing out leaves a guest.
+        /// J21: the signed-in user's menu, under the user's name: the name and e-mail change (a
+        /// blank name is refused), the contact options are saved, the licences open, the password
+        /// changes (short, unmatched and wrong ones are refused) and asks for a new sign-in, and
+        /// signing out leaves a guest.
         /// </summary>
         [Fact]
         public void ManageTheProfileAndSignOut()
         {
             var email = NewAccount();
             var app = RunningApp.Start();
-            var mainMenu = SignIn(app, email);
-            RunningApp.Tap(mainMenu.MenuItemSelectedCommand, mainMenu.MenuItems.First());
+            var mainMenu = OpenMainMenuItem(app, "Sign In");
+            SignIn(app, email, "secret-12");
+            RunningApp.Until(() => FirstRow(mainMenu) == "Ada Lovelace");
+            RunningApp.Click(mainMenu, "Ada Lovelace");
             var userMenu = app.Shows<UserMenuViewModel>();
 
-            RunningApp.Tap(userMenu.UpdateUserInfoCommand);
-            var info = app.Shows<UpdateUserInfoViewModel>(vm => vm.EmailAddress == email);
-            info.LastName = " ";
-            Assert.Equal("Please enter your last name.", Message(info.UpdateInfoCommand));
-            info.LastName = "King";
-            info.EmailAddress = "ada.king@example.com";
-            Assert.Equal("Your information was saved.", Message(info.UpdateInfoCommand));
-            RunningApp.Until(() => mainMenu.MenuItems.First().Text == "Ada King");
+            RunningApp.Click(userMenu, "Ada Lovelace");
+            var info = app.Shows<UpdateUserInfoViewModel>();
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(info)).Contains(email));
+            RunningApp.Type(info, Resource.Id.LastName, " ");
+            Assert.Equal("Please enter your last name.", Says(info, "Submit"));
+            RunningApp.Type(info, Resource.Id.LastName, "King");
+            RunningApp.Type(info, Resource.Id.Email, "ada.king@example.com");
+            Assert.Equal("Your information was saved.", Says(info, "Submit"));
+            RunningApp.Labelled(userMenu, "Ada King");
 
-            RunningApp.Tap(userMenu.UpdateContactOptionsCommand);
-            var options = app.Shows<UpdateContactOptionsViewModel>(vm => vm.EmailReceipts);
-            options.EmailReceipts = false;
-            options.OptIn = true;
-            Assert.Equal("Your preferences were saved.", Message(options.UpdateOptionsCommand));
+            RunningApp.Click(userMenu, "Contact preferences");
+            var options = app.Shows<UpdateContactOptionsViewModel>();
+            var receipts = (Switch) RunningApp.Labelled(options, "Email me my receipts");
+            RunningApp.Until(() => receipts.Checked);
+            RunningApp.Click(receipts);
+            RunningApp.Click(options, "Send me rewards and deals");
+            Assert.Equal("Your preferences were saved.", Says(options, "Submit"));
             var saved = Client().GetContactOptionsAsync(mainMenu.CurrentUser.AuthToken).GetAwaiter().GetResult();
             Assert.True(saved.OptIn && !saved.EmailReceipts);
 
-            RunningApp.Tap(userMenu.UpdatePasswordCommand);
-            var password = app.Shows<UpdatePasswordViewModel>();
-            password.CurrentPassword = "secret-12";
-            password.NewPassword = "short";
-            Assert.Equal("The new password is too short.", Message(password.UpdatePasswordCommand));
-            password.NewPassword = "secret-34";
-            password.ConfirmNewPassword = "secret-43";
-            Assert.Equal("The passwords do not match.", Message(password.UpdatePasswordCommand));
-            password.ConfirmNewPassword = "secret-34";
-            password.CurrentPassword = "secret-21";
-            Assert.Equal("The current password is not correct.", Message(password.UpdatePasswordCommand));
-            password.CurrentPassword = "secret-12";
-            Assert.Equal("Your password was changed.", Message(password.UpdatePasswordCommand));
-            var login = app.Shows<LoginViewModel>();
-            login.Email = "ada.king@example.com";
-            login.Password = "secret-34";
-            RunningApp.Tap(login.LoginCommand);
-            RunningApp.Until(() => mainMenu.MenuItems.First().Text == "Ada King");
+            RunningApp.Click(userMenu, "Open Source Licenses");
+            var licences = RunningApp.ViewsOn<Android.Webkit.WebView>(app.Shows<WebViewModel>()).Single();
+            Assert.Equal("file:///android_asset/Licenses.html", licences.Url);
+            ActivityStack.Top.OnBackPressed();
 
-            RunningApp.Tap(mainMenu.MenuItemSelectedCommand, mainMenu.MenuItems.First());
-            RunningApp.Tap(app.Shows<UserMenuViewModel>().LogoutCommand);
-            RunningApp.Until(() => mainMenu.MenuItems.First().Text == "Sign In");
+            RunningApp.Click(app.Shows<UserMenuViewModel>(), "Change Password");
+            var password = app.Shows<UpdatePasswordViewModel>();
+            RunningApp.Type(password, Resource.Id.Password, "secret-12");
+            RunningApp.Type(password, Resource.Id.NewPassword, "short");
+            Assert.Equal("The new password is too short.", Says(password, "Submit"));
+            RunningApp.Type(password, Resource.Id.NewPassword, "secret-34");
+            RunningApp.Type(password, Resource.Id.ConfirmNewPassword, "secret-43");
+            Assert.Equal("The passwords do not match.", Says(password, "Submit"));
+            RunningApp.Type(password, Resource.Id.ConfirmNewPassword, "secret-34");
+            RunningApp.Type(password, Resource.Id.Password, "secret-21");
+            Assert.Equal("The current password is not correct.", Says(password, "Submit"));
+            RunningApp.Type(password, Resource.Id.Password, "secret-12");
+            Assert.Equal("Your password was changed.", Says(password, "Submit"));
+            SignIn(app, "ada.king@example.com", "secret-34");
+            RunningApp.Until(() => FirstRow(mainMenu) == "Ada King");
+
+            RunningApp.Click(mainMenu, "Ada King");
+            RunningApp.Click(app.Shows<UserMenuViewModel>(), "Sign out");
+            RunningApp.Until(() => FirstRow(mainMenu) == "Sign In");
         }
     }
 }

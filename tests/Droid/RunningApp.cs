@@ -132,8 +132,7 @@ namespace Tests.Droid
                 ((Android.Widget.EditText) dialog.View).Text = text;
             if (item != null)
                 dialog.CheckItem(item.Value);
-            dialog.GetButton((int) button).PerformClick();
-            Looper.MainLooper.RunQueued();
+            Click(dialog.GetButton((int) button));
             return dialog;
         }
 
@@ -180,7 +179,8 @@ namespace Tests.Droid
                 if (view.Clickable)
                 {
                     Assert.True(view.Enabled, $"The {view.GetType().Name} is disabled.");
-                    Assert.True(view.PerformClick(), $"The {view.GetType().Name} takes no tap.");
+                    // A check box or switch toggles itself, with or without a click listener.
+                    Assert.True(view.PerformClick() || view is Android.Widget.CompoundButton, $"The {view.GetType().Name} takes no tap.");
                     break;
                 }
                 if (view.Parent is Android.Widget.AdapterView list)
@@ -233,6 +233,15 @@ namespace Tests.Droid
             global::AppCore.Configuration.IMenuItem item = null;
             Until(() => (item = Home.MenuItems?.ToArray().FirstOrDefault(i => i.Text == text)) != null);
             return item;
+        }
+
+        /// <summary>Types the text into the field with the hint on the view model's screen.</summary>
+        public static void Type(object viewModel, string hint, string text)
+        {
+            var field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Hint == hint);
+            Assert.True(field != null && IsShown(field), $"No field \"{hint}\" is shown.");
+            field.Text = text;
+            Looper.MainLooper.RunQueued();
         }
     }
 }

@@ -181,6 +181,8 @@ namespace Android.Widget
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             _checked = (attrs as XmlAttributeSet)?.Android("checked") == "true";
+            // Clickable unless the layout says otherwise, as the platform's check box and switch styles make it.
+            Clickable = (attrs as XmlAttributeSet)?.Android("clickable") != "false";
         }
 
         public bool Checked

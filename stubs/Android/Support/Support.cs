@@ -205,8 +205,8 @@ namespace Android.Support.V7.App
     }
 
     /// <summary>A dialog with a title, a message or a view or single-choice items, and up to three
-    /// buttons; a button's click runs its handler and dismisses the dialog (GetButton gives the
-    /// button, as on the device).</summary>
+    /// buttons; a button's click runs its handler and dismisses the dialog, unless the button is
+    /// disabled (GetButton gives the button, as on the device).</summary>
     public class AlertDialog : Dialog
     {
         readonly Dictionary<int, Button> _buttons = new Dictionary<int, Button>();
@@ -268,6 +268,8 @@ namespace Android.Support.V7.App
                 var button = new Button(_dialog.Context) { Text = text };
                 button.Click += (sender, e) =>
                 {
+                    if (!button.Enabled)
+                        return;
                     handler?.Invoke(_dialog, new DialogClickEventArgs((int)which));
                     _dialog.Dismiss();
                 };
