@@ -1,16 +1,16 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Android.App;
 using Android.Content;
 using Android.Views;
-using Android.Widget;
 using AppCore.Services;
+using AppCoreUI.DroidResources;
 using AppCore.ViewModels;
 using AppCore.ViewModels.Feedback;
 using AppCore.ViewModels.Generic;
+using AppCore.ViewModels.User;
 using AppCore.ViewModels.Vendor;
 using MvvmCross;
 using Newtonsoft.Json.Linq;
@@ -30,27 +30,24 @@ namespace Tests.Droid
         public void GuestFeedbackOnAPickedLocationReachesTheServer()
         {
             var app = RunningApp.Start(deviceLocation: "40.7128,-74.0060");
-            var menu = app.Shows<MainMenuViewModel>();
-            RunningApp.Tap(menu.MenuItemSelectedCommand, menu.MenuItems.Single(item => item.Text == "Feedback"));
+            RunningApp.Click(app.Shows<MainMenuViewModel>(), "Feedback");
 
-            Click(app.Shows<FeedbackTargetViewModel>(), 1);
-            Click(app.Shows<FeedbackCategoryViewModel>(), 1);
-            Click(app.Shows<FeedbackContextViewModel>(), 1);
-            var picker = app.Shows<GetLocationResultViewModel>(p => p.Restaurants?.Any() == true);
-            RunningApp.Tap(picker.SelectRestaurantCommand, picker.Restaurants.First());
+            RunningApp.Click(app.Shows<FeedbackTargetViewModel>(), "Service");
+            RunningApp.Click(app.Shows<FeedbackCategoryViewModel>(), "Issue");
+            RunningApp.Click(app.Shows<FeedbackContextViewModel>(), "About a location");
+            RunningApp.Click(app.Shows<GetLocationResultViewModel>(), "Mellania Downtown");
 
             var form = app.Shows<GuestFeedbackSubmissionViewModel>();
-            var fields = Views<EditText>(ViewOf(form)).ToList();
-            foreach (var (field, text, asked) in new[] { (0, "Ann Lee", "Please enter your name."),
-                (1, "ann@example.test", "Please enter your email address."), (2, "The fries were cold.", "Please enter your feedback.") })
+            foreach (var (field, text, asked) in new[] { ("Name", "Ann Lee", "Please enter your name."),
+                ("Email", "ann@example.test", "Please enter your email address."), ("Your feedback", "The fries were cold.", "Please enter your feedback.") })
             {
-                Click(form, 0);
+                RunningApp.Click(form, "Submit");
                 Assert.Equal(asked, RunningApp.Answer().Message);
-                fields[field].Text = text;
+                RunningApp.Type(form, field, text);
             }
-            Click(form, 0);
+            RunningApp.Click(form, "Submit");
 
-            Assert.Equal("Thank you for your feedback.", Views<TextView>(ViewOf(app.Shows<FeedbackSubmittedViewModel>())).Single().Text);
+            RunningApp.Labelled(app.Shows<FeedbackSubmittedViewModel>(), "Thank you for your feedback.");
             var sent = SentFeedback();
             Assert.Equal(new[] { "service", "issue", "1", "Ann Lee", "ann@example.test", "The fries were cold." },
                 new[] { "target", "category", "vendorid", "name", "emailaddress", "feedback" }.Select(key => (string) sent[key]));
@@ -62,40 +59,47 @@ namespace Tests.Droid
         {
             var app = RunningApp.Start();
             Mvx.IoCProvider.Resolve<IUserService>().CreateAccount("Ann", "Lee", $"ann{Guid.NewGuid():N}@example.test", "secret1").Wait();
-            var menu = app.Shows<MainMenuViewModel>();
-            RunningApp.Tap(menu.MenuItemSelectedCommand, menu.MenuItems.Single(item => item.Text == "Feedback"));
-            RunningApp.Tap(app.Shows<FeedbackTargetViewModel>().SelectTargetCommand, "app");
-            RunningApp.Tap(app.Shows<FeedbackCategoryViewModel>().SelectCategoryCommand, "compliment");
-            RunningApp.Tap(app.Shows<FeedbackContextViewModel>().GeneralFeedbackCommand);
+            RunningApp.Click(app.Shows<MainMenuViewModel>(), "Feedback");
+            RunningApp.Click(app.Shows<FeedbackTargetViewModel>(), "App");
+            RunningApp.Click(app.Shows<FeedbackCategoryViewModel>(), "Compliment");
+            RunningApp.Click(app.Shows<FeedbackContextViewModel>(), "General feedback");
 
             var form = app.Shows<UserFeedbackSubmissionViewModel>();
-            Views<EditText>(ViewOf(form)).Single().Text = "Quick and easy.";
-            Click(form, 0);
+            RunningApp.Type(form, "Your feedback", "Quick and easy.");
+            RunningApp.Click(form, "Submit");
 
-            Assert.Equal("Thank you for your kind words. We will pass them on.", Views<TextView>(ViewOf(app.Shows<FeedbackSubmittedViewModel>())).Single().Text);
+            RunningApp.Labelled(app.Shows<FeedbackSubmittedViewModel>(), "Thank you for your kind words. We will pass them on.");
             var sent = SentFeedback();
             Assert.Equal(new[] { "app", "compliment", null, null, form.CurrentUser.AuthToken, "Quick and easy." },
                 new[] { "target", "category", "vendorid", "name", "authtoken", "feedback" }.Select(key => (string) sent[key]));
         }
 
-        /// <summary>J26: the web pages open in the app's web view, which loads nothing from the web; the licences show the shipped text.</summary>
+        /// <summary>
+        /// J26: the web pages open in the app's web view, which loads nothing from the web; the
+        /// licences, from the menu or from sign-in, show the shipped text.
+        /// </summary>
         [Fact]
         public void PrivacyAndAgreementsOpenInTheWebView()
         {
             var app = RunningApp.Start();
             var menu = app.Shows<MainMenuViewModel>();
-            RunningApp.Tap(menu.MenuItemSelectedCommand, menu.MenuItems.Single(item => item.Text == "Privacy & Agreements"));
+            RunningApp.Click(menu, "Privacy & Agreements");
             var pages = app.Shows<SubMenuViewModel>();
-            Assert.Equal(new[] { "User Agreement", "Privacy Policy", "Online Tracking Opt Out Guide", "Open Source Licenses" }, pages.MenuItems.Select(item => item.Text));
+            var rows = new[] { "User Agreement", "Privacy Policy", "Online Tracking Opt Out Guide", "Open Source Licenses" };
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(pages)).SequenceEqual(rows));
 
-            RunningApp.Tap(pages.MenuItemSelectedCommand, pages.MenuItems[0]);
-            var web = Views<Android.Webkit.WebView>(ViewOf(app.Shows<WebViewModel>(page => page.Title == "User Agreement"))).Single();
-            Assert.Equal(("https://ordering.example/user-agreement?restrictedFlow=true", null), (web.Url, web.PageText));
+            RunningApp.Click(pages, "User Agreement");
+            Assert.Null(PageText(app, "https://ordering.example/user-agreement?restrictedFlow=true"));
 
             ActivityStack.Top.OnBackPressed();
-            RunningApp.Tap(app.Shows<SubMenuViewModel>().MenuItemSelectedCommand, pages.MenuItems[3]);
-            web = Views<Android.Webkit.WebView>(ViewOf(app.Shows<WebViewModel>(page => page.Title == "Open Source Licenses"))).Single();
-            Assert.Equal(("file:///android_asset/LicenseInfo.txt", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "LicenseInfo.txt"))), (web.Url, web.PageText));
+            RunningApp.Click(app.Shows<SubMenuViewModel>(), "Open Source Licenses");
+            Assert.Equal(Asset("LicenseInfo.txt"), PageText(app, "file:///android_asset/LicenseInfo.txt"));
+
+            // Home loads the brand, with its sign-in providers, in the background.
+            RunningApp.Until(() => Mvx.IoCProvider.Resolve<ILoginProviderService>().GetProviders().Any());
+            RunningApp.Click(menu, "Sign In");
+            RunningApp.Click(app.Shows<LoginViewModel>(), "Licenses");
+            Assert.Equal(Asset("Licenses.html"), PageText(app, "file:///android_asset/Licenses.html"));
         }
 
         /// <summary>J27: a tap at the foot of the main menu shows the version label and environment, another hides it.</summary>
@@ -103,15 +107,15 @@ namespace Tests.Droid
         public void MainMenuTogglesTheVersionLabel()
         {
             var app = RunningApp.Start();
-            var menu = (ViewGroup) ViewOf(app.Shows<MainMenuViewModel>());
-            var foot = (ViewGroup) menu.GetChildAt(menu.ChildCount - 1);
-            var label = (TextView) foot.GetChildAt(0);
-            Assert.Equal(ViewStates.Gone, label.Visibility);
+            var menu = (ViewGroup) RunningApp.ViewOf(app.Shows<MainMenuViewModel>());
+            var foot = menu.GetChildAt(menu.ChildCount - 1);
+            const string version = "v67 #5a90fe1d4\nLive";
+            Assert.DoesNotContain(version, RunningApp.Texts(menu));
 
-            foot.PerformClick();
-            Assert.Equal((ViewStates.Visible, "v67 #5a90fe1d4\nLive"), (label.Visibility, label.Text));
-            foot.PerformClick();
-            Assert.Equal(ViewStates.Gone, label.Visibility);
+            RunningApp.Click(foot);
+            Assert.Contains(version, RunningApp.Texts(menu));
+            RunningApp.Click(foot);
+            Assert.DoesNotContain(version, RunningApp.Texts(menu));
         }
 
         /// <summary>ralmevel://menu/&lt;slug&gt;, sent as the OS sends a link, opens that location's menu in the running app.</summary>
@@ -121,19 +125,18 @@ namespace Tests.Droid
             var app = RunningApp.Start();
             Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("ralmevel://menu/riverside")));
 
-            var vendorMenu = app.Shows<VendorMenuViewModel>(vm => vm.Restaurant != null);
-            Assert.Equal("Mellania Riverside", vendorMenu.Restaurant.Name);
+            app.Shows<VendorMenuViewModel>();
+            var toolbar = ActivityStack.Top.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.Toolbar);
+            RunningApp.Until(() => RunningApp.Texts(toolbar).Contains("Mellania Riverside"));
         }
 
         private static JObject SentFeedback() =>
             (JObject) JArray.Parse(new HttpClient().GetStringAsync(RunningApp.ApiUrl + "/feedback").GetAwaiter().GetResult()).Last;
 
-        private static View ViewOf(object viewModel) => RunningApp.Fragments().Last(fragment => fragment.ViewModel == viewModel).View;
+        /// <summary>Waits for the web view to show the page, and returns its shipped text.</summary>
+        private static string PageText(RunningApp app, string url) =>
+            RunningApp.ViewsOn<Android.Webkit.WebView>(app.Shows<WebViewModel>(page => RunningApp.ViewsOn<Android.Webkit.WebView>(page).Single().Url == url)).Single().PageText;
 
-        private static void Click(object viewModel, int button) => Assert.True(Views<Button>(ViewOf(viewModel)).ElementAt(button).PerformClick());
-
-        private static IEnumerable<T> Views<T>(View view) where T : View =>
-            (view is T match ? new[] { match } : new T[0]).Concat(view is ViewGroup group
-                ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views<T>(group.GetChildAt(i))) : new T[0]);
+        private static string Asset(string name) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", name));
     }
 }
