@@ -858,6 +858,7 @@ namespace MellaniaApi
                 throw Fault.Customer("Please fill in " + missing.Label + ".");
             Account account = null;
             if (s.Value<string>("usertype") == "user") account = User(s.Value<string>("authtoken"));
+            else if (!vendor.Info.SupportsGuestOrdering) throw Fault.Customer("Please sign in to order from this location.");
             else if (Blank(s.Value<string>("firstname")) || Blank(s.Value<string>("lastname")) || !(s.Value<string>("emailaddress") ?? "").Contains("@"))
                 throw Fault.Customer("Please enter your first name, last name and email address.");
             if (vendor.Info.RequiresPhoneNumber && Blank(s.Value<string>("contactnumber")))

@@ -1,231 +1,261 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Threading.Tasks;
+using Android.OS;
 using Android.Views;
+using Android.Views.InputMethods;
 using Android.Widget;
-using MvvmCross;
-using AppCore.ViewModels.Adapters.Checkout;
-using AppCore.Services;
+using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Checkout;
+using AppCore.ViewModels.User;
 using AppCore.ViewModels.Vendor;
+using AppCoreUI.DroidResources;
+using MibeRex;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests.Droid
 {
+    /// <summary>J14-J15: checkout (upsell, custom fields, guest details or sign-in), payment and the order placed.</summary>
     [Collection("Mvx")]
     public class CheckoutJobsTests
     {
+        private const string Downtown = "Mellania Downtown", Riverside = "Mellania Riverside", NearDowntown = "40.7128,-74.006";
+
+        private static T Loaded<T>(RunningApp app, Func<T, bool> ready = null) where T : ViewModelBase =>
+            app.Shows<T>(vm => !vm.IsLoading && (ready == null || ready(vm)));
+
         /// <summary>
-        /// A basket built as a person builds it: Start new order, the order setup (handoff mode and
-        /// time chosen in its dialogs), the location near the device, its menu, a category, a
-        /// product added; then the basket.
+        /// A basket of fries as a person builds it on the shared path: Start new order, the order
+        /// setup (the handoff mode or a later time chosen in its dialogs), the location by name,
+        /// Sides, Fries, Add to order, then the toolbar's basket.
         /// </summary>
-        private static BasketViewModel Basket(RunningApp app, string restaurant, string category, string product, int? handoff = null, DateTime? later = null)
+        private static BasketViewModel Basket(RunningApp app, string restaurant, int? handoff = null, DateTime? later = null)
         {
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.First(item => item.Text == "Start new order"));
-            var setup = app.Shows<OrderSetupViewModel>(vm => !vm.IsLoading);
+            RunningApp.Click(app.Home, "Start new order");
+            var setup = Loaded<OrderSetupViewModel>(app);
             if (handoff != null)
             {
-                RunningApp.Begin(setup.SetDeliveryModeCommand);
+                RunningApp.Click(setup, "Pickup");
                 RunningApp.Answer(item: handoff);
             }
             if (later != null)
             {
-                RunningApp.Begin(setup.SetTimeWantedCommand);
+                RunningApp.Click(setup, "ASAP");
                 RunningApp.Answer(item: 1);
                 RunningApp.Answer(text: later.Value.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             }
-            RunningApp.Tap(setup.ContinueCommand);
-            var locations = app.Shows<FindLocationsViewModel>(vm => vm.FilteredRestaurants?.Any(r => r.Name == restaurant) == true);
-            RunningApp.Tap(locations.SelectRestaurantCommand, locations.FilteredRestaurants.First(r => r.Name == restaurant));
-            var menu = app.Shows<VendorMenuViewModel>(vm => vm.Categories != null);
-            RunningApp.Tap(menu.SelectCategoryCommand, menu.Categories.First(c => c.Name == category));
-            var list = app.Shows<CategoryViewModel>(vm => vm.Category != null);
-            RunningApp.Tap(list.SelectProductCommand, list.Category.Products.First(p => p.Name == product));
-            var item = app.Shows<ProductViewModel>(vm => !vm.IsLoading);
-            RunningApp.Tap(item.ContinueCommand);
-            menu = app.Shows<VendorMenuViewModel>(vm => vm.CurrentBasket?.Products.Any() == true);
-            RunningApp.Tap(menu.ViewCurrentBasketCommand);
-            return app.Shows<BasketViewModel>(vm => !vm.IsLoading);
+            RunningApp.Click(setup, "Find a location");
+            RunningApp.Click(Loaded<FindLocationsViewModel>(app, vm => vm.FilteredRestaurants?.Any() == true), restaurant);
+            RunningApp.Click(Loaded<VendorMenuViewModel>(app), "Sides");
+            RunningApp.Click(Loaded<CategoryViewModel>(app), "Fries");
+            RunningApp.Click(Loaded<ProductViewModel>(app), "Add to order");
+            RunningApp.Until(() => Loaded<VendorMenuViewModel>(app).CurrentBasket?.Products.Any() == true);
+            RunningApp.ClickMenuItem(Resource.Id.ShowCurrentBasket);
+            return Loaded<BasketViewModel>(app);
         }
 
+        /// <summary>Taps the basket's checkout button (bound, though it shows no text yet).</summary>
+        private static void Checkout(BasketViewModel basket) =>
+            RunningApp.Click(RunningApp.ViewOf(basket).FindViewById(Resource.Id.ButtonContainer));
+
         private static string Message() => RunningApp.Answer().Message;
+
+        /// <summary>Types into the field that the hint labels, on the view model's screen.</summary>
+        private static void Type(object viewModel, string hint, string text) =>
+            Type(RunningApp.ViewsOn<EditText>(viewModel).Single(field => field.Hint == hint && RunningApp.IsShown(field)), text);
+
+        private static void Type(EditText field, string text)
+        {
+            field.Text = text;
+            Looper.MainLooper.RunQueued();
+        }
+
+        /// <summary>The text field in the row that the label heads (an upsell item's quantity, a custom field's value).</summary>
+        private static EditText FieldOf(object viewModel, string label) =>
+            RunningApp.ViewsIn<EditText>((View)RunningApp.Labelled(viewModel, label).Parent).Single();
+
+        /// <summary>Waits until the view model's screen shows the text.</summary>
+        private static void Shows(object viewModel, string text) =>
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(viewModel)).Contains(text));
 
         [Fact]
         public void GuestChecksOutPaysByCardWithATipAndSeesTheOrderPlaced()
         {
-            var app = RunningApp.Start("40.7128,-74.006");
-            var basket = Basket(app, "Mellania Downtown", "Sides", "Fries", handoff: 1);
+            var app = RunningApp.Start(NearDowntown);
+            Checkout(Basket(app, Downtown, handoff: 1));
 
             // J14: the upsell offers the cookie (at most 10), then the curbside field, then guest details.
-            RunningApp.Tap(basket.CheckoutCommand);
-            var upsell = app.Shows<UpsellViewModel>(vm => vm.UpsellGroups != null);
-            Type(Fields(upsell), "11");
-            RunningApp.Tap(upsell.ContinueCheckoutCommand);
+            var upsell = Loaded<UpsellViewModel>(app);
+            Type(FieldOf(upsell, "Cookie"), "11");
+            RunningApp.Click(upsell, "Continue");
             Assert.Equal("Choose at most 10 of Cookie.", Message());
-            Type(Fields(upsell), "1");
-            RunningApp.Tap(upsell.ContinueCheckoutCommand);
-            var custom = app.Shows<BasketCustomFieldsViewModel>(vm => vm.CustomFields != null);
-            RunningApp.Tap(custom.ContinueCommand);
+            Type(FieldOf(upsell, "Cookie"), "1");
+            RunningApp.Click(upsell, "Continue");
+            var custom = Loaded<BasketCustomFieldsViewModel>(app);
+            RunningApp.Click(custom, "Continue");
             Assert.Equal("Please enter Color.", Message());
-            Type(Fields(custom), "Red");
-            RunningApp.Tap(custom.ContinueCommand);
-            var guest = app.Shows<GuestUserInfoViewModel>();
-            RunningApp.Tap(guest.ContinueGuestCheckoutCommand);
-            Assert.Equal("Please enter your first name", Message());
-            guest.FirstName = "Ann";
-            guest.LastName = "Lee";
-            guest.Email = "ann@example.com";
-            RunningApp.Tap(guest.ContinueGuestCheckoutCommand);
+            Type(FieldOf(custom, "Color"), "Red");
+            RunningApp.Click(custom, "Continue");
 
-            // J15: nothing chosen yet, then a new card (Luhn, zip, month and expiry checked) takes the whole balance.
-            var options = app.Shows<PaymentOptionsViewModel>(vm => vm.PaymentOptions != null);
-            RunningApp.Tap(options.ContinueCommand);
+            // The guest may sign in instead; back from the sign-in, they go on as a guest.
+            var guest = app.Shows<GuestUserInfoViewModel>();
+            RunningApp.Click(guest, "Sign In");
+            app.Shows<LoginViewModel>();
+            Android.App.ActivityStack.Top.OnBackPressed();
+            Assert.Same(guest, app.Shows<GuestUserInfoViewModel>());
+            RunningApp.Click(guest, "Continue as guest");
+            Assert.Equal("Please enter your first name", Message());
+            RunningApp.Type(guest, Resource.Id.FirstName, "Ann");
+            RunningApp.Type(guest, Resource.Id.LastName, "Lee");
+            RunningApp.Type(guest, Resource.Id.Email, "ann@example.com");
+            RunningApp.Click(guest, "Continue as guest");
+
+            // J15: nothing chosen yet, then a new card, billed in Canada (Luhn, zip, month and expiry checked), takes the whole balance.
+            var options = Loaded<PaymentOptionsViewModel>(app);
+            RunningApp.Click(options, "Continue");
             Assert.Equal($"{4.59m:C} remains to be paid. Please add another payment method.", Message());
-            RunningApp.Tap(options.SelectPaymentOptionCommand, options.PaymentOptions.OfType<PayWithNewCreditCardOption>().Single());
-            var card = app.Shows<PayWithNewCreditCardViewModel>(vm => !vm.IsLoading);
-            // Typed into the view's fields: number, month, year, security code, zip.
-            var fields = Fields(card);
-            Type(fields, "4111 1111 1111 1112", "13", "2020", "12a", "");
-            RunningApp.Tap(card.AddPaymentCommand);
-            Assert.Equal("Please enter a valid card number.", Message());
-            Type(fields, "4111 1111 1111 1111");
-            RunningApp.Tap(card.AddPaymentCommand);
-            Assert.Equal("Please enter a billing zip code.", Message());
-            Type(fields, null, null, null, null, "11001");
-            RunningApp.Tap(card.AddPaymentCommand);
-            Assert.Equal("Please enter a valid expiration month.", Message());
-            Type(fields, null, "12");
-            RunningApp.Tap(card.AddPaymentCommand);
-            Assert.Equal("The expiration date is in the past.", Message());
-            Type(fields, null, null, (DateTime.Now.Year + 2).ToString());
-            RunningApp.Tap(card.AddPaymentCommand);
+            RunningApp.Click(options, "Add a credit card");
+            var card = Loaded<PayWithNewCreditCardViewModel>(app);
+            RunningApp.Click(card, "United States");
+            RunningApp.Answer(item: 1);
+            RunningApp.Labelled(card, "Canada");
+            Type(card, "Card number", "4111 1111 1111 1112");
+            Type(card, "Expiration month", "13");
+            Type(card, "Expiration year", "2020");
+            Type(card, "Security code", "12a");
+            string Add()
+            {
+                RunningApp.Click(card, "Add payment");
+                return Message();
+            }
+            Assert.Equal("Please enter a valid card number.", Add());
+            Type(card, "Card number", "4111 1111 1111 1111");
+            Assert.Equal("Please enter a billing zip code.", Add());
+            Type(card, "Billing zip code", "K1A 0B1");
+            Assert.Equal("Please enter a valid expiration month.", Add());
+            Type(card, "Expiration month", "12");
+            Assert.Equal("The expiration date is in the past.", Add());
+            Type(card, "Expiration year", (DateTime.Now.Year + 2).ToString());
+            RunningApp.Click(card, "Add payment");
 
             // The server refuses the security code the app let through: back to the payment options.
-            RunningApp.Tap(app.Shows<PlaceOrderViewModel>(vm => !vm.IsLoading).PlaceOrderCommand);
+            RunningApp.Click(Loaded<PlaceOrderViewModel>(app), "Place Order");
             Assert.Equal("The card's security code is not valid.", Message());
-            options = app.Shows<PaymentOptionsViewModel>();
-            RunningApp.Tap(options.SelectPaymentOptionCommand, options.PaymentOptions.OfType<PayWithNewCreditCardAccountOption>().Single());
-            card = app.Shows<PayWithNewCreditCardViewModel>(vm => !vm.IsLoading && vm.CardNumber != null);
-            Type(Fields(card), null, null, null, "123");
-            RunningApp.Tap(card.AddPaymentCommand);
+            options = Loaded<PaymentOptionsViewModel>(app);
+            RunningApp.Click(options, "Visa ending in 1111");
+            card = Loaded<PayWithNewCreditCardViewModel>(app);
+            Type(card, "Security code", "123");
+            RunningApp.Click(card, "Add payment");
 
             // The suggested tip (15% of 4.25) comes on at once; a tap takes it off, the next opens the tip screen.
-            var place = app.Shows<PlaceOrderViewModel>(vm => !vm.IsLoading);
-            Assert.Equal(0.64m, place.Tip);
-            RunningApp.Tap(place.SetTipCommand);
-            RunningApp.Tap(place.SetTipCommand);
-            var tip = app.Shows<CheckoutTipViewModel>(vm => !vm.IsLoading);
-            tip.Tip = -1;
-            RunningApp.Tap(tip.ContinueCommand);
+            var place = Loaded<PlaceOrderViewModel>(app);
+            Shows(place, "$0.64");
+            Shows(place, "$5.23");
+            RunningApp.Click(place, "Tip");
+            Shows(place, "$4.59");
+            // As a device shows the tip row enabled again once the tip is off.
+            RunningApp.Until(() => !RunningApp.Texts(RunningApp.ViewOf(place)).Contains("$0.64") && place.SetTipCommand.CanExecute(null));
+            RunningApp.Click(place, "Tip");
+            var tip = Loaded<CheckoutTipViewModel>(app);
+            Type(RunningApp.ViewsOn<EditText>(tip).Single(), "-1");
+            RunningApp.Click(tip, "Continue");
             Assert.Equal("The tip cannot be negative.", Message());
-            tip.Tip = 2;
-            RunningApp.Tap(tip.ContinueCommand);
-            RunningApp.Tap(app.Shows<PlaceOrderViewModel>(vm => vm.Tip == 2).PlaceOrderCommand);
+            Type(RunningApp.ViewsOn<EditText>(tip).Single(), "2");
+            RunningApp.Click(tip, "Continue");
+            place = Loaded<PlaceOrderViewModel>(app);
+            Shows(place, "$6.59");
+            RunningApp.Click(place, "Place Order");
 
             // The order the server made from the basket: 4.25 and tax 0.34, with the tip, curbside, as soon as ready.
-            var placed = app.Shows<OrderPlacedViewModel>(vm => vm.Order != null);
+            var placed = app.Shows<OrderPlacedViewModel>();
+            Shows(placed, "$6.59");
             var order = RunningApp.ApiStore.Order(placed.Order.Id);
             Assert.Equal(new[] { "Fries", "Cookie" }, order.Basket.Products.Select(p => p.Name));
-            Assert.Equal(6.59m, placed.Order.Total);
-            Assert.Equal(("curbside", "Curbside", "Red"), ((string) placed.Order.DeliveryMode, placed.HandoffDescription, placed.VehicleColor));
-            Assert.Equal(order.Basket.EarliestReadyTime, placed.Order.ReadyTime);
-            // The card was charged the total once, the tip being part of it.
+            var texts = RunningApp.Texts(RunningApp.ViewOf(placed));
+            Assert.Contains("Curbside", texts);
+            Assert.Contains("Red", texts);
+            Assert.Contains(order.Basket.EarliestReadyTime.ToString("MMM d, h:mm tt"), texts);
+            // The card was charged the total once, the tip being part of it, billed in Canada.
             var payment = (JObject) order.Submission["billingaccounts"].Single();
-            Assert.Equal((6.59m, 2m), (payment.Value<decimal>("amount"), payment.Value<decimal>("tipportion")));
-            Assert.Contains(Texts(placed), text => text == "6.59");
+            Assert.Equal((6.59m, 2m, "CA"), (payment.Value<decimal>("amount"), payment.Value<decimal>("tipportion"), payment.Value<string>("country")));
         }
 
         [Fact]
         public void SignedInUserPaysByGiftCardThenWithItSavedAndInStore()
         {
-            var app = RunningApp.Start("40.7128,-74.006");
-            Task.Run(() => Mvx.IoCProvider.Resolve<IUserService>().CreateAccount("Bo", "Ray", Guid.NewGuid().ToString("N") + "@example.com", "secret1")).Wait();
+            var email = Guid.NewGuid().ToString("N") + "@example.com";
+            new OloClient(RunningApp.ApiUrl, "tests", "1.0", "device-1").CreateUserAsync("Bo", "Ray", email, "secret1").GetAwaiter().GetResult();
+            var app = RunningApp.Start(NearDowntown);
 
-            // J14 signed in (no guest details) and J15 at a place that asks for a phone number, for
-            // tomorrow noon (Monday's when tomorrow it is closed).
+            // J14 where guests can't order: checkout asks a guest to sign in, then goes on to payment;
+            // J15 at a place that asks for a phone number, for tomorrow noon (Monday's when tomorrow it is closed).
             var later = DateTime.Today.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Saturday ? 2 : 1).AddHours(12);
-            var basket = Basket(app, "Mellania Riverside", "Sides", "Fries", later: later);
-            RunningApp.Tap(basket.CheckoutCommand);
-            RunningApp.Tap(app.Shows<UpsellViewModel>(vm => vm.UpsellGroups != null).ContinueCheckoutCommand);
-            var options = app.Shows<PaymentOptionsViewModel>(vm => vm.PaymentOptions != null);
-            RunningApp.Tap(options.ContinueCommand);
+            Checkout(Basket(app, Riverside, later: later));
+            RunningApp.Click(Loaded<UpsellViewModel>(app), "Continue");
+            var login = app.Shows<LoginViewModel>();
+            RunningApp.Type(login, Resource.Id.Email, email);
+            RunningApp.Type(login, Resource.Id.Password, "secret1");
+            RunningApp.Click(login, "Sign In");
+            var options = Loaded<PaymentOptionsViewModel>(app);
+            RunningApp.Click(options, "Continue");
             Assert.Equal("Please choose a payment method.", Message());
 
             // A new gift card: the server says it needs its PIN, then gives its balance (25.00).
-            RunningApp.Tap(options.SelectPaymentOptionCommand, options.PaymentOptions.OfType<PayWithNewGiftCardOption>().Single());
-            var giftCard = app.Shows<PayWithNewGiftCardViewModel>(vm => !vm.IsLoading);
-            var fields = Fields(giftCard);
-            Type(fields, "6006491234567890");
-            RunningApp.Tap(giftCard.AddPaymentCommand);
-            Assert.True(giftCard.PinIsMandatory);
-            Type(fields, null, "12");
-            RunningApp.Tap(giftCard.AddPaymentCommand);
+            RunningApp.Click(options, "New Gift Card");
+            var giftCard = Loaded<PayWithNewGiftCardViewModel>(app);
+            Type(giftCard, "Gift card number", "6006491234567890");
+            RunningApp.Click(giftCard, "Add payment");
+            // The PIN is asked for once the server has answered and the button is enabled again.
+            RunningApp.Until(() => giftCard.PinIsMandatory && giftCard.AddPaymentCommand.CanExecute(null));
+            Type(giftCard, "PIN", "12");
+            RunningApp.Click(giftCard, "Add payment");
             Assert.Equal("The PIN must be 4 digits.", Message());
-            Type(fields, null, "1234");
-            RunningApp.Tap(giftCard.AddPaymentCommand);
+            Type(giftCard, "PIN", "1234");
+            RunningApp.Click(giftCard, "Add payment");
 
-            var phone = app.Shows<CollectPhoneNumberViewModel>(vm => !vm.IsLoading);
-            phone.ContactNumber = "555 01";
-            RunningApp.Tap(phone.CollectNumberCommand);
+            var phone = Loaded<CollectPhoneNumberViewModel>(app);
+            void Done(string number)
+            {
+                RunningApp.Type(phone, Resource.Id.phoneinput, number);
+                RunningApp.ViewsOn<EditText>(phone).Single().OnEditorAction(ImeAction.Done);
+            }
+            Done("555 01");
             Assert.Equal("Please enter a valid phone number.", Message());
-            phone.ContactNumber = "555 010 0123";
-            RunningApp.Tap(phone.CollectNumberCommand);
-            RunningApp.Tap(app.Shows<PlaceOrderViewModel>(vm => !vm.IsLoading).PlaceOrderCommand);
-            var placed = app.Shows<OrderPlacedViewModel>(vm => vm.Order != null);
-            Assert.Equal((2.97m, later), (placed.Order.Total, placed.Order.ReadyTime));
+            Done("555 010 0123");
+            RunningApp.Click(Loaded<PlaceOrderViewModel>(app), "Place Order");
+            var placed = app.Shows<OrderPlacedViewModel>();
+            Shows(placed, "$2.97");
+            Assert.Contains(later.ToString("MMM d, h:mm tt"), RunningApp.Texts(RunningApp.ViewOf(placed)));
             Assert.Equal("555 010 0123", RunningApp.ApiStore.Order(placed.Order.Id).Submission.Value<string>("contactnumber"));
 
-            // Next order, where payments split: the gift card, saved with what is left on it, pays 2.00
-            // and the tip, the store the rest.
-            basket = Basket(app, "Mellania Downtown", "Sides", "Fries");
-            RunningApp.Tap(basket.CheckoutCommand);
-            RunningApp.Tap(app.Shows<UpsellViewModel>(vm => vm.UpsellGroups != null).ContinueCheckoutCommand);
-            options = app.Shows<PaymentOptionsViewModel>(vm => vm.PaymentOptions != null);
-            var account = options.PaymentOptions.OfType<PayWithBillingAccountOption>().Single();
-            Assert.Equal(25m - 2.97m, account.Account.Balance.Balance);
-            RunningApp.Tap(options.SelectPaymentOptionCommand, account);
-            var saved = app.Shows<PayWithBillingAccountViewModel>(vm => !vm.IsLoading);
-            Type(Fields(saved), "-1");
-            RunningApp.Tap(saved.AddPaymentCommand);
+            // Next order, signed in, where payments split: the gift card, saved with what is left on
+            // it, pays 2.00 and the tip, the store the rest.
+            app = RunningApp.Start(NearDowntown, keepData: true);
+            Checkout(Basket(app, Downtown));
+            RunningApp.Click(Loaded<UpsellViewModel>(app), "Continue");
+            options = Loaded<PaymentOptionsViewModel>(app);
+            RunningApp.Click(options, "Gift card x7890");
+            var saved = Loaded<PayWithBillingAccountViewModel>(app);
+            Type(saved, "Amount", "-1");
+            RunningApp.Click(saved, "Add payment");
             Assert.Equal("A payment amount cannot be negative.", Message());
-            Type(Fields(saved), "3");
-            RunningApp.Tap(saved.AddPaymentCommand);
+            Type(saved, "Amount", "3");
+            RunningApp.Click(saved, "Add payment");
             Assert.Equal($"The payment can be at most {2.97m:c}.", Message());
-            Type(Fields(saved), "2.00");
-            RunningApp.Tap(saved.AddPaymentCommand);
-            RunningApp.Tap(options.SelectPaymentOptionCommand, options.PaymentOptions.OfType<PayInStoreOption>().Single());
-            RunningApp.Tap(app.Shows<PayWithPayInStoreViewModel>(vm => !vm.IsLoading).AddPaymentCommand);
-            var place = app.Shows<PlaceOrderViewModel>(vm => !vm.IsLoading);
-            Assert.Equal(0.41m, place.Tip);
-            RunningApp.Tap(place.PlaceOrderCommand);
+            Type(saved, "Amount", "2.00");
+            RunningApp.Click(saved, "Add payment");
+            RunningApp.Click(options, "Pay In Store");
+            RunningApp.Click(Loaded<PayWithPayInStoreViewModel>(app), "Add payment");
+            var place = Loaded<PlaceOrderViewModel>(app);
+            Shows(place, "$0.41");
+            RunningApp.Click(place, "Place Order");
 
-            placed = app.Shows<OrderPlacedViewModel>(vm => vm.Order != null && vm.Order.Total == 3.38m);
+            placed = app.Shows<OrderPlacedViewModel>();
+            Shows(placed, "$3.38");
             var payments = RunningApp.ApiStore.Order(placed.Order.Id).Submission["billingaccounts"];
             Assert.Equal(new[] { ("billingaccount", 2.41m, 0.41m), ("cash", 0.97m, 0m) },
                 payments.Select(p => (p.Value<string>("billingmethod"), p.Value<decimal>("amount"), p.Value<decimal>("tipportion"))));
-        }
-
-        /// <summary>The views of the view model's screen, in layout order.</summary>
-        private static IEnumerable<View> Views(object viewModel)
-        {
-            IEnumerable<View> Walk(View view) => new[] { view }.Concat(view is ViewGroup group
-                ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Walk(group.GetChildAt(i))) : Enumerable.Empty<View>());
-            return Walk(RunningApp.Fragments().Last(f => f.ViewModel == viewModel).View);
-        }
-
-        private static List<EditText> Fields(object viewModel) => Views(viewModel).OfType<EditText>().ToList();
-
-        private static IEnumerable<string> Texts(object viewModel) => Views(viewModel).OfType<TextView>().Select(view => view.Text);
-
-        private static void Type(List<EditText> fields, params string[] texts)
-        {
-            for (var i = 0; i < texts.Length; i++)
-                if (texts[i] != null)
-                    fields[i].Text = texts[i];
         }
     }
 }

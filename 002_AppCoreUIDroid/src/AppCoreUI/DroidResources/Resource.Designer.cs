@@ -192,6 +192,7 @@ namespace AppCoreUI.DroidResources {
 			public const int Checkout_OrderSetup = 0x7f0c000d;
 			public const int Checkout_OrderSetup_AddressItem = 0x7f0c000e;
 			public const int Checkout_PaymentOptions = 0x7f0c000f;
+			public const int Checkout_PaymentOptions_Item = 0x7f0c0080;
 			public const int Checkout_PayWithBillingAccount = 0x7f0c0010;
 			public const int Checkout_PayWithExternal = 0x7f0c0011;
 			public const int Checkout_PayWithNewCreditCard = 0x7f0c0012;
