@@ -741,7 +741,7 @@ namespace MellaniaApi
             if (account?.Membership != null)
             {
                 var points = account.Orders.Select(Order).Where(o => o.Status.Status != OrderState.Canceled).Sum(o => Math.Floor(o.Status.SubTotal));
-                account.Membership.Balance = new LoyaltyBalance { Quantity = points, Unit = "points", Label = "Points" };
+                account.Membership.Balance = new LoyaltyBalance { Quantity = points, Unit = "points", Label = $"{points} points" };
                 scheme.Membership = Copy(account.Membership);
             }
             return new List<LoyaltyScheme> { scheme };

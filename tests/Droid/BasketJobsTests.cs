@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Android.Content;
@@ -10,7 +9,7 @@ using AppCore.ViewModels.Base;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.User;
 using AppCore.ViewModels.Vendor;
-using MibeRex.Entities;
+using AppCoreUI.DroidResources;
 using Xunit;
 
 namespace Tests.Droid
@@ -36,12 +35,12 @@ namespace Tests.Droid
             RunningApp.Click(_app.Home, "Start new order");
             RunningApp.Click(Loaded<OrderSetupViewModel>(), "Find a location");
             RunningApp.Click(Loaded<FindLocationsViewModel>(vm => vm.FilteredRestaurants?.Any() == true), "Mellania Downtown");
-            foreach (var (categoryName, name) in products)
+            for (var added = 1; added <= products.Length; added++)
             {
-                RunningApp.Click(Loaded<VendorMenuViewModel>(), categoryName);
-                RunningApp.Click(Loaded<CategoryViewModel>(), name);
+                RunningApp.Click(Loaded<VendorMenuViewModel>(), products[added - 1].Category);
+                RunningApp.Click(Loaded<CategoryViewModel>(), products[added - 1].Product);
                 RunningApp.Click(Loaded<ProductViewModel>(), "Add to order");
-                RunningApp.Until(() => Loaded<VendorMenuViewModel>().CurrentBasket?.Products.Count(p => p.Name == name) == 1);
+                RunningApp.Until(() => Loaded<VendorMenuViewModel>().CurrentBasket?.Products.Count == added);
             }
             RunningApp.ClickMenuItem(AppCoreUI.DroidResources.Resource.Id.ShowCurrentBasket);
             return Loaded<BasketViewModel>();
@@ -51,89 +50,115 @@ namespace Tests.Droid
         private static void SignIn() =>
             Assert.True(MvvmCross.Mvx.IoCProvider.Resolve<IUserService>().CreateAccount("Ann", "Lee", Guid.NewGuid().ToString("N") + "@example.com", "secret1").Wait(TimeSpan.FromSeconds(30)));
 
-        /// <summary>The views of a type on the view model's screens (its view, then its toolbar), in layout order.</summary>
-        private static List<TView> Views<TView>(object viewModel) where TView : View
+        /// <summary>The view with the id on the view model's screen.</summary>
+        private static View Part(object viewModel, int id) => RunningApp.ViewsOn<View>(viewModel).Single(view => view.Id == id);
+
+        /// <summary>The basket's totals as shown: each row's label and amount.</summary>
+        private static View Totals(BasketViewModel basket) => (View) Part(basket, Resource.Id.SubtotalRow).Parent;
+
+        /// <summary>Waits until the view shows just these texts, in this order.</summary>
+        private static void Reads(View view, params string[] texts)
         {
-            IEnumerable<TView> Walk(View view) => (view is TView found ? new[] { found } : new TView[0])
-                .Concat(view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Walk(group.GetChildAt(i))) : new TView[0]);
-            return RunningApp.Fragments().Where(fragment => fragment.ViewModel == viewModel).SelectMany(fragment => Walk(fragment.View)).ToList();
+            try
+            {
+                RunningApp.Until(() => RunningApp.Texts(view).SequenceEqual(texts));
+            }
+            catch (Xunit.Sdk.XunitException)
+            {
+                Assert.Equal(texts, RunningApp.Texts(view));
+                throw;
+            }
         }
 
-        /// <summary>Types into the text fields of the view model's screen, in layout order (null leaves one as it is).</summary>
-        private static void Type(object viewModel, params string[] texts)
+        /// <summary>Types into the field with the hint on the view model's screen.</summary>
+        private static void Type(object viewModel, string hint, string text)
         {
-            var fields = Views<EditText>(viewModel);
-            for (var i = 0; i < texts.Length; i++)
-                if (texts[i] != null)
-                    fields[i].Text = texts[i];
+            var field = RunningApp.ViewsOn<EditText>(viewModel).Single(view => view.Hint == hint);
+            Assert.True(RunningApp.IsShown(field), $"The {hint} field is not shown.");
+            field.Text = text;
+            Android.OS.Looper.MainLooper.RunQueued();
         }
 
-        /// <summary>Taps a command that ends in a message, and returns the message shown.</summary>
-        private static string Message(System.Windows.Input.ICommand command, object parameter = null)
-        {
-            var tap = RunningApp.Begin(command, parameter);
-            var message = RunningApp.Answer().Message;
-            Done(tap);
-            return message;
-        }
+        /// <summary>
+        /// Waits until the command takes a tap again: a tap while its last run still ends does nothing
+        /// (a device disables the view meanwhile).
+        /// </summary>
+        private static void Ready(System.Windows.Input.ICommand command) => RunningApp.Until(() => command.CanExecute(null));
 
-        private static void Done(System.Threading.Tasks.Task tap) => Assert.True(tap.Wait(TimeSpan.FromSeconds(30)), "The command did not finish.");
+        /// <summary>Taps the labelled view, and returns the message of the dialog that answers.</summary>
+        private static string Message(object viewModel, string label)
+        {
+            RunningApp.Click(viewModel, label);
+            return RunningApp.Answer().Message;
+        }
 
         [Fact]
         public void J9_TheBasketShowsTheServersTotalsAndItsItemsAreEditedAndRemoved()
         {
             var basket = Basket(false, ("Burgers", "Burger"), ("Sides", "Fries"));
-            Assert.Equal(new[] { "Burger", "Fries" }, basket.CurrentBasket.Products.Select(p => p.Name));
-            Assert.Equal((9.25m, 0.74m, 9.99m), (basket.CurrentBasket.SubTotal, basket.CurrentBasket.SalesTax, basket.TiplessTotal));
+            Reads(Part(basket, Resource.Id.LinearLayoutItems), "1x Burger", "$6.50" + Environment.NewLine + "Single", "1x Fries", "$2.75");
+            Reads(Totals(basket), "Subtotal", "$9.25", "Estimated Sales Tax", "$0.74", "Total", "$9.99");
 
             // Edit the burger: two of them, double.
-            RunningApp.Tap(basket.EditProductCommand, basket.CurrentBasket.Products[0]);
+            RunningApp.Click(basket, "1x Burger");
             var edit = Loaded<EditBasketProductViewModel>();
-            Type(edit, "2");
-            RunningApp.Tap(edit.ToggleOptionCommand, edit.OptionGroups.SelectMany(g => g.Options).Single(o => o.Name == "Double"));
-            RunningApp.Tap(edit.ContinueCommand);
-            basket = Loaded<BasketViewModel>(vm => vm.CurrentBasket.SubTotal == 20.75m);
-            var burger = basket.CurrentBasket.Products[0];
-            Assert.Equal((2, "Double", 18m), (burger.Quantity, burger.Choices.Single().Name, burger.TotalCost));
+            Type(edit, "Quantity", "2");
+            // Double, the size group's second option.
+            var options = (ViewGroup) Part(edit, Resource.Id.OptionGroups);
+            RunningApp.Until(() => options.ChildCount > 2);
+            RunningApp.Click(options.GetChildAt(2));
+            RunningApp.Click(edit, "Save changes");
+            basket = Loaded<BasketViewModel>();
+            Reads(Part(basket, Resource.Id.LinearLayoutItems), "2x Burger", "$18.00" + Environment.NewLine + "Double", "1x Fries", "$2.75");
+            Reads(Totals(basket), "Subtotal", "$20.75", "Estimated Sales Tax", "$1.66", "Total", "$22.41");
 
-            // Remove the fries.
-            RunningApp.Tap(basket.RemoveProductCommand, basket.CurrentBasket.Products[1]);
-            RunningApp.Until(() => basket.CurrentBasket.SubTotal == 18m);
-            Assert.Equal(("Burger", 19.44m), (basket.CurrentBasket.Products.Single().Name, basket.TiplessTotal));
+            // Remove the fries in edit mode.
+            RunningApp.Click(basket, "Edit");
+            RunningApp.Click(basket, "1x Fries");
+            Reads(Part(basket, Resource.Id.LinearLayoutItems), "2x Burger", "$18.00" + Environment.NewLine + "Double");
+            Reads(Totals(basket), "Subtotal", "$18.00", "Estimated Sales Tax", "$1.44", "Total", "$19.44");
         }
 
         [Fact]
-        public void J10_TheBasketGoesToDeliveryToANewAddressAndLater()
+        public void J10_TheBasketGoesToDeliveryToANewAddressAndLaterAndTheSavedAddressIsDeleted()
         {
             var basket = Basket(true, ("Sides", "Fries"));
-            Assert.Equal("This order is not for delivery, so it has no delivery address.", Message(basket.ListAddressesCommand));
 
-            var pick = RunningApp.Begin(basket.OrderTypeCommand);
-            RunningApp.Answer(item: basket.SupportedDeliveryModes.IndexOf((DeliveryMode) "delivery"));
-            Done(pick);
+            RunningApp.Click(basket, "Pickup");
+            Assert.Equal(new[] { "Pickup", "Delivery", "Curbside", "Courier delivery", "Dine-in" }, RunningApp.Answer(item: 1).Items);
             var addresses = Loaded<DeliveryAddressesViewModel>();
-            Assert.Empty(addresses.DeliveryAddresses);
-            Views<Button>(addresses).Single().PerformClick();
+            Reads(Part(addresses, Resource.Id.ListView));
+            RunningApp.Click(addresses, "Add a new address");
             var form = Loaded<AddNewDeliveryAddressViewModel>();
-            Type(form, "", "Apt 4", "Springfield", "11001");
-            Assert.Equal("Please enter a street address.", Message(form.AddNewDeliveryAddressCommand));
-            Type(form, "5 Elm Street", null, null, "110");
-            Assert.Equal("Please enter a valid zip code.", Message(form.AddNewDeliveryAddressCommand));
-            Type(form, null, null, null, "11001");
-            RunningApp.Tap(form.AddNewDeliveryAddressCommand);
-            basket = Loaded<BasketViewModel>(vm => vm.CurrentBasket.DeliveryMode == "delivery");
+            Type(form, "Apartment, suite or building", "Apt 4");
+            Type(form, "City", "Springfield");
+            Type(form, "Zip code", "11001");
+            Assert.Equal("Please enter a street address.", Message(form, "Submit"));
+            Type(form, "Street address", "5 Elm Street");
+            Type(form, "Zip code", "110");
+            Assert.Equal("Please enter a valid zip code.", Message(form, "Submit"));
+            Type(form, "Zip code", "11001");
+            RunningApp.Click(form, "Submit");
+            basket = Loaded<BasketViewModel>();
+            Reads(Part(basket, Resource.Id.DeliveryModeContainer), "Delivery");
+            Reads(Part(basket, Resource.Id.DeliveryAddressContainer), "5 Elm Street");
 
             var later = DateTime.Today.AddDays(1).AddHours(12);
-            var time = RunningApp.Begin(basket.TimeWantedCommand);
-            RunningApp.Answer(item: basket.Restaurant.SupportedTimeModes.IndexOf((TimeMode) "advance"));
+            RunningApp.Click(Part(basket, Resource.Id.WantedTimeContainer));
+            Assert.Equal(new[] { "ASAP", "Later", "Check in" }, RunningApp.Answer(item: 1).Items);
             RunningApp.Answer(text: later.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
-            Done(time);
-
-            var result = basket.CurrentBasket;
-            Assert.Equal(("5 Elm Street", "Apt 4", "11001"), (result.DeliveryAddress.StreetAddress, result.DeliveryAddress.Building, result.DeliveryAddress.ZipCode));
-            Assert.Equal(("advance", later), ((string) result.TimeMode, result.TimeWanted));
+            Reads(Part(basket, Resource.Id.WantedTimeContainer), later.ToString("MMM d @ h:mm tt"));
             // The delivery fee joins the total: 2.75 + 0.22 tax + 2.99.
-            Assert.Equal((2.99m, 5.96m), (result.CustomerHandoffCharge, basket.TiplessTotal));
+            Reads(Totals(basket), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$5.96");
+
+            // The address was saved: it is listed, and deleted in edit mode.
+            RunningApp.Click(basket, "5 Elm Street");
+            addresses = Loaded<DeliveryAddressesViewModel>();
+            Reads(Part(addresses, Resource.Id.ListView), "5 Elm Street", "Springfield");
+            RunningApp.Click(addresses, "Edit");
+            RunningApp.Click(addresses, "5 Elm Street");
+            Assert.Equal("Remove address", RunningApp.Answer(DialogButtonType.Negative).Message);
+            Reads(Part(addresses, Resource.Id.ListView));
         }
 
         [Fact]
@@ -141,22 +166,22 @@ namespace Tests.Droid
         {
             var basket = Basket(false, ("Burgers", "Burger"));
 
-            var tap = RunningApp.Begin(basket.ModifyCouponCommand);
+            RunningApp.Click(basket, "Redeem");
             Assert.Equal("Enter a coupon code", RunningApp.Answer(text: "SAVE50").Title);
             Assert.Equal("The coupon code is not valid.", RunningApp.Answer().Message);
-            Done(tap);
-            Assert.Null(basket.CurrentBasket.Coupon);
 
-            tap = RunningApp.Begin(basket.ModifyCouponCommand);
+            Ready(basket.ModifyCouponCommand);
+            RunningApp.Click(basket, "Redeem");
             RunningApp.Answer(text: "save5");
-            Done(tap);
+            Reads(Part(basket, Resource.Id.CouponInfo), "$5 off your order", "Remove coupon");
             // 6.50 less 5.00, with 0.12 tax.
-            Assert.Equal(("SAVE5", 5m, 1.62m), (basket.CurrentBasket.Coupon.CouponCode, basket.CurrentBasket.CouponDiscount, basket.TiplessTotal));
+            Reads(Totals(basket), "Subtotal", "$6.50", "Coupon", "-$5.00", "Estimated Sales Tax", "$0.12", "Total", "$1.62");
 
-            tap = RunningApp.Begin(basket.ModifyCouponCommand);
+            Ready(basket.ModifyCouponCommand);
+            RunningApp.Click(basket, "Remove coupon");
             Assert.Equal("Remove the coupon from your order?", RunningApp.Answer(DialogButtonType.Negative).Title);
-            Done(tap);
-            Assert.Equal((null, 0m, 7.02m), (basket.CurrentBasket.Coupon, basket.CurrentBasket.CouponDiscount, basket.TiplessTotal));
+            Reads(Part(basket, Resource.Id.CouponInfo), "Redeem", "");
+            Reads(Totals(basket), "Subtotal", "$6.50", "Estimated Sales Tax", "$0.52", "Total", "$7.02");
         }
 
         [Fact]
@@ -164,35 +189,35 @@ namespace Tests.Droid
         {
             var basket = Basket(true, ("Burgers", "Burger"));
 
-            var tap = RunningApp.Begin(basket.LoyaltyCommand);
+            RunningApp.Click(basket, "Link rewards");
             Assert.Equal("Enter your Rewards to earn Mellania Rewards rewards.", RunningApp.Answer(text: "778899").Message);
-            Done(tap);
-            Assert.Equal("778899", basket.LoyaltyScheme.Membership.MembershipNumber);
 
-            RunningApp.Tap(basket.LoyaltyCommand);
+            Ready(basket.LoyaltyCommand);
+            RunningApp.Click(basket, "Apply rewards (0 points)");
             var rewards = Loaded<LoyaltyRewardsViewModel>();
-            Assert.Equal(new[] { "Free cookie", "$3 off" }, rewards.LoyaltyRewards.Select(r => r.Reward.Label));
-            RunningApp.Tap(rewards.SelectLoyaltyRewardCommand, rewards.LoyaltyRewards[1]);
-            RunningApp.Tap(rewards.ApplyRewardsCommand);
-            basket = Loaded<BasketViewModel>(vm => vm.HasAppliedRewards);
+            Reads(RunningApp.ViewOf(rewards), "Free cookie", "$3 off", "Apply rewards");
+            RunningApp.Click(rewards, "$3 off");
+            RunningApp.Click(rewards, "Apply rewards");
+            basket = Loaded<BasketViewModel>();
+            Reads(Part(basket, Resource.Id.RewardsContainer), "$3 off", "Change rewards (0 points)");
             // 6.50 less 3.00, with 0.28 tax.
-            Assert.Equal(("THREEOFF", 3m, 3.78m), (basket.CurrentBasket.AppliedRewards.Single().Reference, basket.CurrentBasket.Discount, basket.TiplessTotal));
+            Reads(Totals(basket), "Subtotal", "$6.50", "Discount", "-$3.00", "Estimated Sales Tax", "$0.28", "Total", "$3.78");
         }
 
         [Fact]
         public void J13_TheBasketMovesToAnotherLocationAndTellsWhatStayedBehind()
         {
-            var basket = Basket(false, ("Burgers", "Burger"), ("Sides", "Fries"));
+            var basket = Basket(false, ("Burgers", "Burger"), ("Burgers", "Burger"), ("Sides", "Fries"));
 
-            RunningApp.Tap(basket.TransferCommand);
-            var picker = Loaded<GetLocationResultViewModel>(vm => vm.FilteredRestaurants?.Any() == true);
-            var airport = picker.FilteredRestaurants.ToList().FindIndex(r => r.Name == "Mellania Airport Express");
-            Views<MvvmCross.Platforms.Android.Binding.Views.MvxListView>(picker).Single().PerformItemClick(null, airport, airport);
+            RunningApp.Click(basket, "Change location");
+            var picker = Loaded<GetLocationResultViewModel>();
+            RunningApp.Click(picker, "Mellania Airport Express");
             // The airport's menu has no burgers.
-            Assert.Equal("This item is not available at the new location: Burger", RunningApp.Answer().Message);
+            Assert.Equal("These items are not available at the new location: Burger and Burger", RunningApp.Answer().Message);
 
-            basket = Loaded<BasketViewModel>(vm => vm.Restaurant?.Id == 3);
-            Assert.Equal(("Fries", 2.75m, 2.97m), (basket.CurrentBasket.Products.Single().Name, basket.CurrentBasket.SubTotal, basket.TiplessTotal));
+            var moved = Loaded<BasketViewModel>(vm => vm != basket);
+            Reads(Part(moved, Resource.Id.LinearLayoutItems), "1x Fries", "$2.75");
+            Reads(Totals(moved), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$2.97");
         }
     }
 }

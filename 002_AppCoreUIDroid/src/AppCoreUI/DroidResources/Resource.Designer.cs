@@ -275,6 +275,7 @@ namespace AppCoreUI.DroidResources {
 			public const int Vendor_VendorMenu_CustomerFacingMessage_Item = 0x7f0c0060;
 			public const int WebView = 0x7f0c0061;
 			public const int Vendor_FindLocations_TabItem = 0x7f0c0062;
+			public const int Checkout_LoyaltyRewards_Item = 0x7f0c0063;
 		}
 		
 		public partial class Menu {
