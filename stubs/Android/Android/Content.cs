@@ -63,7 +63,8 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => (Context)Android.App.Application.Context ?? this;
         public virtual string PackageName => AppPackage.Name;
-        public virtual Java.IO.File FilesDir => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), PackageName, "files"));
+        /// <summary>The app's own storage: a folder beside the program, so that each checkout's runs keep their own.</summary>
+        public virtual Java.IO.File FilesDir => new Java.IO.File(System.IO.Path.Combine(AppContext.BaseDirectory, "data", PackageName, "files"));
         public virtual Resources Resources => Resources.System;
         public virtual AssetManager Assets { get; } = new AssetManager();
         public virtual PackageManager PackageManager { get; } = new PackageManager();
