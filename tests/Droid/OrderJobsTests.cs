@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
+using Android.Support.V4.App;
+using Android.Views;
 using Android.Widget;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
@@ -9,6 +11,8 @@ using AppCore.Services;
 using AppCore.ViewModels;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.User;
+using AppCoreUI.Droid.Dialogs;
+using AppCoreUI.DroidResources;
 using MibeRex;
 using MibeRex.Entities;
 using MvvmCross;
@@ -58,104 +62,115 @@ namespace Tests.Droid
             client.SetCustomFieldAsync(basketId, 1, "Red").GetAwaiter().GetResult();
         }
 
-        [Fact]
-        public void J16_RecentOrdersListNewestFirstAndOpenDetails()
+        /// <summary>The shown texts of the view model's screen, once the text is among them.</summary>
+        private static List<string> TextsWith(object viewModel, string text)
         {
-            var (app, orders) = SignedInWithOrders(null, Curbside);
+            RunningApp.Labelled(viewModel, text);
+            return RunningApp.Texts(RunningApp.ViewOf(viewModel));
+        }
 
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
-            var recent = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
-            Assert.Equal(orders.Select(o => o.Id).Reverse(), recent.RecentOrders.Select(o => o.Id));
+        /// <summary>The rows of the one list on the view model's screen.</summary>
+        private static List<View> Rows(object viewModel)
+        {
+            var list = RunningApp.ViewsOn<ListView>(viewModel).Single();
+            return Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt).ToList();
+        }
 
-            // The list shows both orders; a tap on the older opens its details.
-            var list = RunningApp.ViewsOn<ListView>(recent).Single();
-            Assert.Equal(2, list.Adapter.Count);
-            Assert.Equal("Mellania Downtown", RunningApp.ViewsIn<TextView>(list.Adapter.GetView(1, null, list)).First().Text);
-            list.PerformItemClick(null, 1, 1);
-            var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
-            Assert.Equal(orders[0].Id, details.Order.Id);
+        private static List<string> BasketProducts(BasketViewModel basket) =>
+            RunningApp.ViewsOn<TextView>(basket).Where(view => view.Id == Resource.Id.TextViewProductName).Select(view => view.Text).ToList();
+
+        private static OrderDetailsViewModel OpenRecentOrder(RunningApp app, int row)
+        {
+            RunningApp.Click(app.Home, "Your recent orders");
+            var recent = app.Shows<RecentOrdersViewModel>();
+            RunningApp.Until(() => Rows(recent).Count > row);
+            RunningApp.Click(Rows(recent)[row]);
+            return app.Shows<OrderDetailsViewModel>();
         }
 
         [Fact]
-        public void J16_GuestOpensTheStoredOrder_AndCannotReorderOrSaveIt()
+        public void J16_RecentOrdersListNewestFirstAndOpenDetails()
+        {
+            var (app, _) = SignedInWithOrders(null, Curbside);
+
+            RunningApp.Click(app.Home, "Your recent orders");
+            var recent = app.Shows<RecentOrdersViewModel>();
+            RunningApp.Until(() => Rows(recent).Count == 2);
+            // Neither order waits to be released, so no row offers it.
+            Assert.All(Rows(recent), row => Assert.Equal(new[] { "Mellania Downtown" }, RunningApp.Texts(row)));
+
+            // The older row is the pickup order: its details list its products.
+            RunningApp.Click(Rows(recent)[1]);
+            var details = app.Shows<OrderDetailsViewModel>();
+            var texts = TextsWith(details, "1x Fries");
+            Assert.Contains("Pickup", texts);
+            Assert.DoesNotContain("Curbside", texts);
+        }
+
+        [Fact]
+        public void J16_AGuestSeesTheStoredOrder_WithNoReorderOrFavourite()
         {
             RunningApp.Start();
-            var order = Place(Mvx.IoCProvider.Resolve<IOloClient>(), null, null);
+            Place(Mvx.IoCProvider.Resolve<IOloClient>(), null, null);
             var app = RunningApp.Start(keepData: true);
 
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
-            var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
-            Assert.Equal(order.Id, details.Order.Id);
-
-            RunningApp.Tap(details.ReOrderCommand);
-            Assert.Equal("This order cannot be placed again.", RunningApp.Answer().Message);
-            RunningApp.Begin(details.SaveAsFavoriteCommand);
-            Assert.Equal("Please enter a name for the favorite.", RunningApp.Answer().Message);
+            RunningApp.Click(app.Home, "Your recent orders");
+            var texts = TextsWith(app.Shows<OrderDetailsViewModel>(), "1x Fries");
+            Assert.DoesNotContain("Order again", texts);
+            Assert.DoesNotContain("Save as favorite", texts);
         }
 
         [Fact]
         public void J16_AFailedLoadShowsItsError()
         {
             var (app, _) = SignedInWithOrders();
-            var recentOrders = app.HomeItem("Your recent orders");
+            RunningApp.Labelled(app.Home, "Your recent orders");
             // The user signs out elsewhere, so the app's token no longer works.
             Mvx.IoCProvider.Resolve<IOloClient>().RemoveAuthenticationTokenAsync(Mvx.IoCProvider.Resolve<IUserService>().CurrentUser.AuthToken).GetAwaiter().GetResult();
 
-            var opening = RunningApp.Begin(app.Home.MenuItemSelectedCommand, recentOrders);
+            RunningApp.Click(app.Home, "Your recent orders");
             Assert.Equal("Something went wrong. Please try again.", RunningApp.Answer().Message);
-            // The list whose load failed is not shown.
-            RunningApp.Until(() => opening.IsCompleted);
+            // The list whose load failed is not shown: its loading indicator goes, and nothing comes.
+            RunningApp.Until(() => !((FragmentActivity) Android.App.ActivityStack.Top).SupportFragmentManager.Fragments.OfType<LoadingIndicatorFragment>().Any(f => f.IsAdded));
             Assert.DoesNotContain(RunningApp.Fragments(), fragment => fragment.ViewModel is RecentOrdersViewModel);
         }
 
         [Fact]
         public void J17_SaveAFavouriteReorderOrderTheFavouriteAndDeleteIt()
         {
-            var (app, orders) = SignedInWithOrders((c, b) => c.AddProductBatchAsync(b, 103, 2, new Dictionary<long, int> { { 309, 1 } }, null, null, null).GetAwaiter().GetResult());
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
-            var recent = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
-            RunningApp.Tap(recent.SelectOrderCommand, recent.RecentOrders[0]);
-            var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
+            var (app, _) = SignedInWithOrders((c, b) => c.AddProductBatchAsync(b, 103, 2, new Dictionary<long, int> { { 309, 1 } }, null, null, null).GetAwaiter().GetResult());
+            var details = OpenRecentOrder(app, 0);
 
             // A blank name saves nothing; a name saves the order's basket as a favourite.
-            var blank = RunningApp.Begin(details.SaveAsFavoriteCommand);
+            RunningApp.Click(details, "Save as favorite");
             Assert.Equal("Name this favorite", RunningApp.Answer(text: " ").Title);
-            RunningApp.Until(() => blank.IsCompleted);
-            RunningApp.Begin(details.SaveAsFavoriteCommand);
+            RunningApp.Click(details, "Save as favorite");
             RunningApp.Answer(text: "Usual");
             Assert.Equal("Saved to favorites.", RunningApp.Answer().Message);
 
-            RunningApp.Tap(details.ReOrderCommand);
+            RunningApp.Click(details, "Order again");
             var basket = app.Shows<BasketViewModel>();
-            Assert.Equal(new[] { "Fries", "Soda" }, basket.CurrentBasket.Products.Select(p => p.Name));
-            Assert.Equal(orders[0].SubTotal, basket.CurrentBasket.SubTotal);
+            RunningApp.Until(() => BasketProducts(basket).SequenceEqual(new[] { "1x Fries", "2x Soda" }));
 
             app = RunningApp.Start(keepData: true);
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your favorites"));
-            var favorites = app.Shows<FavoritesViewModel>(vm => vm.Faves != null);
-            var fave = Assert.Single(favorites.Faves);
-            Assert.Equal("Usual", fave.Name);
-            RunningApp.Tap(favorites.OrderFavoriteCommand, fave);
-            Assert.Equal(new[] { "Fries", "Soda" }, app.Shows<BasketViewModel>(vm => vm != basket).CurrentBasket.Products.Select(p => p.Name));
+            RunningApp.Click(app.Home, "Your favorites");
+            var favorites = app.Shows<FavoritesViewModel>();
+            RunningApp.Until(() => Rows(favorites).Count == 1);
+            RunningApp.Click(favorites, "Usual");
+            basket = app.Shows<BasketViewModel>(vm => vm != basket);
+            RunningApp.Until(() => BasketProducts(basket).SequenceEqual(new[] { "1x Fries", "2x Soda" }));
 
-            // Cancel keeps the favourite; Remove deletes it on the server.
-            var deleting = RunningApp.Begin(favorites.DeleteFavoriteCommand, fave);
+            // A long press asks to remove it: Cancel keeps the favourite; Remove deletes it on the server.
+            app = RunningApp.Start(keepData: true);
+            RunningApp.Click(app.Home, "Your favorites");
+            favorites = app.Shows<FavoritesViewModel>();
+            RunningApp.LongClick(RunningApp.Labelled(favorites, "Usual"));
             Assert.Equal("Remove Usual from your favorites?", RunningApp.Answer(DialogButtonType.Neutral).Message);
-            RunningApp.Until(() => deleting.IsCompleted);
-            Assert.Single(favorites.Faves);
-            deleting = RunningApp.Begin(favorites.DeleteFavoriteCommand, fave);
+            Assert.Single(Rows(favorites));
+            RunningApp.LongClick(RunningApp.Labelled(favorites, "Usual"));
             RunningApp.Answer(DialogButtonType.Negative);
-            RunningApp.Until(() => deleting.IsCompleted);
-            Assert.Empty(favorites.Faves);
+            RunningApp.Until(() => Rows(favorites).Count == 0);
             Assert.Empty(Mvx.IoCProvider.Resolve<IUserService>().ListFavorites().GetAwaiter().GetResult());
-        }
-
-        private static OrderDetailsViewModel OpenRecentOrder(RunningApp app, int index)
-        {
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.HomeItem("Your recent orders"));
-            var recent = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
-            RunningApp.Tap(recent.SelectOrderCommand, recent.RecentOrders[index]);
-            return app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
         }
 
         [Fact]
@@ -165,25 +180,23 @@ namespace Tests.Droid
             var details = OpenRecentOrder(app, 0);
 
             // "No" keeps the order; "Yes" cancels it on the server and shows it again, canceled.
-            var cancelling = RunningApp.Begin(details.TryCancelOrderCommand);
+            RunningApp.Click(details, "Cancel order");
             Assert.Equal("Cancel this order?", RunningApp.Answer(DialogButtonType.Positive).Title);
-            RunningApp.Until(() => cancelling.IsCompleted);
-            RunningApp.Begin(details.TryCancelOrderCommand);
+            RunningApp.Click(details, "Cancel order");
             RunningApp.Answer(DialogButtonType.Negative);
             Assert.Equal("Your order was canceled.", RunningApp.Answer().Message);
-            var canceled = app.Shows<OrderDetailsViewModel>(vm => vm != details && vm.Restaurant != null);
-            Assert.Equal(OrderState.Canceled, canceled.Order.Status);
+            var canceled = app.Shows<OrderDetailsViewModel>(vm => vm != details);
+            var texts = TextsWith(canceled, "Canceled");
             Assert.Equal(OrderState.Canceled, Mvx.IoCProvider.Resolve<IOloClient>().GetOrderAsync(orders[1].Id).GetAwaiter().GetResult().Status);
-            // A canceled order can be neither canceled nor changed: nothing is asked or sent.
-            Assert.False(canceled.CanEditCancelOrder);
-            RunningApp.Tap(canceled.TryCancelOrderCommand);
-            Assert.False(Android.Support.V7.App.AlertDialog.Latest.IsShowing);
+            // A canceled order can be neither canceled nor changed.
+            Assert.DoesNotContain("Cancel order", texts);
+            Assert.DoesNotContain("Change order", texts);
 
             app = RunningApp.Start(keepData: true);
             details = OpenRecentOrder(app, 1);
-            RunningApp.Tap(details.EditOrderCommand);
+            RunningApp.Click(details, "Change order");
             var basket = app.Shows<BasketViewModel>();
-            Assert.Equal(new[] { "Fries" }, basket.CurrentBasket.Products.Select(p => p.Name));
+            RunningApp.Until(() => BasketProducts(basket).SequenceEqual(new[] { "1x Fries" }));
         }
 
         private static void Held(IOloClient client, string basketId) => client.SetWantedManualFireAsync(basketId).GetAwaiter().GetResult();
@@ -192,27 +205,24 @@ namespace Tests.Droid
         public void J23_ReleaseAHeldOrderAtCurbside()
         {
             var (app, orders) = SignedInWithOrders(Held);
-            var home = app.Shows<HomeViewModel>(vm => vm.MenuItems.Any(i => i.Text == "Pending order"));
-            RunningApp.Tap(home.MenuItemSelectedCommand, home.MenuItems.First(i => i.Text == "Pending order"));
-            var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
-            Assert.Equal(orders[0].Id, details.Order.Id);
+            RunningApp.Click(app.Home, "Pending order");
+            var details = app.Shows<OrderDetailsViewModel>();
 
-            RunningApp.Tap(details.ManualFireOrderCommand);
-            var choices = app.Shows<ManualFireHandoffChoicesViewModel>(vm => vm.HandoffModes != null);
-            var modes = RunningApp.ViewsOn<ListView>(choices).Single();
-            Assert.Equal(new[] { "pickup", "curbside" }, choices.HandoffModes.Select(m => (string) m.Mode));
-            Assert.Equal(2, modes.Adapter.Count);
-            modes.PerformItemClick(null, 1, 1);
-            var fields = app.Shows<ManualFireCustomFieldsViewModel>(vm => vm.CustomFields != null);
-            var field = RunningApp.ViewsIn<EditText>(RunningApp.ViewsOn<ListView>(fields).Single().Adapter.GetView(0, null, null)).Single();
-            field.Text = "Blue";
-            RunningApp.ViewsOn<Button>(fields).Single().PerformClick();
+            RunningApp.Click(details, "I'm here");
+            var choices = app.Shows<ManualFireHandoffChoicesViewModel>();
+            RunningApp.Until(() => Rows(choices).Select(row => RunningApp.Texts(row).Single()).SequenceEqual(new[] { "Pickup", "Curbside" }));
+            RunningApp.Click(choices, "Curbside");
+            var fields = app.Shows<ManualFireCustomFieldsViewModel>();
+            RunningApp.Until(() => Rows(fields).Count == 1);
+            RunningApp.ViewsIn<EditText>(Rows(fields)[0]).Single().Text = "Blue";
+            RunningApp.Click(fields, "I'm here");
             Assert.Equal("The store knows you are here.", RunningApp.Answer().Message);
 
-            var released = app.Shows<OrderDetailsViewModel>(vm => vm != details && vm.Restaurant != null);
-            Assert.Equal(OrderState.InProgress, released.Order.Status);
-            Assert.Equal("curbside", (string) released.Order.DeliveryMode);
-            Assert.Equal("Blue", released.Order.CustomFields.Single().Value);
+            var released = app.Shows<OrderDetailsViewModel>(vm => vm != details);
+            var texts = TextsWith(released, "In progress");
+            Assert.Contains("Curbside", texts);
+            Assert.DoesNotContain("I'm here", texts);
+            Assert.Equal("Blue", Mvx.IoCProvider.Resolve<IOloClient>().GetOrderAsync(orders[0].Id).GetAwaiter().GetResult().CustomFields.Single().Value);
         }
 
         /// <summary>
@@ -222,16 +232,15 @@ namespace Tests.Droid
         public void J23_PendingOrdersListTheHeldOnes_AndAReleasedOneShowsTheError()
         {
             var (app, orders) = SignedInWithOrders(Held, null, Held);
-            var home = app.Shows<HomeViewModel>(vm => vm.MenuItems.Any(i => i.Text == "Pending orders"));
-            RunningApp.Tap(home.MenuItemSelectedCommand, home.MenuItems.First(i => i.Text == "Pending orders"));
-            var pending = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
-            Assert.Equal(new[] { orders[2].Id, orders[0].Id }, pending.RecentOrders.Select(o => o.Id));
+            RunningApp.Click(app.Home, "Pending orders");
+            var pending = app.Shows<RecentOrdersViewModel>();
+            RunningApp.Until(() => Rows(pending).Count == 2);
+            Assert.All(Rows(pending), row => Assert.Equal(new[] { "Mellania Downtown", "I'm here" }, RunningApp.Texts(row)));
 
+            // The older row is the order released elsewhere.
             Mvx.IoCProvider.Resolve<IOloClient>().ManualFireOrderByGuid(orders[0].Id, null, new List<ManualFireCustomField>()).GetAwaiter().GetResult();
-            var list = RunningApp.ViewsOn<ListView>(pending).Single();
-            RunningApp.ViewsIn<Button>(list.Adapter.GetView(1, null, list)).Single().PerformClick();
-            var choices = app.Shows<ManualFireHandoffChoicesViewModel>(vm => vm.HandoffModes != null);
-            RunningApp.Tap(choices.SelectHandoffModeCommand, choices.HandoffModes[0]);
+            RunningApp.Click(RunningApp.ViewsIn<Button>(Rows(pending)[1]).Single());
+            RunningApp.Click(app.Shows<ManualFireHandoffChoicesViewModel>(), "Pickup");
             Assert.Equal("We could not tell the store you are here. Please try again.", RunningApp.Answer().Message);
         }
 
@@ -239,22 +248,21 @@ namespace Tests.Droid
         public void J23_CheckInOnArrival()
         {
             var (app, orders) = SignedInWithOrders(Curbside, null, Curbside);
-            var home = app.Shows<HomeViewModel>(vm => vm.MenuItems.Any(i => i.Text == "Pending orders"));
-            RunningApp.Tap(home.MenuItemSelectedCommand, home.MenuItems.First(i => i.Text == "Pending orders"));
-            var pending = app.Shows<RecentOrdersViewModel>(vm => vm.RecentOrders != null);
-            Assert.Equal(new[] { orders[2].Id, orders[0].Id }, pending.RecentOrders.Select(o => o.Id));
-            RunningApp.Tap(pending.SelectOrderCommand, pending.RecentOrders[1]);
-            var details = app.Shows<OrderDetailsViewModel>(vm => vm.Restaurant != null);
+            RunningApp.Click(app.Home, "Pending orders");
+            var pending = app.Shows<RecentOrdersViewModel>();
+            RunningApp.Until(() => Rows(pending).Count == 2);
+            RunningApp.Click(Rows(pending)[1]);
+            var details = app.Shows<OrderDetailsViewModel>();
 
-            RunningApp.Tap(details.OloCurbisdeArrivedCommand);
+            RunningApp.Click(details, "Check In");
             var checkIn = app.Shows<CheckInViewModel>();
-            RunningApp.Tap(checkIn.CheckInCommand);
+            RunningApp.Click(checkIn, "Check In");
             Assert.Equal("Please tell us where you are parked.", RunningApp.Answer().Message);
-            checkIn.ParkingLocation = "Row 3";
-            RunningApp.Begin(checkIn.CheckInCommand);
+            RunningApp.ViewsOn<EditText>(checkIn).Single().Text = "Row 3";
+            RunningApp.Click(checkIn, "Check In");
             Assert.Equal("You're checked in", RunningApp.Answer().Title);
             Assert.Equal("Checked in", RunningApp.Answer().Title);
-            Assert.Equal(ArrivalStatus.Arrived, details.Order.ArrivalStatus);
+            RunningApp.Until(() => !RunningApp.Texts(RunningApp.ViewOf(details)).Contains("Check In"));
             Assert.Equal(ArrivalStatus.Arrived, Mvx.IoCProvider.Resolve<IOloClient>().GetOrderAsync(orders[0].Id).GetAwaiter().GetResult().ArrivalStatus);
         }
 
@@ -268,24 +276,22 @@ namespace Tests.Droid
         public void J24_TrackADelivery()
         {
             var (app, orders) = SignedInWithOrders(Dispatch);
-            var home = app.Shows<HomeViewModel>(vm => vm.MenuItems.Any(i => i.Text == "Track order"));
-            RunningApp.Tap(home.MenuItemSelectedCommand, home.MenuItems.First(i => i.Text == "Track order"));
-            var summary = app.Shows<DispatchSummaryViewModel>(vm => vm.CurrentDeliveries.Any());
-            Assert.Equal(orders[0].Id, summary.Order.Id);
-            var list = RunningApp.ViewsOn<ListView>(summary).Single();
-            Assert.Equal(new[] { "Preparing", "Mellania Delivery" }, RunningApp.ViewsIn<TextView>(list.Adapter.GetView(0, null, list)).Select(t => t.Text));
+            RunningApp.Click(app.Home, "Track order");
+            var summary = app.Shows<DispatchSummaryViewModel>();
+            RunningApp.Until(() => Rows(summary).Count == 1);
+            Assert.Equal(new[] { "Preparing", "Mellania Delivery" }, RunningApp.Texts(Rows(summary)[0]));
 
-            list.PerformItemClick(null, 0, 0);
-            var status = app.Shows<DispatchStatusViewModel>(vm => vm.Delivery != null);
-            Assert.Equal(new[] { "Preparing", "Sam", "Refresh status" }, RunningApp.ViewsOn<TextView>(status).Select(t => t.Text));
+            RunningApp.Click(Rows(summary)[0]);
+            var status = app.Shows<DispatchStatusViewModel>();
+            Assert.Equal(new[] { "Preparing", "The store is preparing your order. Contact the store with any questions.", "Picked up", "", "On the way", "", "Sam", "Refresh status" },
+                TextsWith(status, "Refresh status"));
 
-            // A delivery the store cancels stops the updates, and the button then calls the store.
+            // A delivery the store cancels reads as such, and the button then calls the store.
             Mvx.IoCProvider.Resolve<IOloClient>().CancelOrderAsync(orders[0].Id).GetAwaiter().GetResult();
-            RunningApp.Tap(status.CallToActionCommand);
-            Assert.True(status.IsCanceled);
-            var button = RunningApp.ViewsOn<Button>(status).Single();
-            Assert.Equal("Call store", button.Text);
-            button.PerformClick();
+            RunningApp.Click(status, "Refresh status");
+            Assert.Equal(new[] { "Delivery problem", "There is a problem with your delivery. Please call the store.", "Picked up", "", "On the way", "", "Sam", "Call store" },
+                TextsWith(status, "There is a problem with your delivery. Please call the store."));
+            RunningApp.Click(status, "Call store");
             Assert.Equal("tel:5550101", Android.App.ActivityStack.ExternalIntents.Last().Data.ToString());
         }
     }

@@ -234,5 +234,13 @@ namespace Tests.Droid
             Until(() => (item = Home.MenuItems?.ToArray().FirstOrDefault(i => i.Text == text)) != null);
             return item;
         }
+
+        /// <summary>Long-presses a shown view (a list's row, say) as a person does; then the work it queued runs.</summary>
+        public static void LongClick(Android.Views.View view)
+        {
+            Assert.True(IsShown(view), $"The {view.GetType().Name} is not shown.");
+            Assert.True(view.PerformLongClick(), $"The {view.GetType().Name} takes no long press.");
+            Looper.MainLooper.RunQueued();
+        }
     }
 }

@@ -29,6 +29,8 @@ namespace AppCoreUI.Droid.Adapters
 			var view = base.GetBindableView(convertView, dataContext, parent, DroidResources.Resource.Layout.User_RecentOrders_Item);
 			var manualFireBtn = view.FindViewById<Button>(DroidResources.Resource.Id.CheckIn);
 			manualFireBtn.Text = _language.GetText("ManualFire_CallToAction");
+			// Only an order the command can release, one that waits for manual fire, shows the button.
+			manualFireBtn.Visibility = _manualFireOrderCommand.CanExecute(dataContext) ? ViewStates.Visible : ViewStates.Gone;
 
 			// Rows are recycled, so the handler is removed before it is added, which keeps one
 			// subscription per button.

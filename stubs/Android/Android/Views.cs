@@ -48,6 +48,7 @@ namespace Android.Views
     public interface IViewParent
     {
         IViewParent Parent { get; }
+        bool ShowContextMenuForChild(View originalView);
     }
 
     public abstract class InputEvent : Java.Lang.Object { }
@@ -189,11 +190,15 @@ namespace Android.Views
             return true;
         }
 
+        /// <summary>
+        /// Calls the long-click listeners, as a long press would; one they leave unhandled asks the
+        /// views around for a context menu, which a list answers with its ItemLongClick for the row.
+        /// </summary>
         public virtual bool PerformLongClick()
         {
             var args = new LongClickEventArgs(true);
             Looper.Run(() => LongClick?.Invoke(this, args));
-            return LongClick != null && args.Handled;
+            return LongClick != null && args.Handled || Parent?.ShowContextMenuForChild(this) == true;
         }
 
         internal void DispatchTouch(MotionEvent e) => Touch?.Invoke(this, new TouchEventArgs(false, e));
@@ -251,6 +256,8 @@ namespace Android.Views
         protected ViewGroup(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 
         IViewParent IViewParent.Parent => Parent;
+
+        public virtual bool ShowContextMenuForChild(View originalView) => Parent?.ShowContextMenuForChild(originalView) == true;
 
         public int ChildCount => _children.Count;
         public Android.Animation.LayoutTransition LayoutTransition { get; set; }

@@ -545,6 +545,20 @@ namespace Android.Widget
             return true;
         }
 
+        /// <summary>A long press on a row raises ItemLongClick, as a list view does.</summary>
+        public override bool ShowContextMenuForChild(View originalView)
+        {
+            var row = originalView;
+            while (row != null && row.Parent != this)
+                row = row.Parent as View;
+            var position = row == null ? -1 : IndexOfChild(row);
+            if (position < 0 || ItemLongClick == null)
+                return base.ShowContextMenuForChild(originalView);
+            var args = new ItemLongClickEventArgs(true, this, row, position, position);
+            Looper.Run(() => ItemLongClick?.Invoke(this, args));
+            return args.Handled;
+        }
+
         public class ItemClickEventArgs : EventArgs
         {
             public ItemClickEventArgs(AdapterView parent, View view, int position, long id)

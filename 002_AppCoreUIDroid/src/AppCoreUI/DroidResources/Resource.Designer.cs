@@ -226,6 +226,7 @@ namespace AppCoreUI.DroidResources {
 			public const int User_DispatchSummary = 0x7f0c002f;
 			public const int User_DispatchSummary_Item = 0x7f0c0030;
 			public const int User_Favorites = 0x7f0c0031;
+			public const int User_Favorites_Item = 0x7f0c0070;
 			public const int User_ForgotPassword = 0x7f0c0032;
 			public const int User_Login = 0x7f0c0033;
 			public const int User_Login_ExternalLogin = 0x7f0c0034;
@@ -235,6 +236,7 @@ namespace AppCoreUI.DroidResources {
 			public const int User_OffersList = 0x7f0c0038;
 			public const int User_OffersListItem = 0x7f0c0039;
 			public const int User_OrderDetails = 0x7f0c003a;
+			public const int User_OrderDetails_Product = 0x7f0c0071;
 			public const int User_RecentOrders = 0x7f0c003b;
 			public const int User_RecentOrders_Item = 0x7f0c003c;
 			public const int User_UpdateContactOptions = 0x7f0c003d;
