@@ -11,7 +11,8 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 namespace AppCoreUI.Droid.Views.User
 {
     /// <summary>
-    /// Recent orders list; every row can refire its order through ManualFireOrderCommand.
+    /// Recent orders list; a row whose order waits for manual fire can release it through
+    /// ManualFireOrderCommand.
     /// </summary>
     public class RecentOrdersView : FragmentBase
     {
