@@ -79,12 +79,6 @@ namespace Tests.Droid
             Android.OS.Looper.MainLooper.RunQueued();
         }
 
-        /// <summary>
-        /// Waits until the command takes a tap again: a tap while its last run still ends does nothing
-        /// (a device disables the view meanwhile).
-        /// </summary>
-        private static void Ready(System.Windows.Input.ICommand command) => RunningApp.Until(() => command.CanExecute(null));
-
         /// <summary>Taps the labelled view, and returns the message of the dialog that answers.</summary>
         private static string Message(object viewModel, string label)
         {
@@ -170,14 +164,12 @@ namespace Tests.Droid
             Assert.Equal("Enter a coupon code", RunningApp.Answer(text: "SAVE50").Title);
             Assert.Equal("The coupon code is not valid.", RunningApp.Answer().Message);
 
-            Ready(basket.ModifyCouponCommand);
             RunningApp.Click(basket, "Redeem");
             RunningApp.Answer(text: "save5");
             Reads(Part(basket, Resource.Id.CouponInfo), "$5 off your order", "Remove coupon");
             // 6.50 less 5.00, with 0.12 tax.
             Reads(Totals(basket), "Subtotal", "$6.50", "Coupon", "-$5.00", "Estimated Sales Tax", "$0.12", "Total", "$1.62");
 
-            Ready(basket.ModifyCouponCommand);
             RunningApp.Click(basket, "Remove coupon");
             Assert.Equal("Remove the coupon from your order?", RunningApp.Answer(DialogButtonType.Negative).Title);
             Reads(Part(basket, Resource.Id.CouponInfo), "Redeem", "");
@@ -192,7 +184,6 @@ namespace Tests.Droid
             RunningApp.Click(basket, "Link rewards");
             Assert.Equal("Enter your Rewards to earn Mellania Rewards rewards.", RunningApp.Answer(text: "778899").Message);
 
-            Ready(basket.LoyaltyCommand);
             RunningApp.Click(basket, "Apply rewards (0 points)");
             var rewards = Loaded<LoyaltyRewardsViewModel>();
             Reads(RunningApp.ViewOf(rewards), "Free cookie", "$3 off", "Apply rewards");

@@ -154,8 +154,7 @@ namespace Tests.Droid
             Shows(place, "$5.23");
             RunningApp.Click(place, "Tip");
             Shows(place, "$4.59");
-            // As a device shows the tip row enabled again once the tip is off.
-            RunningApp.Until(() => !RunningApp.Texts(RunningApp.ViewOf(place)).Contains("$0.64") && place.SetTipCommand.CanExecute(null));
+            RunningApp.Until(() => !RunningApp.Texts(RunningApp.ViewOf(place)).Contains("$0.64"));
             RunningApp.Click(place, "Tip");
             var tip = Loaded<CheckoutTipViewModel>(app);
             Type(RunningApp.ViewsOn<EditText>(tip).Single(), "-1");
@@ -206,8 +205,7 @@ namespace Tests.Droid
             var giftCard = Loaded<PayWithNewGiftCardViewModel>(app);
             Type(giftCard, "Gift card number", "6006491234567890");
             RunningApp.Click(giftCard, "Add payment");
-            // The PIN is asked for once the server has answered and the button is enabled again.
-            RunningApp.Until(() => giftCard.PinIsMandatory && giftCard.AddPaymentCommand.CanExecute(null));
+            // The PIN is asked for once the server has answered.
             Type(giftCard, "PIN", "12");
             RunningApp.Click(giftCard, "Add payment");
             Assert.Equal("The PIN must be 4 digits.", Message());

@@ -87,12 +87,12 @@ namespace Tests.Droid
         }
 
         /// <summary>Waits until the condition holds.</summary>
-        public static void Until(Func<bool> condition, int seconds = 20)
+        public static void Until(Func<bool> condition, int seconds = 20, string failure = "The condition did not come true.")
         {
             var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(seconds), "The condition did not come true.");
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(seconds), failure);
                 Looper.MainLooper.RunQueued();
                 Thread.Sleep(50);
             }
@@ -178,7 +178,9 @@ namespace Tests.Droid
             {
                 if (view.Clickable)
                 {
-                    Assert.True(view.Enabled, $"The {view.GetType().Name} is disabled.");
+                    // As a person waits for a button that its running command keeps disabled.
+                    var clickable = view;
+                    Until(() => clickable.Enabled, failure: $"The {view.GetType().Name} stays disabled.");
                     // A check box or switch toggles itself, with or without a click listener.
                     Assert.True(view.PerformClick() || view is Android.Widget.CompoundButton, $"The {view.GetType().Name} takes no tap.");
                     break;
@@ -210,15 +212,16 @@ namespace Tests.Droid
         public static Android.Widget.TextView Labelled(object viewModel, string text)
         {
             Android.Widget.TextView found = null;
-            Until(() => (found = ViewsOn<Android.Widget.TextView>(viewModel).SingleOrDefault(view => view.Text == text && IsShown(view))) != null);
+            Until(() => (found = ViewsOn<Android.Widget.TextView>(viewModel).SingleOrDefault(view => view.Text == text && IsShown(view))) != null,
+                failure: $"No one text \"{text}\" is shown.");
             return found;
         }
 
         /// <summary>Types the text into the field with the id on the view model's screen.</summary>
         public static void Type(object viewModel, int fieldId, string text)
         {
-            var field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Id == fieldId);
-            Assert.True(field != null && IsShown(field), "The field is not shown.");
+            Android.Widget.EditText field = null;
+            Until(() => (field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Id == fieldId && IsShown(view))) != null, failure: "The field is not shown.");
             field.Text = text;
             Looper.MainLooper.RunQueued();
         }
@@ -238,8 +241,8 @@ namespace Tests.Droid
         /// <summary>Types the text into the field with the hint on the view model's screen.</summary>
         public static void Type(object viewModel, string hint, string text)
         {
-            var field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Hint == hint);
-            Assert.True(field != null && IsShown(field), $"No field \"{hint}\" is shown.");
+            Android.Widget.EditText field = null;
+            Until(() => (field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Hint == hint && IsShown(view))) != null, failure: $"No field \"{hint}\" is shown.");
             field.Text = text;
             Looper.MainLooper.RunQueued();
         }

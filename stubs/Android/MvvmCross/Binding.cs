@@ -2,9 +2,11 @@
 // .BindingContext, .Target): the binding context that inflates a layout with bindings (each view's
 // local:MvxBind text is bound to the context's DataContext through the inflater's factory hook), the
 // inflater factory the app may replace, the Android target bindings (Text two-way on edit fields,
-// Checked two-way on compound buttons, visibility) and the Android binding builder that registers them.
+// Checked two-way on compound buttons, visibility, Click enabling the view while its command can
+// execute) and the Android binding builder that registers them.
 using System;
 using System.Collections.Generic;
+using System.Windows.Input;
 using Android.Content;
 using Android.Util;
 using Android.Views;
@@ -224,6 +226,52 @@ namespace MvvmCross.Platforms.Android.Binding.Target
         }
     }
 
+    /// <summary>A view's Click: a tap executes the bound command, and the view is enabled while the command can execute.</summary>
+    public class MvxViewClickBinding : MvxAndroidTargetBinding
+    {
+        private ICommand _command;
+
+        public MvxViewClickBinding(View view) : base(view) => view.Click += OnClick;
+
+        protected View View => (View)Target;
+
+        public override Type TargetType => typeof(ICommand);
+
+        private void OnClick(object sender, EventArgs e)
+        {
+            if (_command != null && _command.CanExecute(null))
+                _command.Execute(null);
+        }
+
+        protected override void SetValueImpl(object target, object value)
+        {
+            if (_command != null)
+                _command.CanExecuteChanged -= OnCanExecuteChanged;
+            _command = value as ICommand;
+            if (_command != null)
+                _command.CanExecuteChanged += OnCanExecuteChanged;
+            RefreshEnabledState();
+        }
+
+        private void OnCanExecuteChanged(object sender, EventArgs e) => RefreshEnabledState();
+
+        private void RefreshEnabledState()
+        {
+            if (View != null)
+                View.Enabled = _command != null && _command.CanExecute(null);
+        }
+
+        protected override void Dispose(bool isDisposing)
+        {
+            if (!isDisposing)
+                return;
+            if (View != null)
+                View.Click -= OnClick;
+            if (_command != null)
+                _command.CanExecuteChanged -= OnCanExecuteChanged;
+        }
+    }
+
     /// <summary>Base of the bindings that show or hide a view.</summary>
     public abstract class MvxBaseViewVisibleBinding : MvxAndroidTargetBinding
     {
@@ -267,6 +315,7 @@ namespace MvvmCross.Platforms.Android.Binding
             registry.RegisterCustomBindingFactory<TextView>("Text", view => new MvxTextViewTextTargetBinding(view));
             registry.RegisterCustomBindingFactory<CompoundButton>("Checked", view => new MvxCompoundButtonCheckedTargetBinding(view));
             registry.RegisterCustomBindingFactory<View>("Visible", view => new MvxViewVisibleBinding(view));
+            registry.RegisterCustomBindingFactory<View>("Click", view => new MvxViewClickBinding(view));
         }
     }
 }
