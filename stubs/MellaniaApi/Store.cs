@@ -185,7 +185,14 @@ namespace MellaniaApi
         public List<OptionGroup> OptionGroup(long groupId) =>
             Shallow(AllGroups(_seed.Modifiers.Values.SelectMany(g => g)).Where(g => g.Id == groupId).Take(1));
 
-        public List<MenuItemLabelDisclaimer> Disclaimers(long vendorId) { Vendor(vendorId); return _seed.Disclaimers; }
+        /// <summary>The disclaimers of the labels on the restaurant's menu: its products' and their options'.</summary>
+        public List<MenuItemLabelDisclaimer> Disclaimers(long vendorId)
+        {
+            var products = Menu(vendorId).SelectMany(c => c.Products).ToList();
+            var labels = products.SelectMany(p => p.MenuItemLabels ?? new List<MenuItemLabel>())
+                .Concat(AllGroups(products.SelectMany(p => ProductGroups(p.Id))).SelectMany(g => g.Options).SelectMany(o => o.MenuItemLabels ?? new List<MenuItemLabel>()));
+            return _seed.Disclaimers.Where(d => labels.Any(l => l.Code == d.Code)).ToList();
+        }
 
         /// <summary>The opening range on a date, or null when closed that day.</summary>
         private static TimeRange Opening(Vendor vendor, DateTime date)

@@ -3,57 +3,65 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
+using Android.Views.InputMethods;
 using Android.Widget;
+using AppCore.Services;
+using AppCore.ViewModels;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.Vendor;
-using AppCoreUI.Droid.Views.Checkout;
+using AppCoreUI.DroidResources;
+using MibeRex;
+using MibeRex.Entities;
 using MvvmCross;
-using AppCore.Services;
 using Xunit;
 
 namespace Tests.Droid
 {
     /// <summary>
-    /// J1-J8 from the home screen: setting up an order, finding a location, its menu and details,
-    /// favourites, the ordering notice and a customised product added to the basket.
+    /// J1-J8 from the home screen, through the views: setting up an order, finding a location, its
+    /// menu and details, favourites, the ordering notice and a customised product added to the basket.
     /// </summary>
     [Collection("Mvx")]
     public class OrderingJobsTests
     {
         const string Downtown = "Mellania Downtown", Riverside = "Mellania Riverside", Airport = "Mellania Airport Express";
 
-        /// <summary>J1: delivery later to a typed address; a blank street is refused first.</summary>
+        /// <summary>
+        /// J1: delivery later to a typed address, left at the door; a blank street is refused first,
+        /// then only the location that delivers there is listed.
+        /// </summary>
         [Fact]
         public void OrderSetupStoresTheHandoffAndFindsWhoDeliversThere()
         {
             var app = RunningApp.Start();
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.Single(item => item.Text == "Start new order"));
+            RunningApp.Click(app.Home, "Start new order");
             var setup = app.Shows<OrderSetupViewModel>();
-
-            RunningApp.Tap(setup.SetDeliveryModeCommand);
+            RunningApp.Click(setup, "Pickup");
             Choose("Delivery");
-            RunningApp.Tap(setup.SetTimeWantedCommand);
+            RunningApp.Click(setup, "ASAP");
             Assert.Equal(new[] { "ASAP", "Later" }, Choose("Later").Items);
             var wanted = DateTime.Today.AddDays(1).AddHours(12);
             RunningApp.Answer(text: wanted.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
 
-            // The form as the user types it: street, building, city, zip, instructions.
-            var fields = Views<EditText>(RunningApp.Fragments().OfType<OrderSetupView>().Single().View);
-            fields[2].Text = "Springfield";
-            fields[3].Text = "11001";
-            RunningApp.Tap(setup.ContinueCommand);
-            Assert.Equal("Please check the street address.", RunningApp.Answer().Message);
+            Type(setup, "City", "Springfield");
+            Type(setup, "Zip code", "11001");
+            RunningApp.Click(setup, "Find a location");
+            var refused = RunningApp.Answer();
+            Assert.Equal(("Invalid address", "Please check the street address."), (refused.Title, refused.Message));
 
-            fields[0].Text = "12 Main Street";
-            RunningApp.Tap(setup.ContinueCommand);
+            Type(setup, "Street address", "12 Main Street");
+            RunningApp.Click(setup, "Contactless delivery: leave at the door.");
+            RunningApp.Click(setup, "Find a location");
 
             // Only the location that delivers later is listed, found by the address's zip code.
             var find = app.Shows<FindLocationsViewModel>();
-            Assert.Equal(new[] { Downtown }, find.FilteredRestaurants.Select(r => r.Name));
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Downtown, "12 Main Street" }));
             var handoff = Mvx.IoCProvider.Resolve<IStateManager>().CurrentHandoffSelection;
-            Assert.Equal(("delivery", "advance", wanted, "12 Main Street"), ((string)handoff.DeliveryMode, (string)handoff.TimeMode, handoff.TimeWanted, handoff.Address.StreetAddress));
+            Assert.Equal(("delivery", "advance", wanted, "12 Main Street", " Contactless delivery: leave at the door."),
+                ((string)handoff.DeliveryMode, (string)handoff.TimeMode, handoff.TimeWanted, handoff.Address.StreetAddress, handoff.Address.SpecialInstructions));
         }
 
         /// <summary>
@@ -64,50 +72,89 @@ namespace Tests.Droid
         public void OrderSetupRefusesAMissingOrClosedTime()
         {
             var app = RunningApp.Start(deviceLocation: "40.7306,-73.9866");
-            RunningApp.Until(() => app.Home.ClosestLocation != null);
-            RunningApp.Tap(app.Home.ShowClosestLocationCommand);
+            RunningApp.Click(app.Home, Riverside);
             var setup = app.Shows<OrderSetupViewModel>();
-            Assert.Equal(Riverside, setup.Vendor.Name);
 
-            RunningApp.Tap(setup.SetTimeWantedCommand);
+            RunningApp.Click(setup, "ASAP");
             Choose("Later");
             RunningApp.Answer(Android.Content.DialogButtonType.Negative);
-            RunningApp.Tap(setup.ContinueCommand);
-            Assert.Equal("Please choose a time for your order.", RunningApp.Answer().Message);
+            RunningApp.Click(setup, "Begin order");
+            var missing = RunningApp.Answer();
+            Assert.Equal(("When would you like your order?", "Please choose a time for your order."), (missing.Title, missing.Message));
 
             // Riverside closes at 9 PM.
-            RunningApp.Tap(setup.SetTimeWantedCommand);
+            RunningApp.Click(setup, "Please choose a time for your order.");
             Choose("Later");
             RunningApp.Answer(text: DateTime.Today.AddDays(1).AddHours(22).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
-            RunningApp.Tap(setup.ContinueCommand);
+            RunningApp.Click(setup, "Begin order");
             Assert.Equal("Mellania Riverside does not offer Pickup at the selected time.", RunningApp.Answer().Message);
             Assert.Same(setup, app.Shows<OrderSetupViewModel>());
         }
 
-        /// <summary>J2: locations near the device, the filter, then near a typed address.</summary>
+        /// <summary>
+        /// J1 signed in: the saved addresses are listed for delivery; one is removed (after a No, then
+        /// a Yes), the form for a new address can be opened and left, and the one picked is used.
+        /// </summary>
+        [Fact]
+        public async Task OrderSetupUsesAndRemovesSavedAddresses()
+        {
+            var email = $"sam{Guid.NewGuid():N}@example.com";
+            var client = new OloClient(RunningApp.ApiUrl, "tests", "1.0", "device-1");
+            var user = await client.CreateUserAsync("Sam", "Saved", email, "secret-12");
+            var basket = await client.CreateBasketAsync(1, user.AuthToken, "orderahead");
+            foreach (var (street, zip) in new[] { ("12 Main Street", "11001"), ("80 River Road", "11002") })
+                await client.SetDeliveryAddressAsync(basket.Id, new DeliveryAddress { StreetAddress = street, City = "Springfield", ZipCode = zip });
+
+            var app = RunningApp.Start();
+            await Mvx.IoCProvider.Resolve<IUserService>().Login(email, "secret-12");
+            RunningApp.Click(app.Home, "Start new order");
+            var setup = app.Shows<OrderSetupViewModel>();
+            RunningApp.Click(setup, "Pickup");
+            Choose("Delivery");
+            RunningApp.Until(() => Listed(setup).SequenceEqual(new[] { "12 Main Street", "Springfield", "Remove address", "80 River Road", "Springfield", "Remove address" }));
+
+            RunningApp.Click(setup, "Edit");
+            foreach (var (button, left) in new[] { (Android.Content.DialogButtonType.Negative, 2), (Android.Content.DialogButtonType.Positive, 1) })
+            {
+                RunningApp.Click(Row(RunningApp.Labelled(setup, "80 River Road")).Single(view => view is Button));
+                Assert.Equal("Delete this address?", RunningApp.Answer(button).Title);
+                RunningApp.Until(() => Listed(setup).Count(text => text == "Remove address") == left);
+            }
+            RunningApp.Click(setup, "Done");
+            Assert.Equal(new[] { "12 Main Street" }, (await client.ListDeliveryAddressesAsync(user.AuthToken)).Select(address => address.StreetAddress));
+
+            RunningApp.Click(setup, "New address");
+            Assert.True(RunningApp.IsShown(Field(setup, "Street address")));
+            RunningApp.Click(setup, "Saved addresses");
+            Assert.False(RunningApp.IsShown(Field(setup, "Street address")));
+            RunningApp.Click(setup, "12 Main Street");
+            RunningApp.Click(setup, "Find a location");
+            var find = app.Shows<FindLocationsViewModel>();
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Downtown, "12 Main Street" }));
+            Assert.Equal("12 Main Street", Mvx.IoCProvider.Resolve<IStateManager>().CurrentHandoffSelection.Address.StreetAddress);
+        }
+
+        /// <summary>
+        /// J2: locations near the device, filtered to drive-thru, then near an address typed into the
+        /// toolbar's search box, which is back after the filter screen closes.
+        /// </summary>
         [Fact]
         public void FindLocationsNearMeFilteredAndNearAnAddress()
         {
             var find = Locations(out var app, "40.7306,-73.9866");
-            RunningApp.Until(() => find.FilteredRestaurants?.Count == 3);
-            // The list, nearest first, after the two buttons.
-            Assert.Equal(new[] { Riverside, "80 River Road", Downtown, "12 Main Street", Airport, "1 Terminal Way" },
-                Texts(RunningApp.Fragments().OfType<AppCoreUI.Droid.Views.Vendor.FindLocationsView>().Single().View).Skip(2));
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Riverside, "80 River Road", Downtown, "12 Main Street", Airport, "1 Terminal Way" }));
 
-            // Keep only drive-thru locations.
-            RunningApp.Tap(find.FilterResultsCommand);
+            RunningApp.Click(find, "Filter");
             var filter = app.Shows<LocationFilterViewModel>();
-            foreach (var option in filter.FilterOptions.Where(option => option.Name != "Drive-thru").ToList())
-                RunningApp.Tap(filter.ToggleOptionCommand, option);
-            RunningApp.Tap(filter.ContinueCommand);
-            RunningApp.Until(() => find.FilteredRestaurants.Count == 1);
-            Assert.Equal(Riverside, find.FilteredRestaurants.Single().Name);
-            Assert.True(find.IsFilterActive);
+            foreach (var option in Listed(filter).Where(option => option != "Drive-thru"))
+                RunningApp.Click(filter, option);
+            RunningApp.Click(filter, "Continue");
+            Assert.Same(find, app.Shows<FindLocationsViewModel>());
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Riverside, "80 River Road" }));
 
             // The stand-in geocoder places "New York" at Downtown.
             Search(find, "New York");
-            Assert.Equal(new[] { Downtown, Riverside, Airport }, find.FilteredRestaurants.Select(r => r.Name));
-            Assert.Equal(new[] { 0, 1.6, 12.92 }, find.FilteredRestaurants.Select(r => (double)r.Distance));
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Downtown, "12 Main Street", Riverside, "80 River Road", Airport, "1 Terminal Way" }));
         }
 
         /// <summary>
@@ -120,14 +167,43 @@ namespace Tests.Droid
             var find = Locations(out _);
 
             Search(find, "80 River Road, Springfield");
-            Assert.Equal(new[] { Riverside, Downtown, Airport }, find.FilteredRestaurants.Select(r => r.Name));
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Riverside, "80 River Road", Downtown, "12 Main Street", Airport, "1 Terminal Way" }));
 
             Search(find, "vendor:airport");
-            Assert.Equal(new[] { Airport }, find.FilteredRestaurants.Select(r => r.Name));
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Airport, "1 Terminal Way" }));
 
             Search(find, "Chicago");
             Assert.Equal("No locations found.", RunningApp.Answer().Message);
-            Assert.Empty(find.FilteredRestaurants);
+            Assert.Empty(Listed(find));
+        }
+
+        /// <summary>
+        /// J2 for delivery: a location that can't deliver to the address says so and offers the
+        /// other locations, and a search that finds only locations without delivery names the mode.
+        /// </summary>
+        [Fact]
+        public void FindLocationsForDeliveryRefusesWhatCannotDeliver()
+        {
+            var app = RunningApp.Start();
+            RunningApp.Click(app.Home, "Start new order");
+            var setup = app.Shows<OrderSetupViewModel>();
+            RunningApp.Click(setup, "Pickup");
+            Choose("Delivery");
+            Type(setup, "Street address", "1 Terminal Way");
+            Type(setup, "City", "Shelbyville");
+            Type(setup, "Zip code", "11430");
+            RunningApp.Click(setup, "Find a location");
+            var find = app.Shows<FindLocationsViewModel>();
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Downtown, "12 Main Street" }));
+
+            RunningApp.Click(find, Downtown);
+            var refused = RunningApp.Answer();
+            Assert.Equal(("Delivery is not available at this address", "The address is outside the delivery area. Change the address or choose another location."),
+                (refused.Title, refused.Message));
+            Assert.Same(find, app.Shows<FindLocationsViewModel>());
+
+            Search(find, "vendor:airport");
+            Assert.Equal("No locations found for Delivery.", RunningApp.Answer().Message);
         }
 
         /// <summary>J3: Home shows the location closest to the device and starts an order there.</summary>
@@ -135,90 +211,107 @@ namespace Tests.Droid
         public void HomeOrdersFromTheClosestLocation()
         {
             var app = RunningApp.Start(deviceLocation: "40.7200,-74.0000");
-            RunningApp.Until(() => app.Home.ClosestLocation != null);
-            Assert.Equal(Downtown, app.Home.ClosestLocation.Name);
+            RunningApp.Click(app.Home, Downtown);
 
             // Downtown is open all day, so pickup now is available.
-            RunningApp.Tap(app.Home.ShowClosestLocationCommand);
-            var setup = app.Shows<OrderSetupViewModel>();
-            Assert.Equal(Downtown, setup.Vendor.Name);
-            RunningApp.Tap(setup.ContinueCommand);
-            Assert.Equal(Downtown, app.Shows<VendorMenuViewModel>().Restaurant.Name);
+            RunningApp.Click(app.Shows<OrderSetupViewModel>(), "Begin order");
+            app.Shows<VendorMenuViewModel>();
+            RunningApp.Until(() => ToolbarTitles().Contains(Downtown));
         }
 
-        /// <summary>J4: a location picked from the list opens its menu; a category lists its products.</summary>
+        /// <summary>
+        /// J4: a location picked from the list, or its details' View menu, opens its menu; a category
+        /// lists its products, with the disclaimers of the labels on that location's menu only.
+        /// </summary>
         [Fact]
         public void MenuByCategory()
         {
             var find = Locations(out var app);
             Search(find, "New York");
-            RunningApp.Tap(find.SelectRestaurantCommand, find.FilteredRestaurants.First());
+            RunningApp.Click(find, Downtown);
 
             var menu = app.Shows<VendorMenuViewModel>();
-            Assert.Equal(Downtown, menu.Restaurant.Name);
-            // The list shows the server's categories.
-            Assert.Equal(new[] { "Burgers", "Sides", "Drinks" }, Texts(RunningApp.Fragments().Single(f => f.ViewModel == menu).View).Take(3));
-            RunningApp.Tap(menu.SelectCategoryCommand, menu.Categories[1]);
+            RunningApp.Until(() => Listed(menu).SequenceEqual(new[] { "Burgers", "Sides", "Drinks" }));
+            RunningApp.Click(menu, "Burgers");
             var category = app.Shows<CategoryViewModel>();
-            Assert.Equal(new[] { ("Fries", 2.75m), ("Cookie", 1.5m) }, category.Category.Products.Select(p => (p.Name, p.Cost)));
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(category)).SequenceEqual(new[] { "Burger", "High sodium", "Disclaimers", "This item is high in sodium." }));
+
+            // The airport's menu, opened from its details, has no label, so its drinks show no disclaimer.
+            Android.App.ActivityStack.Top.OnBackPressed();
+            Android.App.ActivityStack.Top.OnBackPressed();
+            Assert.Same(find, app.Shows<FindLocationsViewModel>());
+            RunningApp.Click(Row(RunningApp.Labelled(find, Airport)).OfType<ImageView>().Single());
+            RunningApp.Click(app.Shows<VendorInfoViewModel>(), "View menu");
+            menu = app.Shows<VendorMenuViewModel>(vm => vm != menu);
+            RunningApp.Until(() => Listed(menu).SequenceEqual(new[] { "Sides", "Drinks" }) && ToolbarTitles().Contains(Airport));
+            RunningApp.Click(menu, "Drinks");
+            category = app.Shows<CategoryViewModel>(vm => vm != category);
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(category)).SequenceEqual(new[] { "Soda" }));
         }
 
-        /// <summary>J5: a listed location's details with its weekly hours, a call to it and its map.</summary>
+        /// <summary>
+        /// J5: a listed location's details with its weekly hours, a call to it and its map.
+        /// </summary>
         [Fact]
         public void LocationDetailsHoursCallAndMap()
         {
             var find = Locations(out var app);
             Search(find, "vendor:riverside");
+            RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Riverside, "80 River Road" }));
             // The row's info icon.
-            Views<ImageView>(RunningApp.Fragments().OfType<AppCoreUI.Droid.Views.Vendor.FindLocationsView>().Single().View).Single().PerformClick();
+            RunningApp.Click(RunningApp.ViewsIn<ImageView>(RunningApp.ViewsOn<ListView>(find).Single()).Single());
 
-            var info = app.Shows<VendorInfoViewModel>(vm => vm.Restaurant != null);
-            Assert.Equal(Riverside, info.Restaurant.Name);
-            // The view lists the business hours from Sunday (closed) to Saturday.
-            var hours = Texts(RunningApp.Fragments().OfType<AppCoreUI.Droid.Views.Vendor.VendorInfoView>().Single().View.FindViewById(AppCoreUI.DroidResources.Resource.Id.HoursContainer));
-            Assert.Equal(new[] { "Sunday", "Closed", "Monday", "8:00 AM - 9:00 PM" }, hours.Take(4));
-            Assert.Equal(new[] { "Saturday", "9:00 AM - 9:00 PM" }, hours.Skip(12));
+            // The business hours from Sunday (closed) to Saturday, drawn once the view model has loaded them.
+            var info = app.Shows<VendorInfoViewModel>();
+            RunningApp.Until(() => Hours(info).SequenceEqual(new[]
+            {
+                "Sunday", "Closed", "Monday", "8:00 AM - 9:00 PM", "Tuesday", "8:00 AM - 9:00 PM", "Wednesday", "8:00 AM - 9:00 PM",
+                "Thursday", "8:00 AM - 9:00 PM", "Friday", "8:00 AM - 9:00 PM", "Saturday", "9:00 AM - 9:00 PM"
+            }));
+            Assert.Equal(new[] { Riverside, "80 River Road", "Springfield", "555-0102" }, RunningApp.Texts(RunningApp.ViewOf(info)).Take(4));
 
-            RunningApp.Tap(info.CallLocationCommand);
+            RunningApp.Click(info, "555-0102");
             Assert.Equal("tel:5550102", Android.App.ActivityStack.ExternalIntents.Last().Data.ToString());
-            RunningApp.Tap(info.ShowLocationCommand);
-            app.Shows<VendorLocationViewModel>();
-            Assert.Equal(new[] { Riverside, "80 River Road", "Springfield" }, Texts(RunningApp.Fragments().OfType<AppCoreUI.Droid.Views.Vendor.VendorLocationView>().Single().View));
+            RunningApp.Click(info, "80 River Road");
+            var map = app.Shows<VendorLocationViewModel>();
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(map)).SequenceEqual(new[] { Riverside, "80 River Road", "Springfield" }));
+
         }
 
         /// <summary>
-        /// J6: signed out, saving a favourite is refused with the default error; signed in, it is
-        /// saved, shown as a favourite when the details open again, and removed.
+        /// J6, from the order setup's location info: signed out, saving a favourite is refused with the
+        /// default error; signed in, it is saved, shown as a favourite when the details open again,
+        /// and removed.
         /// </summary>
         [Fact]
         public async Task SaveAndRemoveAFavouriteLocation()
         {
-            var find = Locations(out var app);
-            var info = ShowInfo(app, find, "vendor:downtown");
-            RunningApp.Tap(info.UpdateFavoriteLocationCommand);
-            Assert.Equal("Something went wrong. Please try again.", RunningApp.Answer().Message);
-            Assert.False(info.IsFavorite);
+            var app = RunningApp.Start(deviceLocation: "40.7200,-74.0000");
+            RunningApp.Click(app.Home, Downtown);
+            var setup = app.Shows<OrderSetupViewModel>();
 
-            RunningApp.Tap(info.CloseCommand);
+            var icon = FavoriteIcon(app, setup);
+            RunningApp.Click(icon);
+            Assert.Equal("Something went wrong. Please try again.", RunningApp.Answer().Message);
+            Assert.False(icon.Selected);
+            CloseInfo(app);
 
             // The brand signs in through an external provider; the account is made with the app's
             // own sign-up call, as its Create Account screen does.
             await Mvx.IoCProvider.Resolve<IUserService>().CreateAccount("Fay", "Vourite", $"fay{Guid.NewGuid():N}@example.com", "secret12");
-            info = ShowInfo(app, find, "vendor:downtown");
-            Assert.False(info.IsFavorite);
-            RunningApp.Tap(info.UpdateFavoriteLocationCommand);
-            Assert.True(info.IsFavorite);
-            RunningApp.Tap(info.CloseCommand);
+            icon = FavoriteIcon(app, setup);
+            Assert.False(icon.Selected);
+            RunningApp.Click(icon);
+            RunningApp.Until(() => icon.Selected);
+            CloseInfo(app);
 
-            // Saved on the server: the list marks it, and its details open as a favourite.
-            info = ShowInfo(app, find, "vendor:downtown");
-            Assert.True(find.FilteredRestaurants.Single().IsFavorite);
-            Assert.True(info.IsFavorite);
-            RunningApp.Tap(info.UpdateFavoriteLocationCommand);
-            Assert.False(info.IsFavorite);
-            RunningApp.Tap(info.CloseCommand);
-            ShowInfo(app, find, "vendor:downtown");
-            Assert.False(find.FilteredRestaurants.Single().IsFavorite);
+            // Saved on the server: the details open as a favourite.
+            icon = FavoriteIcon(app, setup);
+            Assert.True(icon.Selected);
+            RunningApp.Click(icon);
+            RunningApp.Until(() => !icon.Selected);
+            CloseInfo(app);
+            Assert.False(FavoriteIcon(app, setup).Selected);
         }
 
         /// <summary>J7: asking to be told when ordering opens; an invalid e-mail is refused first.</summary>
@@ -226,24 +319,23 @@ namespace Tests.Droid
         public void AskToBeToldWhenOrderingOpens()
         {
             var menu = Menu(out var app);
-            RunningApp.Tap(menu.ShowNotifyOrderingAvailableCommand);
+            RunningApp.Click(menu, "Notify Me");
             var notify = app.Shows<NotifyOrderingAvailableViewModel>();
 
-            notify.Email = "someone.example.com";
-            RunningApp.Tap(notify.NotifyCommand);
+            RunningApp.Type(notify, Resource.Id.EmailAddress, "someone.example.com");
+            RunningApp.Click(notify, "Submit");
             Assert.Equal("Please enter a valid email address.", RunningApp.Answer().Message);
 
-            notify.Email = "someone@example.com";
-            var sent = RunningApp.Begin(notify.NotifyCommand);
+            RunningApp.Type(notify, Resource.Id.EmailAddress, "someone@example.com");
+            RunningApp.Click(notify, "Submit");
             Assert.Equal("We'll email you when online ordering opens here.", RunningApp.Answer().Message);
-            RunningApp.Until(() => sent.IsCompleted);
+            RunningApp.Until(() => !RunningApp.Fragments().Any(f => f.ViewModel is NotifyOrderingAvailableViewModel));
             Assert.Same(menu, app.Shows<VendorMenuViewModel>());
-            Assert.Empty(RunningApp.Fragments().Where(f => f.ViewModel is NotifyOrderingAvailableViewModel));
         }
 
         /// <summary>
-        /// J8: a burger with a size, cheese chosen on the nested screen and sauces in quantities,
-        /// added to a new basket that first takes the handoff set up for the order.
+        /// J8: a burger with a size, cheese chosen on the nested screen and sauces in amounts set with
+        /// the sliders, added to a new basket that first takes the handoff set up for the order.
         /// </summary>
         [Fact]
         public void CustomisedProductIntoANewBasket()
@@ -251,47 +343,50 @@ namespace Tests.Droid
             var wanted = DateTime.Today.AddDays(1).AddHours(12);
             var menu = Menu(out var app, setup =>
             {
-                RunningApp.Tap(setup.SetDeliveryModeCommand);
+                RunningApp.Click(setup, "Pickup");
                 Choose("Curbside");
-                RunningApp.Tap(setup.SetTimeWantedCommand);
+                RunningApp.Click(setup, "ASAP");
                 Choose("Later");
                 RunningApp.Answer(text: wanted.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             });
-            RunningApp.Tap(menu.SelectCategoryCommand, menu.Categories[0]);
-            var category = app.Shows<CategoryViewModel>();
-            RunningApp.Tap(category.SelectProductCommand, category.Category.Products.Single());
+            RunningApp.Click(menu, "Burgers");
+            RunningApp.Click(app.Shows<CategoryViewModel>(), "Burger");
             var product = app.Shows<ProductViewModel>();
-            Assert.Equal(new[] { "Size", "Cheese", "Sauces" }, product.OptionGroups.Select(g => g.Description));
+            RunningApp.Until(() => RunningApp.ViewsOn<TextView>(product).Where(text => text.Id == Resource.Id.SectionHeader).Select(text => text.Text)
+                .SequenceEqual(new[] { "Size", "Cheese", "Sauces" }));
 
             // The size left empty is refused; a double is chosen instead.
-            RunningApp.Tap(product.ToggleOptionCommand, Option(product, "Single"));
-            RunningApp.Tap(product.ContinueCommand);
+            RunningApp.Click(product, "Single");
+            RunningApp.Click(product, "Add to order");
             Assert.Equal("Please make a selection for Size.", RunningApp.Answer().Message);
-            RunningApp.Tap(product.ToggleOptionCommand, Option(product, "Double"));
+            RunningApp.Click(product, "Double");
 
             // Cheese opens its own options, where a type must be picked.
-            RunningApp.Tap(product.ToggleOptionCommand, Option(product, "Add cheese"));
+            RunningApp.Click(product, "Add cheese");
             var cheese = app.Shows<NestedOptionsViewModel>();
-            RunningApp.Tap(cheese.ContinueCommand);
+            RunningApp.Click(cheese, "Continue");
             Assert.Equal("Please make a selection for Cheese type.", RunningApp.Answer().Message);
-            RunningApp.Tap(cheese.ToggleOptionCommand, Option(cheese, "Swiss"));
-            RunningApp.Tap(cheese.ContinueCommand);
+            RunningApp.Click(cheese, "Swiss");
+            RunningApp.Click(cheese, "Continue");
             app.Shows<ProductViewModel>(vm => vm == product);
 
-            // Two sauces, then how many of each.
-            RunningApp.Tap(product.ChoiceQuantitiesOptionCommand, product.OptionGroups[2]);
+            // Two sauces, then how many of each: the amounts start shared out, two and two.
+            RunningApp.Click(product, "Customize");
             var sauces = app.Shows<SelectableOptionsViewModel>();
-            RunningApp.Tap(sauces.ToggleOptionCommand, Option(sauces, "Ketchup"));
-            RunningApp.Tap(sauces.ToggleOptionCommand, Option(sauces, "BBQ"));
-            RunningApp.Tap(sauces.ContinueCommand);
+            RunningApp.Click(sauces, "Ketchup");
+            RunningApp.Click(sauces, "BBQ");
+            RunningApp.Click(sauces, "Continue");
             var amounts = app.Shows<QuantifiableOptionsViewModel>();
-            var split = amounts.GroupedOptions.SelectMany(g => g).ToList();
-            split.Single(o => o.Quantifiable.Name == "Ketchup").Quantifiable.Quantity = 1;
-            split.Single(o => o.Quantifiable.Name == "BBQ").Quantifiable.Quantity = 3;
-            RunningApp.Tap(amounts.FinishCommand);
+            RunningApp.Until(() => (Slider(amounts, "BBQ").Max, Slider(amounts, "Ketchup").Progress, Slider(amounts, "BBQ").Progress) == (2, 1, 1));
+            // Four in all: BBQ dragged to three while Ketchup keeps two is pulled back to two.
+            RunningApp.Drag(Slider(amounts, "BBQ"), 2);
+            Assert.Equal(1, Slider(amounts, "BBQ").Progress);
+            RunningApp.Drag(Slider(amounts, "Ketchup"), 0);
+            RunningApp.Drag(Slider(amounts, "BBQ"), 2);
+            RunningApp.Click(amounts, "Continue");
             app.Shows<ProductViewModel>(vm => vm == product);
 
-            RunningApp.Tap(product.ContinueCommand);
+            RunningApp.Click(product, "Add to order");
             Assert.Same(menu, app.Shows<VendorMenuViewModel>());
             var basket = Mvx.IoCProvider.Resolve<IBasketService>().CurrentBasket;
             Assert.Equal(("curbside", wanted), ((string)basket.DeliveryMode, basket.TimeWanted));
@@ -301,9 +396,6 @@ namespace Tests.Droid
             // 6.50 + 2.50 + 0.75 + 0.25 + 3 x 0.30, with 8% tax.
             Assert.Equal((10.90m, 0.87m, 11.77m), (basket.SubTotal, basket.SalesTax, basket.Total));
         }
-
-        static global::AppCore.ViewModels.Adapters.IMenuOption Option(global::AppCore.OptionGroupViewModelBase options, string name)
-            => options.OptionGroups.SelectMany(group => group.Options).Single(option => option.Name == name);
 
         static AlertDialog Choose(string item)
         {
@@ -315,12 +407,10 @@ namespace Tests.Droid
         static VendorMenuViewModel Menu(out RunningApp app, Action<OrderSetupViewModel> setUp = null)
         {
             app = RunningApp.Start(deviceLocation: "40.7200,-74.0000");
-            var home = app.Home;
-            RunningApp.Until(() => home.ClosestLocation != null);
-            RunningApp.Tap(home.ShowClosestLocationCommand);
+            RunningApp.Click(app.Home, Downtown);
             var setup = app.Shows<OrderSetupViewModel>();
             setUp?.Invoke(setup);
-            RunningApp.Tap(setup.ContinueCommand);
+            RunningApp.Click(setup, "Begin order");
             return app.Shows<VendorMenuViewModel>();
         }
 
@@ -328,35 +418,67 @@ namespace Tests.Droid
         static FindLocationsViewModel Locations(out RunningApp app, string deviceLocation = null)
         {
             app = RunningApp.Start(deviceLocation);
-            RunningApp.Tap(app.Home.MenuItemSelectedCommand, app.Home.MenuItems.Single(item => item.Text == "Start new order"));
-            RunningApp.Tap(app.Shows<OrderSetupViewModel>().ContinueCommand);
+            RunningApp.Click(app.Home, "Start new order");
+            RunningApp.Click(app.Shows<OrderSetupViewModel>(), "Find a location");
             return app.Shows<FindLocationsViewModel>();
         }
 
-        static VendorInfoViewModel ShowInfo(RunningApp app, FindLocationsViewModel find, string search)
-        {
-            Search(find, search);
-            RunningApp.Tap(find.FilteredRestaurants.Single().ShowInfoCommand);
-            return app.Shows<VendorInfoViewModel>(info => info.Hours != null);
-        }
-
+        /// <summary>Types the address into the toolbar's search box and presses the keyboard's search key.</summary>
         static void Search(FindLocationsViewModel find, string address)
         {
-            find.Address = address;
-            RunningApp.Tap(find.SearchByAddressCommand);
+            SearchView search = null;
+            RunningApp.Until(() => (search = RunningApp.ViewsOn<SearchView>(find).SingleOrDefault()) != null);
+            var field = RunningApp.ViewsIn<EditText>(search).Single();
+            Assert.True(RunningApp.IsShown(field), "The search box is not shown.");
+            field.Text = address;
+            field.OnEditorAction(ImeAction.Search);
+            Looper.MainLooper.RunQueued();
         }
 
-        static List<string> Texts(View view) => Views<TextView>(view).Select(text => text.Text).ToList();
+        /// <summary>The shown texts of the list on the view model's screen (a check box's empty one left out).</summary>
+        static List<string> Listed(object viewModel) => RunningApp.Texts(RunningApp.ViewsOn<ListView>(viewModel).Single()).Where(text => text != "").ToList();
 
-        static List<T> Views<T>(View view) where T : View
+        /// <summary>The shown field with the hint on the view model's screen.</summary>
+        static EditText Field(object viewModel, string hint) => RunningApp.ViewsOn<EditText>(viewModel).Single(field => field.Hint == hint);
+
+        static void Type(object viewModel, string hint, string text)
         {
-            var found = new List<T>();
-            if (view is T match)
-                found.Add(match);
-            else if (view is ViewGroup group)
-                for (var i = 0; i < group.ChildCount; i++)
-                    found.AddRange(Views<T>(group.GetChildAt(i)));
-            return found;
+            var field = Field(viewModel, hint);
+            Assert.True(RunningApp.IsShown(field), "The field is not shown.");
+            field.Text = text;
+            Looper.MainLooper.RunQueued();
         }
+
+        /// <summary>The views of the list row that holds the view.</summary>
+        static List<View> Row(View view)
+        {
+            while (!(view.Parent is AdapterView))
+                view = (View)view.Parent;
+            return RunningApp.ViewsIn<View>(view);
+        }
+
+        static List<string> Hours(VendorInfoViewModel info) => RunningApp.Texts(RunningApp.ViewOf(info).FindViewById(Resource.Id.HoursContainer));
+
+        /// <summary>The favourite icon of the details that the order setup's Location Info opens, once they have loaded.</summary>
+        static ImageView FavoriteIcon(RunningApp app, OrderSetupViewModel setup)
+        {
+            RunningApp.Click(setup, "Location Info");
+            var info = app.Shows<VendorInfoViewModel>();
+            RunningApp.Until(() => Hours(info).Any());
+            return RunningApp.ViewOf(info).FindViewById<ImageView>(Resource.Id.FavoriteIcon);
+        }
+
+        static void CloseInfo(RunningApp app)
+        {
+            Android.App.ActivityStack.Top.OnBackPressed();
+            RunningApp.Until(() => !RunningApp.Fragments().Any(f => f.ViewModel is VendorInfoViewModel));
+        }
+
+        static SeekBar Slider(QuantifiableOptionsViewModel amounts, string option) =>
+            ((View)RunningApp.Labelled(amounts, option).Parent).FindViewById<SeekBar>(Resource.Id.OptionSlider);
+
+        /// <summary>The titles of the toolbars on screen (the app's, and a popup's).</summary>
+        static List<string> ToolbarTitles() =>
+            RunningApp.ViewsIn<Android.Support.V7.Widget.Toolbar>(Android.App.ActivityStack.Top.FindViewById(Resource.Id.AppRoot)).Where(RunningApp.IsShown).Select(toolbar => toolbar.Title).ToList();
     }
 }

@@ -234,5 +234,14 @@ namespace Tests.Droid
             Until(() => (item = Home.MenuItems?.ToArray().FirstOrDefault(i => i.Text == text)) != null);
             return item;
         }
+
+        /// <summary>Drags the seek bar's thumb from where it is to the position, as a finger does, and lets go.</summary>
+        public static void Drag(Android.Widget.SeekBar seekBar, int position)
+        {
+            Assert.True(IsShown(seekBar) && seekBar.Enabled, "The seek bar is not shown or is disabled.");
+            foreach (var (action, x) in new[] { (Android.Views.MotionEventActions.Down, seekBar.Progress), (Android.Views.MotionEventActions.Move, position), (Android.Views.MotionEventActions.Up, position) })
+                seekBar.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, action, x, 0, Android.Views.MetaKeyStates.None));
+            Looper.MainLooper.RunQueued();
+        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Android.Views: views keep what is set on them and never draw; the layout inflater reads
 // the app's layout file for an id (Resources/layout/<name>.xml) and builds the views it names, with
 // their ids and attributes, so FindViewById finds what the layout holds. Menus are read from
-// Resources/menu/<name>.xml.
+// Resources/menu/<name>.xml. A touch dispatched to a view goes to its Touch handlers, then to OnTouchEvent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -34,6 +34,11 @@ namespace Android.Views
 
     public enum KeyEventActions { Down = 0, Up = 1 }
 
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+
+    [Flags]
+    public enum MetaKeyStates { None = 0 }
+
     public class ContextThemeWrapper : ContextWrapper
     {
         public ContextThemeWrapper() { }
@@ -59,7 +64,24 @@ namespace Android.Views
         public int KeyCode { get; }
     }
 
-    public class MotionEvent : InputEvent { }
+    /// <summary>A touch at a point of the view it is dispatched to.</summary>
+    public class MotionEvent : InputEvent
+    {
+        readonly float _x, _y;
+
+        MotionEvent(MotionEventActions action, float x, float y)
+        {
+            Action = action;
+            _x = x;
+            _y = y;
+        }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState) => new MotionEvent(action, x, y);
+
+        public MotionEventActions Action { get; }
+        public float GetX() => _x;
+        public float GetY() => _y;
+    }
 
     public class View : Java.Lang.Object
     {
@@ -196,7 +218,15 @@ namespace Android.Views
             return LongClick != null && args.Handled;
         }
 
-        internal void DispatchTouch(MotionEvent e) => Touch?.Invoke(this, new TouchEventArgs(false, e));
+        /// <summary>Hands a touch to the Touch handlers, then, unless they took it, to OnTouchEvent.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e) => Looper.Run(() =>
+        {
+            var args = new TouchEventArgs(true, e);
+            Touch?.Invoke(this, args);
+            return Touch != null && args.Handled || OnTouchEvent(e);
+        });
+
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         public void SetAccessibilityDelegate(AccessibilityDelegate accessibilityDelegate) => _accessibilityDelegate = accessibilityDelegate;
         public void AnnounceForAccessibility(string text) { }

@@ -1,6 +1,6 @@
 // Stand-in for Android.Widget and Android.Text: widgets keep their text, state and children; text,
-// check, progress and query changes raise the events Android raises; list views ask their adapter for
-// every row at once. Nothing is measured or drawn.
+// check, progress and query changes raise the events Android raises, and a seek bar follows a drag;
+// list views ask their adapter for every row at once. Nothing is measured or drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -382,6 +382,15 @@ namespace Android.Widget
             }
         }
 
+        internal void SetProgressFromUser(int value)
+        {
+            var progress = Math.Max(0, Math.Min(Max, value));
+            if (progress == _progress)
+                return;
+            _progress = progress;
+            OnProgressSet(true);
+        }
+
         internal virtual void OnProgressSet(bool fromUser) { }
     }
 
@@ -397,6 +406,23 @@ namespace Android.Widget
         public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
 
         internal override void OnProgressSet(bool fromUser) => ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, fromUser));
+
+        /// <summary>
+        /// A drag: the touch down starts tracking, the touch's x sets the progress (the track is laid
+        /// out one pixel per step, as nothing is measured), and the touch up or cancel ends tracking.
+        /// </summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (!Enabled)
+                return false;
+            if (e.Action == MotionEventActions.Down)
+                StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
+            if (e.Action != MotionEventActions.Cancel)
+                SetProgressFromUser((int)Math.Round(e.GetX()));
+            if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel)
+                StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
+            return true;
+        }
 
         public class ProgressChangedEventArgs : EventArgs
         {

@@ -2,7 +2,8 @@
 // .BindingContext, .Target): the binding context that inflates a layout with bindings (each view's
 // local:MvxBind text is bound to the context's DataContext through the inflater's factory hook), the
 // inflater factory the app may replace, the Android target bindings (Text two-way on edit fields,
-// Checked two-way on compound buttons, visibility) and the Android binding builder that registers them.
+// Checked two-way on compound buttons, Progress two-way on seek bars, visibility) and the Android
+// binding builder that registers them.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -224,6 +225,44 @@ namespace MvvmCross.Platforms.Android.Binding.Target
         }
     }
 
+    /// <summary>A seek bar's Progress, two-way: a change the user makes sets the source.</summary>
+    public class MvxSeekBarProgressTargetBinding : MvxAndroidTargetBinding
+    {
+        private bool _subscribed;
+
+        public MvxSeekBarProgressTargetBinding(SeekBar target) : base(target)
+        {
+        }
+
+        private SeekBar SeekBar => (SeekBar)Target;
+
+        public override Type TargetType => typeof(int);
+
+        public override MvxBindingMode DefaultMode => MvxBindingMode.TwoWay;
+
+        public override void SubscribeToEvents()
+        {
+            if (_subscribed || SeekBar == null)
+                return;
+            SeekBar.ProgressChanged += OnProgressChanged;
+            _subscribed = true;
+        }
+
+        private void OnProgressChanged(object sender, SeekBar.ProgressChangedEventArgs e)
+        {
+            if (e.FromUser && !IsUpdatingTarget)
+                FireValueChanged(e.Progress);
+        }
+
+        protected override void SetValueImpl(object target, object value) => ((SeekBar)target).Progress = (int)typeof(int).MakeSafeValue(value);
+
+        protected override void Dispose(bool isDisposing)
+        {
+            if (isDisposing && _subscribed && SeekBar != null)
+                SeekBar.ProgressChanged -= OnProgressChanged;
+        }
+    }
+
     /// <summary>Base of the bindings that show or hide a view.</summary>
     public abstract class MvxBaseViewVisibleBinding : MvxAndroidTargetBinding
     {
@@ -266,6 +305,7 @@ namespace MvvmCross.Platforms.Android.Binding
             base.FillTargetFactories(registry);
             registry.RegisterCustomBindingFactory<TextView>("Text", view => new MvxTextViewTextTargetBinding(view));
             registry.RegisterCustomBindingFactory<CompoundButton>("Checked", view => new MvxCompoundButtonCheckedTargetBinding(view));
+            registry.RegisterCustomBindingFactory<SeekBar>("Progress", view => new MvxSeekBarProgressTargetBinding(view));
             registry.RegisterCustomBindingFactory<View>("Visible", view => new MvxViewVisibleBinding(view));
         }
     }

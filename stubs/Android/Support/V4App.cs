@@ -2,7 +2,8 @@
 // DialogFragment, FragmentManager and its transactions. A commit runs at once: added fragments move to
 // the host's state (OnAttach, OnCreate, OnCreateView with the view put in its container, OnViewCreated,
 // OnActivityCreated, OnStart, OnResume), removed ones come down (OnPause, OnStop, OnDestroyView, and
-// OnDestroy unless the back stack keeps them). PopBackStack undoes back-stack transactions the same way.
+// OnDestroy unless the back stack keeps them). PopBackStack undoes back-stack transactions the same way,
+// and the fragments it shows again play their reenter transition.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,9 +146,14 @@ namespace Android.Support.V4.App
             pending?.Play();
         }
 
-        internal void PlayEnterTransition()
+        /// <summary>A fragment shown again by a back-stack pop plays its reenter transition, which is its enter transition unless another is set.</summary>
+        internal void PlayReenterTransition() => PlayEnterTransition(ReenterTransition ?? EnterTransition);
+
+        internal void PlayEnterTransition() => PlayEnterTransition(EnterTransition);
+
+        void PlayEnterTransition(Java.Lang.Object transition)
         {
-            if (!(EnterTransition is Transition enter))
+            if (!(transition is Transition enter))
                 return;
             if (_postponed)
                 _pendingEnter = enter;
@@ -372,7 +378,10 @@ namespace Android.Support.V4.App
             foreach (var f in gone)
                 MoveTo(f, _hostState);
             foreach (var f in back)
+            {
                 MoveTo(f, _hostState);
+                f.PlayReenterTransition();
+            }
             BackStackChanged?.Invoke(this, EventArgs.Empty);
             return true;
         });

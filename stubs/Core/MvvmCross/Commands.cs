@@ -1,4 +1,5 @@
-// Replaces MvvmCross.Commands: synchronous and asynchronous commands, plain and typed, with CanExecute.
+// Replaces MvvmCross.Commands: synchronous and asynchronous commands, plain and typed (a parameter made
+// safe for the type), with CanExecute.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -91,7 +92,8 @@ namespace MvvmCross.Commands
 
         public void Execute() => Execute(null);
 
-        internal static T Cast(object parameter) => parameter == null ? default : (T)parameter;
+        /// <summary>The parameter as a T; one of another type (a binding's text parameter) is made safe for T.</summary>
+        internal static T Cast(object parameter) => parameter == null ? default : parameter is T value ? value : (T)MvvmCross.Binding.Extensions.MvxBindingExtensions.MakeSafeValue(typeof(T), parameter);
     }
 
     /// <summary>

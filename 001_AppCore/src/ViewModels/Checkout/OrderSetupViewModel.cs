@@ -724,7 +724,7 @@ namespace AppCore.ViewModels.Checkout
             {
                 var parameters = new DialogParameters
                 {
-                    Title = Language.GetText("OrderSetup_InvalidAddressField_Title"),
+                    Title = Language.GetText("Basket_WantedTimePrompt"),
                     Message = Language.GetText("DisplayExtension_Advance_Default"),
                     PositiveButton = Language.GetText("Button_Ok")
                 };

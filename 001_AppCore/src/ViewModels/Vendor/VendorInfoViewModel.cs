@@ -42,6 +42,7 @@ namespace AppCore.ViewModels.Vendor
             _messenger = messenger;
             // Hours are shown for the business calendar until the view selects another type.
             _selectedCalendarType = CalendarType.Business;
+            PropertyChanged += HandlePropertyChanged;
         }
 
         public class NavigationParameters
@@ -93,8 +94,8 @@ namespace AppCore.ViewModels.Vendor
             }
         }
         /// <summary>
-        /// Derived from FavoriteLocation. Any code that sets FavoriteLocation also needs IsFavorite
-        /// raised, or a bound favourite icon stays stale.
+        /// Derived from FavoriteLocation; HandlePropertyChanged raises it whenever FavoriteLocation
+        /// changes, so a bound favourite icon follows it.
         /// </summary>
         public bool IsFavorite => FavoriteLocation != null;
         public AccessibilityPayload FavoritePayload { get; private set; }
@@ -141,8 +142,8 @@ namespace AppCore.ViewModels.Vendor
         }
 
         /// <summary>
-        /// Forwards FavoriteLocation changes to IsFavorite. It only has an effect if it is
-        /// subscribed to PropertyChanged.
+        /// Forwards FavoriteLocation changes to IsFavorite; subscribed to PropertyChanged in the
+        /// constructor.
         /// </summary>
         private void HandlePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
