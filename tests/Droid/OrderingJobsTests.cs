@@ -146,6 +146,7 @@ namespace Tests.Droid
 
             RunningApp.Click(find, "Filter");
             var filter = app.Shows<LocationFilterViewModel>();
+            RunningApp.Labelled(filter, "Drive-thru");
             foreach (var option in Listed(filter).Where(option => option != "Drive-thru"))
                 RunningApp.Click(filter, option);
             RunningApp.Click(filter, "Continue");

@@ -106,9 +106,11 @@ namespace AppCoreUI.Droid.Views
 						.WithConversion("WelcomeText")
 				.Apply();
 			
-			// The handler is attached here and removed in OnStop.
+			// The handler is attached here and removed in OnStop; a closest location found before
+			// it was attached is shown at once.
 			_recycler.SetLayoutManager(new LinearLayoutManager(Activity));
 			ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+			if (ViewModel.ClosestLocation != null) _recycler.ItemsSource = ViewModel.MenuItems;
 		}
 
 		private void OnViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

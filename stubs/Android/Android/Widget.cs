@@ -372,23 +372,16 @@ namespace Android.Widget
         public int Progress
         {
             get => _progress;
-            set
-            {
-                var progress = Math.Max(0, Math.Min(Max, value));
-                if (progress == _progress)
-                    return;
-                _progress = progress;
-                OnProgressSet(false);
-            }
+            set => SetProgress(value, false);
         }
 
-        internal void SetProgressFromUser(int value)
+        internal void SetProgress(int value, bool fromUser)
         {
             var progress = Math.Max(0, Math.Min(Max, value));
             if (progress == _progress)
                 return;
             _progress = progress;
-            OnProgressSet(true);
+            OnProgressSet(fromUser);
         }
 
         internal virtual void OnProgressSet(bool fromUser) { }
@@ -418,7 +411,7 @@ namespace Android.Widget
             if (e.Action == MotionEventActions.Down)
                 StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
             if (e.Action != MotionEventActions.Cancel)
-                SetProgressFromUser((int)Math.Round(e.GetX()));
+                SetProgress((int)Math.Round(e.GetX()), true);
             if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel)
                 StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
             return true;
