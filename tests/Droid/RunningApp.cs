@@ -254,5 +254,14 @@ namespace Tests.Droid
             Assert.True(view.PerformLongClick(), $"The {view.GetType().Name} takes no long press.");
             Looper.MainLooper.RunQueued();
         }
+
+        /// <summary>Drags the seek bar's thumb from where it is to the position, as a finger does, and lets go.</summary>
+        public static void Drag(Android.Widget.SeekBar seekBar, int position)
+        {
+            Assert.True(IsShown(seekBar) && seekBar.Enabled, "The seek bar is not shown or is disabled.");
+            foreach (var (action, x) in new[] { (Android.Views.MotionEventActions.Down, seekBar.Progress), (Android.Views.MotionEventActions.Move, position), (Android.Views.MotionEventActions.Up, position) })
+                seekBar.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(0, 0, action, x, 0, Android.Views.MetaKeyStates.None));
+            Looper.MainLooper.RunQueued();
+        }
     }
 }
