@@ -107,11 +107,12 @@ namespace Tests.Droid
             try
             {
                 var app = RunningApp.Start();
+                var seen = ActivityStack.ExternalIntents.Count;
                 var mainMenu = OpenMainMenuItem(app, "Sign In");
                 app.Shows<ExternalLoginViewModel>();
 
                 // The browser opens the provider's page, which signs in and sends it to the app's link.
-                var page = ActivityStack.ExternalIntents.Last().Data.ToString();
+                var page = RunningApp.ExternalIntent(seen);
                 var answer = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).GetAsync(page).GetAwaiter().GetResult();
                 var link = answer.Headers.Location.ToString();
                 Assert.StartsWith("ralmevel://externalauth/rewards?authtoken=", link);
@@ -188,9 +189,7 @@ namespace Tests.Droid
 
             RunningApp.Click(app.Home, "Your recent orders");
             var details = app.Shows<OrderDetailsViewModel>();
-            // The order screen's layout (another screen's) gives its create account button no
-            // label yet: it is the screen's ninth button.
-            RunningApp.Click(RunningApp.ViewsOn<Button>(details)[8]);
+            RunningApp.Click(details, "Create account");
             RunningApp.Until(() => AlertDialog.Latest?.IsShowing == true && AlertDialog.Latest.Title == "Create account");
             var prompt = AlertDialog.Latest;
             ((EditText) prompt.View).Text = "enigma";

@@ -97,10 +97,7 @@ namespace Tests.Droid
             RunningApp.Click(basket, "1x Burger");
             var edit = Loaded<EditBasketProductViewModel>();
             Type(edit, "Quantity", "2");
-            // Double, the size group's second option.
-            var options = (ViewGroup) Part(edit, Resource.Id.OptionGroups);
-            RunningApp.Until(() => options.ChildCount > 2);
-            RunningApp.Click(options.GetChildAt(2));
+            RunningApp.Click(edit, "Double");
             RunningApp.Click(edit, "Save changes");
             basket = Loaded<BasketViewModel>();
             Reads(Part(basket, Resource.Id.LinearLayoutItems), "2x Burger", "$18.00" + Environment.NewLine + "Double", "1x Fries", "$2.75");

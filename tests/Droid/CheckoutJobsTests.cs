@@ -55,9 +55,8 @@ namespace Tests.Droid
             return Loaded<BasketViewModel>(app);
         }
 
-        /// <summary>Taps the basket's checkout button (bound, though it shows no text yet).</summary>
-        private static void Checkout(BasketViewModel basket) =>
-            RunningApp.Click(RunningApp.ViewOf(basket).FindViewById(Resource.Id.ButtonContainer));
+        /// <summary>Taps the basket's checkout button.</summary>
+        private static void Checkout(BasketViewModel basket) => RunningApp.Click(basket, "Checkout");
 
         private static string Message() => RunningApp.Answer().Message;
 

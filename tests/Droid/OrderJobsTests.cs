@@ -291,8 +291,9 @@ namespace Tests.Droid
             RunningApp.Click(status, "Refresh status");
             Assert.Equal(new[] { "Delivery problem", "There is a problem with your delivery. Please call the store.", "Picked up", "", "On the way", "", "Sam", "Call store" },
                 TextsWith(status, "There is a problem with your delivery. Please call the store."));
+            var seen = Android.App.ActivityStack.ExternalIntents.Count;
             RunningApp.Click(status, "Call store");
-            Assert.Equal("tel:5550101", Android.App.ActivityStack.ExternalIntents.Last().Data.ToString());
+            Assert.Equal("tel:5550101", RunningApp.ExternalIntent(seen));
         }
     }
 }

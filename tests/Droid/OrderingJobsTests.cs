@@ -271,8 +271,9 @@ namespace Tests.Droid
             }));
             Assert.Equal(new[] { Riverside, "80 River Road", "Springfield", "555-0102" }, RunningApp.Texts(RunningApp.ViewOf(info)).Take(4));
 
+            var seen = Android.App.ActivityStack.ExternalIntents.Count;
             RunningApp.Click(info, "555-0102");
-            Assert.Equal("tel:5550102", Android.App.ActivityStack.ExternalIntents.Last().Data.ToString());
+            Assert.Equal("tel:5550102", RunningApp.ExternalIntent(seen));
             RunningApp.Click(info, "80 River Road");
             var map = app.Shows<VendorLocationViewModel>();
             RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(map)).SequenceEqual(new[] { Riverside, "80 River Road", "Springfield" }));

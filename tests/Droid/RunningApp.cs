@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Input;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -15,10 +12,8 @@ using Android.Support.V4.App;
 using AppCore.ViewModels;
 using AppCoreUI.Droid.Views;
 using MellaniaApi;
-using MvvmCross.Commands;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using MvvmCross.Commands;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Core;
 using WhiteLabelApp;
@@ -29,7 +24,7 @@ namespace Tests.Droid
     /// <summary>
     /// The app as the host starts it: the ordering API's replacement (one for the test run), then
     /// OloApp, its OnCreate and the launcher activity, up to the home screen. Tests then drive the
-    /// view models on screen through their commands.
+    /// app as a person does: they tap and type into the views on screen and read what they show.
     /// </summary>
     public sealed class RunningApp
     {
@@ -98,28 +93,6 @@ namespace Tests.Droid
             }
         }
 
-        /// <summary>Runs a command as a tap does, and waits for an async command to finish.</summary>
-        public static void Tap(ICommand command, object parameter = null)
-        {
-            Assert.True(Begin(command, parameter).Wait(TimeSpan.FromSeconds(30)), "The command did not finish.");
-            Looper.MainLooper.RunQueued();
-        }
-
-        /// <summary>Starts a command as a tap does; the task ends when an async command does.</summary>
-        public static Task Begin(ICommand command, object parameter = null)
-        {
-            // Through a delegate: MethodInfo.Invoke adds a frame without a declaring type, which a tap
-            // never has and the app's API metrics (MetricsExtensions) take for granted.
-            if (command is MvxAsyncCommandBase)
-            {
-                var executeAsync = typeof(MvxAsyncCommandBase).GetMethod("ExecuteAsync", BindingFlags.NonPublic | BindingFlags.Instance);
-                var run = (Func<object, Task>) executeAsync.CreateDelegate(typeof(Func<object, Task>), command);
-                return Task.Run(() => run(parameter));
-            }
-            command.Execute(parameter);
-            return Task.CompletedTask;
-        }
-
         /// <summary>
         /// Waits for a dialog and answers it as a person does: types the text or checks the item,
         /// then taps the button. Returns the dialog, whose title and message tell what it asked.
@@ -134,6 +107,13 @@ namespace Tests.Droid
                 dialog.CheckItem(item.Value);
             Click(dialog.GetButton((int) button));
             return dialog;
+        }
+
+        /// <summary>Waits for the app to hand another app (the dialer, the browser) an intent after the first seen ones, and returns its data.</summary>
+        public static string ExternalIntent(int seen)
+        {
+            Until(() => ActivityStack.ExternalIntents.Count > seen, failure: "No intent went to another app.");
+            return ActivityStack.ExternalIntents[seen].Data.ToString();
         }
 
         /// <summary>The API replacement's state: seed data a test changes, what the server recorded.</summary>
@@ -229,14 +209,6 @@ namespace Tests.Droid
         /// <summary>The shown texts in a view and its children, in layout order.</summary>
         public static List<string> Texts(Android.Views.View view) =>
             ViewsIn<Android.Widget.TextView>(view).Where(IsShown).Select(text => text.Text).ToList();
-
-        /// <summary>Waits until Home's menu holds the item (it fills as the home screen loads), and returns it.</summary>
-        public global::AppCore.Configuration.IMenuItem HomeItem(string text)
-        {
-            global::AppCore.Configuration.IMenuItem item = null;
-            Until(() => (item = Home.MenuItems?.ToArray().FirstOrDefault(i => i.Text == text)) != null);
-            return item;
-        }
 
         /// <summary>Types the text into the field with the hint on the view model's screen.</summary>
         public static void Type(object viewModel, string hint, string text)
