@@ -70,15 +70,6 @@ namespace Tests.Droid
             }
         }
 
-        /// <summary>Types into the field with the hint on the view model's screen.</summary>
-        private static void Type(object viewModel, string hint, string text)
-        {
-            var field = RunningApp.ViewsOn<EditText>(viewModel).Single(view => view.Hint == hint);
-            Assert.True(RunningApp.IsShown(field), $"The {hint} field is not shown.");
-            field.Text = text;
-            Android.OS.Looper.MainLooper.RunQueued();
-        }
-
         /// <summary>Taps the labelled view, and returns the message of the dialog that answers.</summary>
         private static string Message(object viewModel, string label)
         {
@@ -96,7 +87,7 @@ namespace Tests.Droid
             // Edit the burger: two of them, double.
             RunningApp.Click(basket, "1x Burger");
             var edit = Loaded<EditBasketProductViewModel>();
-            Type(edit, "Quantity", "2");
+            RunningApp.Type(edit, "Quantity", "2");
             RunningApp.Click(edit, "Double");
             RunningApp.Click(edit, "Save changes");
             basket = Loaded<BasketViewModel>();
@@ -121,14 +112,14 @@ namespace Tests.Droid
             Reads(Part(addresses, Resource.Id.ListView));
             RunningApp.Click(addresses, "Add a new address");
             var form = Loaded<AddNewDeliveryAddressViewModel>();
-            Type(form, "Apartment, suite or building", "Apt 4");
-            Type(form, "City", "Springfield");
-            Type(form, "Zip code", "11001");
+            RunningApp.Type(form, "Apartment, suite or building", "Apt 4");
+            RunningApp.Type(form, "City", "Springfield");
+            RunningApp.Type(form, "Zip code", "11001");
             Assert.Equal("Please enter a street address.", Message(form, "Submit"));
-            Type(form, "Street address", "5 Elm Street");
-            Type(form, "Zip code", "110");
+            RunningApp.Type(form, "Street address", "5 Elm Street");
+            RunningApp.Type(form, "Zip code", "110");
             Assert.Equal("Please enter a valid zip code.", Message(form, "Submit"));
-            Type(form, "Zip code", "11001");
+            RunningApp.Type(form, "Zip code", "11001");
             RunningApp.Click(form, "Submit");
             basket = Loaded<BasketViewModel>();
             Reads(Part(basket, Resource.Id.DeliveryModeContainer), "Delivery");

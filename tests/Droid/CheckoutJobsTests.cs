@@ -60,10 +60,6 @@ namespace Tests.Droid
 
         private static string Message() => RunningApp.Answer().Message;
 
-        /// <summary>Types into the field that the hint labels, on the view model's screen.</summary>
-        private static void Type(object viewModel, string hint, string text) =>
-            Type(RunningApp.ViewsOn<EditText>(viewModel).Single(field => field.Hint == hint && RunningApp.IsShown(field)), text);
-
         private static void Type(EditText field, string text)
         {
             field.Text = text;
@@ -119,23 +115,23 @@ namespace Tests.Droid
             RunningApp.Click(card, "United States");
             RunningApp.Answer(item: 1);
             RunningApp.Labelled(card, "Canada");
-            Type(card, "Card number", "4111 1111 1111 1112");
-            Type(card, "Expiration month", "13");
-            Type(card, "Expiration year", "2020");
-            Type(card, "Security code", "12a");
+            RunningApp.Type(card, "Card number", "4111 1111 1111 1112");
+            RunningApp.Type(card, "Expiration month", "13");
+            RunningApp.Type(card, "Expiration year", "2020");
+            RunningApp.Type(card, "Security code", "12a");
             string Add()
             {
                 RunningApp.Click(card, "Add payment");
                 return Message();
             }
             Assert.Equal("Please enter a valid card number.", Add());
-            Type(card, "Card number", "4111 1111 1111 1111");
+            RunningApp.Type(card, "Card number", "4111 1111 1111 1111");
             Assert.Equal("Please enter a billing zip code.", Add());
-            Type(card, "Billing zip code", "K1A 0B1");
+            RunningApp.Type(card, "Billing zip code", "K1A 0B1");
             Assert.Equal("Please enter a valid expiration month.", Add());
-            Type(card, "Expiration month", "12");
+            RunningApp.Type(card, "Expiration month", "12");
             Assert.Equal("The expiration date is in the past.", Add());
-            Type(card, "Expiration year", (DateTime.Now.Year + 2).ToString());
+            RunningApp.Type(card, "Expiration year", (DateTime.Now.Year + 2).ToString());
             RunningApp.Click(card, "Add payment");
 
             // The server refuses the security code the app let through: back to the payment options.
@@ -144,7 +140,7 @@ namespace Tests.Droid
             options = Loaded<PaymentOptionsViewModel>(app);
             RunningApp.Click(options, "Visa ending in 1111");
             card = Loaded<PayWithNewCreditCardViewModel>(app);
-            Type(card, "Security code", "123");
+            RunningApp.Type(card, "Security code", "123");
             RunningApp.Click(card, "Add payment");
 
             // The suggested tip (15% of 4.25) comes on at once; a tap takes it off, the next opens the tip screen.
@@ -202,13 +198,13 @@ namespace Tests.Droid
             // A new gift card: the server says it needs its PIN, then gives its balance (25.00).
             RunningApp.Click(options, "New Gift Card");
             var giftCard = Loaded<PayWithNewGiftCardViewModel>(app);
-            Type(giftCard, "Gift card number", "6006491234567890");
+            RunningApp.Type(giftCard, "Gift card number", "6006491234567890");
             RunningApp.Click(giftCard, "Add payment");
             // The PIN is asked for once the server has answered.
-            Type(giftCard, "PIN", "12");
+            RunningApp.Type(giftCard, "PIN", "12");
             RunningApp.Click(giftCard, "Add payment");
             Assert.Equal("The PIN must be 4 digits.", Message());
-            Type(giftCard, "PIN", "1234");
+            RunningApp.Type(giftCard, "PIN", "1234");
             RunningApp.Click(giftCard, "Add payment");
 
             var phone = Loaded<CollectPhoneNumberViewModel>(app);
@@ -234,13 +230,13 @@ namespace Tests.Droid
             options = Loaded<PaymentOptionsViewModel>(app);
             RunningApp.Click(options, "Gift card x7890");
             var saved = Loaded<PayWithBillingAccountViewModel>(app);
-            Type(saved, "Amount", "-1");
+            RunningApp.Type(saved, "Amount", "-1");
             RunningApp.Click(saved, "Add payment");
             Assert.Equal("A payment amount cannot be negative.", Message());
-            Type(saved, "Amount", "3");
+            RunningApp.Type(saved, "Amount", "3");
             RunningApp.Click(saved, "Add payment");
             Assert.Equal($"The payment can be at most {2.97m:c}.", Message());
-            Type(saved, "Amount", "2.00");
+            RunningApp.Type(saved, "Amount", "2.00");
             RunningApp.Click(saved, "Add payment");
             RunningApp.Click(options, "Pay In Store");
             RunningApp.Click(Loaded<PayWithPayInStoreViewModel>(app), "Add payment");

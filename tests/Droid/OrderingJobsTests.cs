@@ -46,13 +46,13 @@ namespace Tests.Droid
             var wanted = DateTime.Today.AddDays(1).AddHours(12);
             RunningApp.Answer(text: wanted.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
 
-            Type(setup, "City", "Springfield");
-            Type(setup, "Zip code", "11001");
+            RunningApp.Type(setup, "City", "Springfield");
+            RunningApp.Type(setup, "Zip code", "11001");
             RunningApp.Click(setup, "Find a location");
             var refused = RunningApp.Answer();
             Assert.Equal(("Invalid address", "Please check the street address."), (refused.Title, refused.Message));
 
-            Type(setup, "Street address", "12 Main Street");
+            RunningApp.Type(setup, "Street address", "12 Main Street");
             RunningApp.Click(setup, "Contactless delivery: leave at the door.");
             RunningApp.Click(setup, "Find a location");
 
@@ -190,9 +190,9 @@ namespace Tests.Droid
             var setup = app.Shows<OrderSetupViewModel>();
             RunningApp.Click(setup, "Pickup");
             Choose("Delivery");
-            Type(setup, "Street address", "1 Terminal Way");
-            Type(setup, "City", "Shelbyville");
-            Type(setup, "Zip code", "11430");
+            RunningApp.Type(setup, "Street address", "1 Terminal Way");
+            RunningApp.Type(setup, "City", "Shelbyville");
+            RunningApp.Type(setup, "Zip code", "11430");
             RunningApp.Click(setup, "Find a location");
             var find = app.Shows<FindLocationsViewModel>();
             RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Downtown, "12 Main Street" }));
@@ -442,14 +442,6 @@ namespace Tests.Droid
 
         /// <summary>The shown field with the hint on the view model's screen.</summary>
         static EditText Field(object viewModel, string hint) => RunningApp.ViewsOn<EditText>(viewModel).Single(field => field.Hint == hint);
-
-        static void Type(object viewModel, string hint, string text)
-        {
-            var field = Field(viewModel, hint);
-            Assert.True(RunningApp.IsShown(field), "The field is not shown.");
-            field.Text = text;
-            Looper.MainLooper.RunQueued();
-        }
 
         /// <summary>The views of the list row that holds the view.</summary>
         static List<View> Row(View view)
