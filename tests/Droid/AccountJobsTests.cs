@@ -73,23 +73,18 @@ namespace Tests.Droid
             var mainMenu = OpenMainMenuItem(app, "Sign In");
             var login = app.Shows<LoginViewModel>();
 
-            string SignInSays()
-            {
-                RunningApp.Click(login, "Sign In");
-                return RunningApp.Answer().Message;
-            }
             RunningApp.Type(login, Resource.Id.Email, "ada.example.com");
-            Assert.Equal("Please enter a valid email address.", SignInSays());
+            Assert.Equal("Please enter a valid email address.", Says(login, "Sign In"));
             RunningApp.Type(login, Resource.Id.Email, email);
-            Assert.Equal("Please enter your password.", SignInSays());
+            Assert.Equal("Please enter your password.", Says(login, "Sign In"));
             RunningApp.Type(login, Resource.Id.Password, "secret-13");
-            Assert.Equal("The email address or password is not correct.", SignInSays());
+            Assert.Equal("The email address or password is not correct.", Says(login, "Sign In"));
             RunningApp.Type(login, Resource.Id.Password, "secret-12");
             RunningApp.Click(login, "Sign In");
 
-            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(mainMenu)).First() == "Ada Lovelace");
+            RunningApp.Until(() => FirstRow(mainMenu) == "Ada Lovelace");
             app = RunningApp.Start(keepData: true);
-            Assert.Equal("Ada Lovelace", RunningApp.Texts(RunningApp.ViewOf(app.Shows<MainMenuViewModel>())).First());
+            Assert.Equal("Ada Lovelace", FirstRow(app.Shows<MainMenuViewModel>()));
         }
 
         /// <summary>

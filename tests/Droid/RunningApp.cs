@@ -119,7 +119,6 @@ namespace Tests.Droid
         /// <summary>The API replacement's state: seed data a test changes, what the server recorded.</summary>
         public static Store ApiStore => Api.Value.Services.GetRequiredService<Store>();
 
-
         /// <summary>The views of a type in a view and its children, in layout order.</summary>
         public static List<TView> ViewsIn<TView>(Android.Views.View root) where TView : Android.Views.View
         {
@@ -146,9 +145,9 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// Taps a view as a person does: it must be shown and enabled, and the tap reaches the
+        /// Taps a view as a person does: it must be shown, and the tap reaches the
         /// nearest clickable view around it (a button, a recycler's row) or the row of a list that
-        /// holds it; then the work the tap queued runs. An async command the tap starts goes on:
+        /// holds it, once that is enabled; then the work the tap queued runs. An async command the tap starts goes on:
         /// wait for what it shows.
         /// </summary>
         public static void Click(Android.Views.View view)
@@ -197,11 +196,18 @@ namespace Tests.Droid
             return found;
         }
 
-        /// <summary>Types the text into the field with the id on the view model's screen.</summary>
-        public static void Type(object viewModel, int fieldId, string text)
+        /// <summary>Types the text into the field with the id on the view model's screen, once it is shown.</summary>
+        public static void Type(object viewModel, int fieldId, string text) =>
+            Type(viewModel, field => field.Id == fieldId, $"No field {fieldId} is shown.", text);
+
+        /// <summary>Types the text into the field with the hint on the view model's screen, once it is shown.</summary>
+        public static void Type(object viewModel, string hint, string text) =>
+            Type(viewModel, field => field.Hint == hint, $"No field \"{hint}\" is shown.", text);
+
+        private static void Type(object viewModel, Func<Android.Widget.EditText, bool> which, string failure, string text)
         {
             Android.Widget.EditText field = null;
-            Until(() => (field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Id == fieldId && IsShown(view))) != null, failure: "The field is not shown.");
+            Until(() => (field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => which(view) && IsShown(view))) != null, failure: failure);
             field.Text = text;
             Looper.MainLooper.RunQueued();
         }
@@ -209,15 +215,6 @@ namespace Tests.Droid
         /// <summary>The shown texts in a view and its children, in layout order.</summary>
         public static List<string> Texts(Android.Views.View view) =>
             ViewsIn<Android.Widget.TextView>(view).Where(IsShown).Select(text => text.Text).ToList();
-
-        /// <summary>Types the text into the field with the hint on the view model's screen.</summary>
-        public static void Type(object viewModel, string hint, string text)
-        {
-            Android.Widget.EditText field = null;
-            Until(() => (field = ViewsOn<Android.Widget.EditText>(viewModel).SingleOrDefault(view => view.Hint == hint && IsShown(view))) != null, failure: $"No field \"{hint}\" is shown.");
-            field.Text = text;
-            Looper.MainLooper.RunQueued();
-        }
 
         /// <summary>Long-presses a shown view (a list's row, say) as a person does; then the work it queued runs.</summary>
         public static void LongClick(Android.Views.View view)
