@@ -382,7 +382,7 @@ namespace AppCoreUI.Droid
             // The flag must stay set for the whole awaited close so the CloseFragment override
             // keeps the pop name set here.
             _navigateBackToInProgress = true;
-            var didClose = await base.CloseFragment(fragment.ViewModel, attribute);
+            var didClose = await CloseFragment(fragment.ViewModel, attribute);
             _navigateBackToInProgress = false;
 
             return didClose;

@@ -12,6 +12,7 @@ using AppCore.Services;
 using AppCore.ViewModels;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.Vendor;
+using AppCoreUI.Droid.Controls;
 using AppCoreUI.DroidResources;
 using MibeRex;
 using MibeRex.Entities;
@@ -156,6 +157,14 @@ namespace Tests.Droid
             // The stand-in geocoder places "New York" at Downtown.
             Search(find, "New York");
             RunningApp.Until(() => Listed(find).SequenceEqual(new[] { Downtown, "12 Main Street", Riverside, "80 River Road", Airport, "1 Terminal Way" }));
+
+            // The Map tab shows the locations on a map in the list's place; the List tab brings the list back.
+            RunningApp.Click(find, "Map");
+            var map = RunningApp.ViewsOn<OloMap>(find).Single();
+            RunningApp.Until(() => RunningApp.IsShown(map) && !Listed(find).Any());
+            Assert.Equal(new[] { Downtown, Riverside, Airport }, map.Restaurants.Select(restaurant => restaurant.Name));
+            RunningApp.Click(find, "List");
+            RunningApp.Until(() => !RunningApp.IsShown(map) && Listed(find).Count == 6);
         }
 
         /// <summary>
@@ -276,8 +285,13 @@ namespace Tests.Droid
             Assert.Equal("tel:5550102", RunningApp.ExternalIntent(seen));
             RunningApp.Click(info, "80 River Road");
             var map = app.Shows<VendorLocationViewModel>();
-            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(map)).SequenceEqual(new[] { Riverside, "80 River Road", "Springfield" }));
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(map)).SequenceEqual(new[] { Riverside, "80 River Road", "Springfield" })
+                && RunningApp.ViewsOn<OloMap>(map).Single().Restaurants.Select(restaurant => restaurant.Name).SequenceEqual(new[] { Riverside }));
 
+            // The popup's close item leaves the locations listed.
+            RunningApp.ClickMenuItem(Resource.Id.CloseModal);
+            RunningApp.Until(() => !RunningApp.Fragments().Any(f => f.ViewModel is VendorInfoViewModel || f.ViewModel is VendorLocationViewModel));
+            Assert.Equal(new[] { Riverside, "80 River Road" }, Listed(app.Shows<FindLocationsViewModel>()));
         }
 
         /// <summary>

@@ -178,11 +178,12 @@ namespace Tests.Droid
         /// <summary>Taps the shown text (a button's, a row's) on the view model's screen.</summary>
         public static void Click(object viewModel, string text) => Click(Labelled(viewModel, text));
 
-        /// <summary>Taps the item with the id in the toolbar's menu (the basket, say).</summary>
+        /// <summary>Taps the item with the id in the menu of the latest shown toolbar that has it (the basket, a popup's close).</summary>
         public static void ClickMenuItem(int itemId)
         {
-            var toolbar = ActivityStack.Top.FindViewById<Android.Support.V7.Widget.Toolbar>(AppCoreUI.DroidResources.Resource.Id.Toolbar);
-            Assert.True(toolbar.Menu.FindItem(itemId)?.IsVisible == true, "The toolbar shows no such item.");
+            var toolbar = ViewsIn<Android.Support.V7.Widget.Toolbar>(ActivityStack.Top.FindViewById(AppCoreUI.DroidResources.Resource.Id.AppRoot))
+                .LastOrDefault(shown => IsShown(shown) && shown.Menu.FindItem(itemId)?.IsVisible == true);
+            Assert.True(toolbar != null, "No toolbar shows such an item.");
             toolbar.Menu.PerformIdentifierAction(itemId, 0);
             Looper.MainLooper.RunQueued();
         }

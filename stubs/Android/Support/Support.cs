@@ -561,9 +561,11 @@ namespace Android.Support.Design.Widget
         public Tab NewTab() => new Tab(this);
         public Tab GetTabAt(int index) => index >= 0 && index < _tabs.Count ? _tabs[index] : null;
 
+        /// <summary>The tab's view, holding its custom view, is shown in the layout; a tap on it selects the tab.</summary>
         public void AddTab(Tab tab)
         {
             _tabs.Add(tab);
+            AddView(tab.TabView);
             if (_selected == null)
                 Select(tab);
         }
@@ -600,7 +602,14 @@ namespace Android.Support.Design.Widget
         {
             readonly TabLayout _parent;
 
-            internal Tab(TabLayout parent) { _parent = parent; }
+            internal Tab(TabLayout parent)
+            {
+                _parent = parent;
+                TabView = new LinearLayout(parent.Context);
+                TabView.Click += (sender, e) => Select();
+            }
+
+            internal LinearLayout TabView { get; }
 
             public View CustomView { get; private set; }
             public string Text { get; private set; }
@@ -608,7 +617,7 @@ namespace Android.Support.Design.Widget
             public bool IsSelected => _parent._selected == this;
 
             public Tab SetText(string text) { Text = text; return this; }
-            public Tab SetCustomView(View view) { CustomView = view; return this; }
+            public Tab SetCustomView(View view) { CustomView = view; TabView.AddView(view); return this; }
             public Tab SetCustomView(int layoutResId) => SetCustomView(LayoutInflater.From(_parent.Context).Inflate(layoutResId, null, false));
             public void Select() => _parent.Select(this);
         }
