@@ -74,6 +74,11 @@ namespace Tests.Droid
         private static void Shows(object viewModel, string text) =>
             RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(viewModel)).Contains(text));
 
+        /// <summary>Waits until the view model's screen shows just these buttons, in this order.</summary>
+        private static void Buttons(object viewModel, params string[] labels) =>
+            RunningApp.Until(() => RunningApp.ViewsOn<Button>(viewModel).Where(RunningApp.IsShown).Select(button => button.Text).SequenceEqual(labels),
+                failure: "Other buttons are shown.");
+
         [Fact]
         public void GuestChecksOutPaysByCardWithATipAndSeesTheOrderPlaced()
         {
@@ -164,6 +169,8 @@ namespace Tests.Droid
             // The order the server made from the basket: 4.25 and tax 0.34, with the tip, curbside, as soon as ready.
             var placed = app.Shows<OrderPlacedViewModel>();
             Shows(placed, "$6.59");
+            // A guest's order: its place, the curbside check-in, an account made from it, feedback.
+            Buttons(placed, "Mellania Downtown", "Check In", "Create account", "Feedback");
             var order = RunningApp.ApiStore.Order(placed.Order.Id);
             Assert.Equal(new[] { "Fries", "Cookie" }, order.Basket.Products.Select(p => p.Name));
             var texts = RunningApp.Texts(RunningApp.ViewOf(placed));
@@ -219,6 +226,8 @@ namespace Tests.Droid
             RunningApp.Click(Loaded<PlaceOrderViewModel>(app), "Place Order");
             var placed = app.Shows<OrderPlacedViewModel>();
             Shows(placed, "$2.97");
+            // A user's order for later can be changed, canceled and saved as a favourite; Riverside takes no feedback.
+            Buttons(placed, "Mellania Riverside", "Change order", "Cancel order", "Save as favorite");
             Assert.Contains(later.ToString("MMM d, h:mm tt"), RunningApp.Texts(RunningApp.ViewOf(placed)));
             Assert.Equal("555 010 0123", RunningApp.ApiStore.Order(placed.Order.Id).Submission.Value<string>("contactnumber"));
 
