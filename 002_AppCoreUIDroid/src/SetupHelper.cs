@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Support.V7.App;
+using Android.Text;
 using Android.Views;
 using Android.Widget;
 using AppCore;
@@ -217,7 +218,15 @@ namespace AppCoreUI.Droid
             {
                 EditText field = null;
                 return Show(parameters.Title, parameters.Message,
-                    builder => builder.SetView(field = new EditText(builder.Context) { Text = parameters.InitialInput ?? "" }),
+                    builder =>
+                    {
+                        field = new EditText(builder.Context) { Hint = parameters.Hint, InputType = parameters.Type == InputType.Number ? InputTypes.ClassNumber
+                            : parameters.Type == InputType.Password ? InputTypes.ClassText | InputTypes.TextVariationPassword : InputTypes.ClassText };
+                        if (parameters.MaxLength != null)
+                            field.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(parameters.MaxLength.Value) });
+                        field.Text = parameters.InitialInput ?? "";
+                        builder.SetView(field);
+                    },
                     dialog =>
                     {
                         var ok = dialog.GetButton((int)DialogButtonType.Positive);

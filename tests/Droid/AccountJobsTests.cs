@@ -187,7 +187,10 @@ namespace Tests.Droid
             RunningApp.Click(details, "Create account");
             RunningApp.Until(() => AlertDialog.Latest?.IsShowing == true && AlertDialog.Latest.Title == "Create account");
             var prompt = AlertDialog.Latest;
-            ((EditText) prompt.View).Text = "enigma";
+            // The field asks for a password and hides what is typed.
+            var field = (EditText) prompt.View;
+            Assert.Equal(("Password", Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword), (field.Hint, field.InputType));
+            field.Text = "enigma";
             Assert.False(prompt.GetButton((int) DialogButtonType.Positive).Enabled);
             RunningApp.Answer(text: "enigma-1");
 

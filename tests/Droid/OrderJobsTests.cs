@@ -143,7 +143,8 @@ namespace Tests.Droid
 
             // A blank name saves nothing; a name saves the order's basket as a favourite.
             RunningApp.Click(details, "Save as favorite");
-            Assert.Equal("Name this favorite", RunningApp.Answer(text: " ").Title);
+            var prompt = RunningApp.Answer(text: " ");
+            Assert.Equal(("Name this favorite", "Favorite name"), (prompt.Title, ((EditText) prompt.View).Hint));
             RunningApp.Click(details, "Save as favorite");
             RunningApp.Answer(text: "Usual");
             Assert.Equal("Saved to favorites.", RunningApp.Answer().Message);

@@ -33,6 +33,9 @@ namespace Android.Text
         void OnTextChanged(Java.Lang.ICharSequence s, int start, int before, int count);
     }
 
+    [Flags]
+    public enum InputTypes { ClassText = 1, ClassNumber = 2, TextVariationPassword = 128 }
+
     public interface IInputFilter { }
 
     public class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
@@ -90,6 +93,7 @@ namespace Android.Widget
         protected TextView(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public string Hint { get; set; }
+        public InputTypes InputType { get; set; }
         public ColorStateList TextColors { get; private set; } = new ColorStateList(new[] { new int[0] }, new[] { (int)Color.Black });
 
         /// <summary>Setting the text applies the length filters and raises the text-change events, as typing would.</summary>
