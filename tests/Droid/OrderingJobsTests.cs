@@ -388,15 +388,16 @@ namespace Tests.Droid
             RunningApp.Click(amounts, "Continue");
             app.Shows<ProductViewModel>(vm => vm == product);
 
+            RunningApp.Type(product, "Quantity", "2");
             RunningApp.Click(product, "Add to order");
             Assert.Same(menu, app.Shows<VendorMenuViewModel>());
             var basket = Mvx.IoCProvider.Resolve<IBasketService>().CurrentBasket;
             Assert.Equal(("curbside", wanted), ((string)basket.DeliveryMode, basket.TimeWanted));
             var line = Assert.Single(basket.Products);
-            Assert.Equal("Burger", line.Name);
+            Assert.Equal(("Burger", 2), (line.Name, line.Quantity));
             Assert.Equal(new[] { ("Double", 1), ("Add cheese", 1), ("Swiss", 1), ("Ketchup", 1), ("BBQ", 3) }, line.Choices.Select(c => (c.Name, c.Quantity)));
-            // 6.50 + 2.50 + 0.75 + 0.25 + 3 x 0.30, with 8% tax.
-            Assert.Equal((10.90m, 0.87m, 11.77m), (basket.SubTotal, basket.SalesTax, basket.Total));
+            // Two of 6.50 + 2.50 + 0.75 + 0.25 + 3 x 0.30, with 8% tax.
+            Assert.Equal((21.80m, 1.74m, 23.54m), (basket.SubTotal, basket.SalesTax, basket.Total));
         }
 
         static AlertDialog Choose(string item)
