@@ -40,6 +40,7 @@ namespace MellaniaApi
         public Dictionary<string, string> Hours { get; set; }
         public List<long> Upsell { get; set; } = new List<long>();
         public List<CustomField> CustomFields { get; set; } = new List<CustomField>();
+        public List<CustomFees> Fees { get; set; } = new List<CustomFees>();
     }
 
     public class Seed
@@ -423,7 +424,7 @@ namespace MellaniaApi
                 VendorOnline = vendor.Info.IsAvailable, LeadTimeEstimateMinutes = 15, AllowsTip = vendor.Info.SupportsTip,
                 SuggestedTipPercentage = vendor.Info.SuggestedTipPercentage, IsUpsellEnabled = vendor.Upsell.Any(),
                 CustomFields = Copy(vendor.CustomFields), AppliedRewards = new List<LoyaltyReward>(),
-                ValidationMessages = new List<ValidationMessage>(), Fees = new List<CustomFees>()
+                ValidationMessages = new List<ValidationMessage>(), Fees = Copy(vendor.Fees)
             };
             _baskets[basket.Id] = basket;
             if (owner != null) _basketOwners[basket.Id] = owner;
@@ -444,7 +445,7 @@ namespace MellaniaApi
             b.SalesTax = Money(taxable * _seed.TaxRate);
             b.Taxes = new List<TaxResult> { new TaxResult { Label = "Sales Tax", Tax = b.SalesTax } };
             b.SuggestedTipAmount = Money(b.SubTotal * b.SuggestedTipPercentage / 100);
-            b.Total = taxable + b.SalesTax + b.Tip + b.CustomerHandoffCharge;
+            b.Total = taxable + b.SalesTax + b.Tip + b.CustomerHandoffCharge + b.Fees.Sum(f => f.Amount);
             var now = Now;
             b.EarliestReadyTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0).AddMinutes(b.LeadTimeEstimateMinutes);
             return b;

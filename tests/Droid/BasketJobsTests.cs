@@ -130,8 +130,18 @@ namespace Tests.Droid
             Assert.Equal(new[] { "ASAP", "Later", "Check in" }, RunningApp.Answer(item: 1).Items);
             RunningApp.Answer(text: later.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             Reads(Part(basket, Resource.Id.WantedTimeContainer), later.ToString("MMM d @ h:mm tt"));
-            // The delivery fee joins the total: 2.75 + 0.22 tax + 2.99.
-            Reads(Totals(basket), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$5.96");
+            // The delivery fee has its row and joins the total: 2.75 + 0.22 tax + 2.99.
+            Reads(Totals(basket), "Subtotal", "$2.75", "Delivery", "$2.99", "Estimated Sales Tax", "$0.22", "Total", "$5.96");
+            // The info icons are for courier delivery and for check-in alone.
+            Assert.False(RunningApp.IsShown(Part(basket, Resource.Id.dispatch_deliverychargedescription)) || RunningApp.IsShown(Part(basket, Resource.Id.checkin_tutorial)));
+            RunningApp.Click(Part(basket, Resource.Id.DeliveryModeContainer));
+            RunningApp.Answer(item: 3);
+            RunningApp.Click(Loaded<DeliveryAddressesViewModel>(), "5 Elm Street");
+            basket = Loaded<BasketViewModel>();
+            RunningApp.Until(() => RunningApp.IsShown(Part(basket, Resource.Id.dispatch_deliverychargedescription)));
+            RunningApp.Click(Part(basket, Resource.Id.WantedTimeContainer));
+            RunningApp.Answer(item: 2);
+            RunningApp.Until(() => RunningApp.IsShown(Part(basket, Resource.Id.checkin_tutorial)));
 
             // The address was saved: it is listed, and deleted in edit mode.
             RunningApp.Click(basket, "5 Elm Street");
@@ -146,7 +156,7 @@ namespace Tests.Droid
         [Fact]
         public void J11_ACouponIsAppliedAndRemoved()
         {
-            var basket = Basket(false, ("Burgers", "Burger"));
+            var basket = Basket(false, ("Sides", "Fries"));
 
             RunningApp.Click(basket, "Redeem");
             Assert.Equal("Enter a coupon code", RunningApp.Answer(text: "SAVE50").Title);
@@ -155,13 +165,13 @@ namespace Tests.Droid
             RunningApp.Click(basket, "Redeem");
             RunningApp.Answer(text: "save5");
             Reads(Part(basket, Resource.Id.CouponInfo), "$5 off your order", "Remove coupon");
-            // 6.50 less 5.00, with 0.12 tax.
-            Reads(Totals(basket), "Subtotal", "$6.50", "Coupon", "-$5.00", "Estimated Sales Tax", "$0.12", "Total", "$1.62");
+            // The coupon covers all 2.75: no tax and nothing to pay.
+            Reads(Totals(basket), "Subtotal", "$2.75", "Coupon", "-$2.75", "Estimated Sales Tax", "$0.00", "Total", "$0.00");
 
             RunningApp.Click(basket, "Remove coupon");
             Assert.Equal("Remove the coupon from your order?", RunningApp.Answer(DialogButtonType.Negative).Title);
             Reads(Part(basket, Resource.Id.CouponInfo), "Redeem", "");
-            Reads(Totals(basket), "Subtotal", "$6.50", "Estimated Sales Tax", "$0.52", "Total", "$7.02");
+            Reads(Totals(basket), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$2.97");
         }
 
         [Fact]
@@ -197,6 +207,9 @@ namespace Tests.Droid
             var moved = Loaded<BasketViewModel>(vm => vm != basket);
             Reads(Part(moved, Resource.Id.LinearLayoutItems), "1x Fries", "$2.75");
             Reads(Totals(moved), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$2.97");
+            // The basket names its new location, whose details a tap opens (J5).
+            RunningApp.Click(moved, "Mellania Airport Express");
+            RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(_app.Shows<VendorInfoViewModel>())).Contains("1 Terminal Way"));
         }
     }
 }

@@ -70,6 +70,9 @@ namespace Tests.Droid
         private static EditText FieldOf(object viewModel, string label) =>
             RunningApp.ViewsIn<EditText>((View)RunningApp.Labelled(viewModel, label).Parent).Single();
 
+        /// <summary>Whether the view with the id on the view model's screen is shown.</summary>
+        private static bool IsShown(object viewModel, int id) => RunningApp.IsShown(RunningApp.ViewsOn<View>(viewModel).Single(view => view.Id == id));
+
         /// <summary>Waits until the view model's screen shows the text.</summary>
         private static void Shows(object viewModel, string text) =>
             RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(viewModel)).Contains(text));
@@ -145,6 +148,7 @@ namespace Tests.Droid
 
             // The suggested tip (15% of 4.25) comes on at once; a tap takes it off, the next opens the tip screen.
             var place = Loaded<PlaceOrderViewModel>(app);
+            Assert.False(IsShown(place, Resource.Id.dispatch_deliverychargedescription) || IsShown(place, Resource.Id.checkin_tutorial));
             Shows(place, "$0.64");
             Shows(place, "$5.23");
             RunningApp.Click(place, "Tip");
@@ -185,7 +189,9 @@ namespace Tests.Droid
             // J14 where guests can't order: checkout asks a guest to sign in, then goes on to payment;
             // J15 at a place that asks for a phone number, for tomorrow noon (Monday's when tomorrow it is closed).
             var later = DateTime.Today.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Saturday ? 2 : 1).AddHours(12);
-            Checkout(Basket(app, Riverside, later: later));
+            var basket = Basket(app, Riverside, later: later);
+            Shows(basket, "Service fee");
+            Checkout(basket);
             RunningApp.Click(Loaded<UpsellViewModel>(app), "Continue");
             var login = app.Shows<LoginViewModel>();
             RunningApp.Type(login, Resource.Id.Email, email);
@@ -216,18 +222,28 @@ namespace Tests.Droid
             Done("555 01");
             Assert.Equal("Please enter a valid phone number.", Message());
             Done("555 010 0123");
-            RunningApp.Click(Loaded<PlaceOrderViewModel>(app), "Place Order");
+            // Riverside takes no tip; its fee tells what it is for.
+            var place = Loaded<PlaceOrderViewModel>(app);
+            Assert.DoesNotContain("Tip", RunningApp.Texts(RunningApp.ViewOf(place)));
+            RunningApp.Click(place, "Service fee");
+            Assert.Equal("Riverside adds a service fee to each order.", Message());
+            RunningApp.Click(place, "Place Order");
             var placed = app.Shows<OrderPlacedViewModel>();
-            Shows(placed, "$2.97");
+            Shows(placed, "$3.47");
             Assert.Contains(later.ToString("MMM d, h:mm tt"), RunningApp.Texts(RunningApp.ViewOf(placed)));
             Assert.Equal("555 010 0123", RunningApp.ApiStore.Order(placed.Order.Id).Submission.Value<string>("contactnumber"));
 
             // Next order, signed in, where payments split: the gift card, saved with what is left on
-            // it, pays 2.00 and the tip, the store the rest.
+            // it, pays 2.00 and the tip, the store the rest; the order waits for a check-in.
             app = RunningApp.Start(NearDowntown, keepData: true);
-            Checkout(Basket(app, Downtown));
+            basket = Basket(app, Downtown);
+            RunningApp.Click(RunningApp.ViewsOn<View>(basket).Single(view => view.Id == Resource.Id.WantedTimeContainer));
+            RunningApp.Answer(item: 2);
+            RunningApp.Until(() => IsShown(basket, Resource.Id.checkin_tutorial));
+            Checkout(basket);
             RunningApp.Click(Loaded<UpsellViewModel>(app), "Continue");
             options = Loaded<PaymentOptionsViewModel>(app);
+            Shows(options, $"{2.97m:C}");
             RunningApp.Click(options, "Gift card x7890");
             var saved = Loaded<PayWithBillingAccountViewModel>(app);
             RunningApp.Type(saved, "Amount", "-1");
@@ -238,9 +254,11 @@ namespace Tests.Droid
             Assert.Equal($"The payment can be at most {2.97m:c}.", Message());
             RunningApp.Type(saved, "Amount", "2.00");
             RunningApp.Click(saved, "Add payment");
+            Shows(options, $"{0.97m:C}");
             RunningApp.Click(options, "Pay In Store");
             RunningApp.Click(Loaded<PayWithPayInStoreViewModel>(app), "Add payment");
-            var place = Loaded<PlaceOrderViewModel>(app);
+            place = Loaded<PlaceOrderViewModel>(app);
+            Assert.True(IsShown(place, Resource.Id.checkin_tutorial));
             Shows(place, "$0.41");
             RunningApp.Click(place, "Place Order");
 

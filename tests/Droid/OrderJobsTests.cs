@@ -104,6 +104,7 @@ namespace Tests.Droid
             var details = app.Shows<OrderDetailsViewModel>();
             var texts = TextsWith(details, "1x Fries");
             Assert.Contains("Pickup", texts);
+            Assert.Contains("$2.97", texts);
             Assert.DoesNotContain("Curbside", texts);
         }
 

@@ -183,6 +183,7 @@ namespace AppCoreUI.DroidResources {
 			public const int Checkout_CheckIn = 0x7f0c0004;
 			public const int Checkout_CollectPhoneNumber = 0x7f0c0005;
 			public const int Checkout_CustomField_Item = 0x7f0c0006;
+			public const int Checkout_CustomFee_Item = 0x7f0c0081;
 			public const int Checkout_GuestUserInfo = 0x7f0c0007;
 			public const int Checkout_LoyaltyRewards = 0x7f0c0008;
 			public const int Checkout_ManualFireCustomFields = 0x7f0c0009;

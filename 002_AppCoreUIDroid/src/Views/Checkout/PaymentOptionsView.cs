@@ -79,9 +79,12 @@ namespace AppCoreUI.Droid.Views.Checkout
         protected override void OnLoadingComplete()
         {
             base.OnLoadingComplete();
-            var converter = new AppCore.Converters.StringFormatValueConverter();
-            View.FindViewById<TextView>(Resource.Id.RemainingBalance).Text =
-                converter.Convert(ViewModel.RemainingBalance, null, Language.GetText("PaymentOptions_Format"), null).ToString();
+            CreateBindingSet()
+                .Bind(View.FindViewById<TextView>(Resource.Id.RemainingBalance))
+                    .For(text => text.Text)
+                    .To(vm => ((PaymentOptionsViewModel) vm).RemainingBalance)
+                        .WithConversion("StringFormat", Language.GetText("PaymentOptions_Format"))
+                .Apply();
         }
 
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)

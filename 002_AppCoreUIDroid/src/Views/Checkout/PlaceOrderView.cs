@@ -42,8 +42,6 @@ namespace AppCoreUI.Droid.Views.Checkout
             base.OnViewCreated(view, savedInstanceState);
 
             _dispatchDeliveryChargeDescription = view.FindViewById<ImageView>(Resource.Id.dispatch_deliverychargedescription);
-            // Forced visible here regardless of the layout's initial state.
-            _dispatchDeliveryChargeDescription.Visibility = ViewStates.Visible;
 
             _checkInTutorial = view.FindViewById<ImageView>(Resource.Id.checkin_tutorial);
             // The label announced by screen readers matches the title of the dialog this icon
