@@ -773,7 +773,7 @@ namespace MellaniaApi
         public List<LoyaltyReward> QualifyingRewards(string id, string token, long membershipId)
         {
             var basket = BasketOf(id);
-            return Rewards(Membership(token, membershipId)).Select(r => { r.Applied = basket.AppliedRewards.Any(a => a.Reference == r.Reference); return r; }).ToList();
+            return Rewards(Membership(token, membershipId)).Select(r => { r.RewardId = basket.AppliedRewards.FirstOrDefault(a => a.Reference == r.Reference)?.RewardId; r.Applied = r.RewardId != null; return r; }).ToList();
         }
 
         public List<LoyaltyReward> AppliedRewards(string id) => BasketOf(id).AppliedRewards.ToList();

@@ -181,6 +181,14 @@ namespace Tests.Droid
             Reads(Part(basket, Resource.Id.RewardsContainer), "$3 off", "Change rewards (0 points)");
             // 6.50 less 3.00, with 0.28 tax.
             Reads(Totals(basket), "Subtotal", "$6.50", "Discount", "-$3.00", "Estimated Sales Tax", "$0.28", "Total", "$3.78");
+
+            // Free cookie in its place: 6.50 less 1.50, with 0.40 tax.
+            RunningApp.Click(basket, "Change rewards (0 points)");
+            rewards = Loaded<LoyaltyRewardsViewModel>(vm => vm != rewards);
+            RunningApp.Click(rewards, "Free cookie");
+            RunningApp.Click(rewards, "Apply rewards");
+            Reads(Part(basket, Resource.Id.RewardsContainer), "Free cookie", "Change rewards (0 points)");
+            Reads(Totals(basket), "Subtotal", "$6.50", "Discount", "-$1.50", "Estimated Sales Tax", "$0.40", "Total", "$5.40");
         }
 
         [Fact]
