@@ -386,7 +386,8 @@ namespace Tests.Droid
             RunningApp.Drag(Slider(amounts, "Ketchup"), 0);
             RunningApp.Drag(Slider(amounts, "BBQ"), 2);
             RunningApp.Click(amounts, "Continue");
-            app.Shows<ProductViewModel>(vm => vm == product);
+            // The sauces' row sums up what was chosen.
+            RunningApp.Labelled(app.Shows<ProductViewModel>(vm => vm == product), "Ketchup, 3x BBQ");
 
             RunningApp.Click(product, "Add to order");
             Assert.Same(menu, app.Shows<VendorMenuViewModel>());

@@ -494,17 +494,15 @@ namespace MvvmCross.Binding.Bindings
             for (var i = 0; i < _steps.Length && current != null; i++)
             {
                 if (current is INotifyPropertyChanged notifying)
-                {
                     notifying.PropertyChanged += OnPropertyChanged;
-                    _subscribed.Add(notifying);
-                }
+                _subscribed.Add(current as INotifyPropertyChanged);
                 current = current.GetType().GetProperty(_steps[i], BindingFlags.Public | BindingFlags.Instance)?.GetValue(current);
             }
         }
 
         private void Unsubscribe()
         {
-            foreach (var notifying in _subscribed)
+            foreach (var notifying in _subscribed.Where(n => n != null))
                 notifying.PropertyChanged -= OnPropertyChanged;
             _subscribed.Clear();
         }
