@@ -215,7 +215,7 @@ namespace MellaniaApi
             var types = new List<string> { CalendarType.Business };
             if (vendor.Info.CanDeliver) types.Add(CalendarType.Delivery);
             if (vendor.Info.SupportsCurbside) types.Add(CalendarType.CurbsidePickup);
-            return types.Select(t => new RestaurantCalendar { CalendarType = t, Label = t, Ranges = ranges }).ToList();
+            return types.Select(t => new RestaurantCalendar { CalendarType = t, Ranges = ranges }).ToList();
         }
 
         public DeliveryAvailability DeliveryCoverage(long vendorId, JObject body)

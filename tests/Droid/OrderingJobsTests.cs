@@ -269,7 +269,7 @@ namespace Tests.Droid
                 "Sunday", "Closed", "Monday", "8:00 AM - 9:00 PM", "Tuesday", "8:00 AM - 9:00 PM", "Wednesday", "8:00 AM - 9:00 PM",
                 "Thursday", "8:00 AM - 9:00 PM", "Friday", "8:00 AM - 9:00 PM", "Saturday", "9:00 AM - 9:00 PM"
             }));
-            Assert.Equal(new[] { Riverside, "80 River Road", "Springfield", "555-0102" }, RunningApp.Texts(RunningApp.ViewOf(info)).Take(4));
+            Assert.Equal(new[] { Riverside, "80 River Road", "Springfield", "555-0102", "View menu", "Store hours" }, RunningApp.Texts(RunningApp.ViewOf(info)).Take(6));
 
             var seen = Android.App.ActivityStack.ExternalIntents.Count;
             RunningApp.Click(info, "555-0102");
