@@ -109,7 +109,7 @@ namespace Tests.Droid
             // J15: nothing chosen yet, then a new card, billed in Canada (Luhn, zip, month and expiry checked), takes the whole balance.
             var options = Loaded<PaymentOptionsViewModel>(app);
             RunningApp.Click(options, "Continue");
-            Assert.Equal($"{4.59m:C} remains to be paid. Please add another payment method.", Message());
+            Assert.Equal("$4.59 remains to be paid. Please add another payment method.", Message());
             RunningApp.Click(options, "Add a credit card");
             var card = Loaded<PayWithNewCreditCardViewModel>(app);
             RunningApp.Click(card, "United States");
@@ -235,7 +235,7 @@ namespace Tests.Droid
             Assert.Equal("A payment amount cannot be negative.", Message());
             RunningApp.Type(saved, "Amount", "3");
             RunningApp.Click(saved, "Add payment");
-            Assert.Equal($"The payment can be at most {2.97m:c}.", Message());
+            Assert.Equal("The payment can be at most $2.97.", Message());
             RunningApp.Type(saved, "Amount", "2.00");
             RunningApp.Click(saved, "Add payment");
             RunningApp.Click(options, "Pay In Store");

@@ -53,6 +53,13 @@ namespace Android.App
         static Application _current;
         readonly List<IActivityLifecycleCallbacks> _callbacks = new List<IActivityLifecycleCallbacks>();
 
+        /// <summary>A device always has a locale: en-US where the process has none (LANG=C); one the environment sets is kept.</summary>
+        static Application()
+        {
+            if (System.Globalization.CultureInfo.CurrentCulture.Name == "")
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
+        }
+
         /// <summary>As the OS does before OnCreate, the application gets its base context at once.</summary>
         public Application() { _current = this; Attach(new ContextImpl()); }
         public Application(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { _current = this; Attach(new ContextImpl()); }
