@@ -207,6 +207,7 @@ namespace Tests.Droid
             var (app, orders) = SignedInWithOrders(Held);
             RunningApp.Click(app.Home, "Pending order");
             var details = app.Shows<OrderDetailsViewModel>();
+            RunningApp.Labelled(details, "Waiting for Check in");
 
             RunningApp.Click(details, "I'm here");
             var choices = app.Shows<ManualFireHandoffChoicesViewModel>();
