@@ -162,6 +162,8 @@ namespace Tests.Droid
             RunningApp.Click(form, "Create account");
 
             RunningApp.Until(() => FirstRow(mainMenu) == "Grace Hopper");
+            // The form closes once the app has saved the opt-in.
+            RunningApp.Until(() => RunningApp.Fragments().All(fragment => fragment.ViewModel != form));
             Assert.True(Client().GetContactOptionsAsync(mainMenu.CurrentUser.AuthToken).GetAwaiter().GetResult().OptIn);
         }
 
