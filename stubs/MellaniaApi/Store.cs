@@ -216,7 +216,7 @@ namespace MellaniaApi
             var types = new List<string> { CalendarType.Business };
             if (vendor.Info.CanDeliver) types.Add(CalendarType.Delivery);
             if (vendor.Info.SupportsCurbside) types.Add(CalendarType.CurbsidePickup);
-            return types.Select(t => new RestaurantCalendar { CalendarType = t, Label = t, Ranges = ranges }).ToList();
+            return types.Select(t => new RestaurantCalendar { CalendarType = t, Ranges = ranges }).ToList();
         }
 
         public DeliveryAvailability DeliveryCoverage(long vendorId, JObject body)
@@ -774,7 +774,7 @@ namespace MellaniaApi
         public List<LoyaltyReward> QualifyingRewards(string id, string token, long membershipId)
         {
             var basket = BasketOf(id);
-            return Rewards(Membership(token, membershipId)).Select(r => { r.Applied = basket.AppliedRewards.Any(a => a.Reference == r.Reference); return r; }).ToList();
+            return Rewards(Membership(token, membershipId)).Select(r => { r.RewardId = basket.AppliedRewards.FirstOrDefault(a => a.Reference == r.Reference)?.RewardId; r.Applied = r.RewardId != null; return r; }).ToList();
         }
 
         public List<LoyaltyReward> AppliedRewards(string id) => BasketOf(id).AppliedRewards.ToList();

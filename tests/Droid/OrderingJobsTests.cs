@@ -278,7 +278,7 @@ namespace Tests.Droid
                 "Sunday", "Closed", "Monday", "8:00 AM - 9:00 PM", "Tuesday", "8:00 AM - 9:00 PM", "Wednesday", "8:00 AM - 9:00 PM",
                 "Thursday", "8:00 AM - 9:00 PM", "Friday", "8:00 AM - 9:00 PM", "Saturday", "9:00 AM - 9:00 PM"
             }));
-            Assert.Equal(new[] { Riverside, "80 River Road", "Springfield", "555-0102" }, RunningApp.Texts(RunningApp.ViewOf(info)).Take(4));
+            Assert.Equal(new[] { Riverside, "80 River Road", "Springfield", "555-0102", "View menu", "Store hours" }, RunningApp.Texts(RunningApp.ViewOf(info)).Take(6));
 
             var seen = Android.App.ActivityStack.ExternalIntents.Count;
             RunningApp.Click(info, "555-0102");
@@ -400,7 +400,8 @@ namespace Tests.Droid
             RunningApp.Drag(Slider(amounts, "Ketchup"), 0);
             RunningApp.Drag(Slider(amounts, "BBQ"), 2);
             RunningApp.Click(amounts, "Continue");
-            app.Shows<ProductViewModel>(vm => vm == product);
+            // The sauces' row sums up what was chosen.
+            RunningApp.Labelled(app.Shows<ProductViewModel>(vm => vm == product), "Ketchup, 3x BBQ");
 
             RunningApp.Type(product, "Quantity", "2");
             RunningApp.Click(product, "Add to order");
