@@ -106,7 +106,7 @@ namespace Tests.Droid
         {
             var basket = Basket(true, ("Sides", "Fries"));
 
-            RunningApp.Click(basket, "Pickup");
+            RunningApp.ClickForDialog(() => RunningApp.Labelled(basket, "Pickup"));
             Assert.Equal(new[] { "Pickup", "Delivery", "Curbside", "Courier delivery", "Dine-in" }, RunningApp.Answer(item: 1).Items);
             var addresses = Loaded<DeliveryAddressesViewModel>();
             Reads(Part(addresses, Resource.Id.ListView));
@@ -126,7 +126,7 @@ namespace Tests.Droid
             Reads(Part(basket, Resource.Id.DeliveryAddressContainer), "5 Elm Street");
 
             var later = DateTime.Today.AddDays(1).AddHours(12);
-            RunningApp.Click(Part(basket, Resource.Id.WantedTimeContainer));
+            RunningApp.ClickForDialog(() => Part(basket, Resource.Id.WantedTimeContainer));
             Assert.Equal(new[] { "ASAP", "Later", "Check in" }, RunningApp.Answer(item: 1).Items);
             RunningApp.Answer(text: later.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             Reads(Part(basket, Resource.Id.WantedTimeContainer), later.ToString("MMM d @ h:mm tt"));
@@ -134,12 +134,12 @@ namespace Tests.Droid
             Reads(Totals(basket), "Subtotal", "$2.75", "Delivery", "$2.99", "Estimated Sales Tax", "$0.22", "Total", "$5.96");
             // The info icons are for courier delivery and for check-in alone.
             Assert.False(RunningApp.IsShown(Part(basket, Resource.Id.dispatch_deliverychargedescription)) || RunningApp.IsShown(Part(basket, Resource.Id.checkin_tutorial)));
-            RunningApp.Click(Part(basket, Resource.Id.DeliveryModeContainer));
+            RunningApp.ClickForDialog(() => Part(basket, Resource.Id.DeliveryModeContainer));
             RunningApp.Answer(item: 3);
             RunningApp.Click(Loaded<DeliveryAddressesViewModel>(), "5 Elm Street");
             basket = Loaded<BasketViewModel>();
             RunningApp.Until(() => RunningApp.IsShown(Part(basket, Resource.Id.dispatch_deliverychargedescription)));
-            RunningApp.Click(Part(basket, Resource.Id.WantedTimeContainer));
+            RunningApp.ClickForDialog(() => Part(basket, Resource.Id.WantedTimeContainer));
             RunningApp.Answer(item: 2);
             RunningApp.Until(() => RunningApp.IsShown(Part(basket, Resource.Id.checkin_tutorial)));
 
@@ -158,17 +158,17 @@ namespace Tests.Droid
         {
             var basket = Basket(false, ("Sides", "Fries"));
 
-            RunningApp.Click(basket, "Redeem");
+            RunningApp.ClickForDialog(() => RunningApp.Labelled(basket, "Redeem"));
             Assert.Equal("Enter a coupon code", RunningApp.Answer(text: "SAVE50").Title);
             Assert.Equal("The coupon code is not valid.", RunningApp.Answer().Message);
 
-            RunningApp.Click(basket, "Redeem");
+            RunningApp.ClickForDialog(() => RunningApp.Labelled(basket, "Redeem"));
             RunningApp.Answer(text: "save5");
             Reads(Part(basket, Resource.Id.CouponInfo), "$5 off your order", "Remove coupon");
             // The coupon covers all 2.75: no tax and nothing to pay.
             Reads(Totals(basket), "Subtotal", "$2.75", "Coupon", "-$2.75", "Estimated Sales Tax", "$0.00", "Total", "$0.00");
 
-            RunningApp.Click(basket, "Remove coupon");
+            RunningApp.ClickForDialog(() => RunningApp.Labelled(basket, "Remove coupon"));
             Assert.Equal("Remove the coupon from your order?", RunningApp.Answer(DialogButtonType.Negative).Title);
             Reads(Part(basket, Resource.Id.CouponInfo), "Redeem", "");
             Reads(Totals(basket), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$2.97");

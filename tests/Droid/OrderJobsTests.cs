@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
-using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using AppCore.Data.Repositories;
@@ -11,7 +10,6 @@ using AppCore.Services;
 using AppCore.ViewModels;
 using AppCore.ViewModels.Checkout;
 using AppCore.ViewModels.User;
-using AppCoreUI.Droid.Dialogs;
 using AppCoreUI.DroidResources;
 using MibeRex;
 using MibeRex.Entities;
@@ -124,15 +122,16 @@ namespace Tests.Droid
         [Fact]
         public void J16_AFailedLoadShowsItsError()
         {
-            var (app, _) = SignedInWithOrders();
-            RunningApp.Labelled(app.Home, "Your recent orders");
+            // Home counts the held order once its own load of the recent orders is done; only then does the token stop working.
+            var (app, _) = SignedInWithOrders(Held);
+            RunningApp.Labelled(app.Home, "Pending order");
             // The user signs out elsewhere, so the app's token no longer works.
             Mvx.IoCProvider.Resolve<IOloClient>().RemoveAuthenticationTokenAsync(Mvx.IoCProvider.Resolve<IUserService>().CurrentUser.AuthToken).GetAwaiter().GetResult();
 
             RunningApp.Click(app.Home, "Your recent orders");
             Assert.Equal("Something went wrong. Please try again.", RunningApp.Answer().Message);
             // The list whose load failed is not shown: its loading indicator goes, and nothing comes.
-            RunningApp.Until(() => !((FragmentActivity) Android.App.ActivityStack.Top).SupportFragmentManager.Fragments.OfType<LoadingIndicatorFragment>().Any(f => f.IsAdded));
+            RunningApp.Until(() => !RunningApp.Loading);
             Assert.DoesNotContain(RunningApp.Fragments(), fragment => fragment.ViewModel is RecentOrdersViewModel);
         }
 

@@ -153,6 +153,8 @@ namespace Tests.Droid
         public static void Click(Android.Views.View view)
         {
             Assert.True(IsShown(view), $"The {view.GetType().Name} is not shown.");
+            // A loading indicator over the screen takes the taps until it goes; a dialog over it takes its own.
+            Until(() => AlertDialog.Latest?.IsShowing == true || !Loading, failure: "The loading indicator stays.");
             for (; view != null; view = view.Parent as Android.Views.View)
             {
                 if (view.Clickable)
@@ -174,6 +176,13 @@ namespace Tests.Droid
             Assert.True(view != null, "Nothing there takes a tap.");
             Looper.MainLooper.RunQueued();
         }
+
+        /// <summary>Taps the view until a dialog is up, as a person taps again when the tap came while the screen's last command was ending.</summary>
+        public static void ClickForDialog(Func<Android.Views.View> view) =>
+            Until(() => { Click(view()); return AlertDialog.Latest?.IsShowing == true; }, failure: "No dialog came up.");
+
+        /// <summary>Whether the app's loading indicator is up.</summary>
+        public static bool Loading => ((FragmentActivity) ActivityStack.Top).SupportFragmentManager.Fragments.OfType<AppCoreUI.Droid.Dialogs.LoadingIndicatorFragment>().Any(f => f.IsAdded);
 
         /// <summary>Taps the shown text (a button's, a row's) on the view model's screen.</summary>
         public static void Click(object viewModel, string text) => Click(Labelled(viewModel, text));

@@ -312,7 +312,8 @@ namespace Android.Support.V4.App
 
         internal Fragment Parent { get; }
 
-        public IList<Fragment> Fragments => _added.ToList();
+        /// <summary>A copy, as the OS hands out; a transaction that app code commits off the host's thread may change the list meanwhile.</summary>
+        public IList<Fragment> Fragments { get { lock (_added) return _added.ToList(); } }
         public int BackStackEntryCount => _backStack.Count;
         public bool IsDestroyed { get; private set; }
 
@@ -438,14 +439,14 @@ namespace Android.Support.V4.App
             f.ContainerId = containerId;
             f.Added = true;
             f.IsRemoving = false;
-            _added.Add(f);
+            lock (_added) _added.Add(f);
             if (!_active.Contains(f))
                 _active.Add(f);
         }
 
         void RemoveFragment(Fragment f)
         {
-            _added.Remove(f);
+            lock (_added) _added.Remove(f);
             f.Added = false;
             f.IsRemoving = true;
         }
