@@ -264,7 +264,7 @@ namespace Tests.Droid
             RunningApp.Click(userMenu, "Open Source Licenses");
             var licences = RunningApp.ViewsOn<Android.Webkit.WebView>(app.Shows<WebViewModel>()).Single();
             RunningApp.Until(() => licences.Url == "file:///android_asset/Licenses.html");
-            ActivityStack.Top.OnBackPressed();
+            RunningApp.Back();
 
             RunningApp.Click(app.Shows<UserMenuViewModel>(), "Change Password");
             var password = app.Shows<UpdatePasswordViewModel>();

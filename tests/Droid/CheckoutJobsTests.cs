@@ -105,7 +105,7 @@ namespace Tests.Droid
             var guest = app.Shows<GuestUserInfoViewModel>();
             RunningApp.Click(guest, "Sign In");
             app.Shows<LoginViewModel>();
-            Android.App.ActivityStack.Top.OnBackPressed();
+            RunningApp.Back();
             Assert.Same(guest, app.Shows<GuestUserInfoViewModel>());
             RunningApp.Click(guest, "Continue as guest");
             Assert.Equal("Please enter your first name", Message());

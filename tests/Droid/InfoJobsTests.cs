@@ -91,7 +91,7 @@ namespace Tests.Droid
             RunningApp.Click(pages, "User Agreement");
             Assert.Null(PageText(app, "https://ordering.example/user-agreement?restrictedFlow=true"));
 
-            ActivityStack.Top.OnBackPressed();
+            RunningApp.Back();
             RunningApp.Click(app.Shows<SubMenuViewModel>(), "Open Source Licenses");
             Assert.Equal(Asset("LicenseInfo.txt"), PageText(app, "file:///android_asset/LicenseInfo.txt"));
 

@@ -280,8 +280,9 @@ namespace Tests.Droid
             var (app, orders) = SignedInWithOrders(Dispatch);
             RunningApp.Click(app.Home, "Track order");
             var summary = app.Shows<DispatchSummaryViewModel>();
-            RunningApp.Until(() => Rows(summary).Count == 1);
-            Assert.Equal(new[] { "Preparing", "Mellania Delivery" }, RunningApp.Texts(Rows(summary)[0]));
+            // The row comes first; its texts follow once the app has filled its delivery in.
+            RunningApp.Until(() => Rows(summary).Count == 1 && RunningApp.Texts(Rows(summary)[0]).SequenceEqual(new[] { "Preparing", "Mellania Delivery" }),
+                failure: "The one delivery does not read Preparing at Mellania Delivery.");
 
             RunningApp.Click(Rows(summary)[0]);
             var status = app.Shows<DispatchStatusViewModel>();

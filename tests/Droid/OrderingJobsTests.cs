@@ -247,8 +247,8 @@ namespace Tests.Droid
             RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(category)).SequenceEqual(new[] { "Burger", "High sodium", "Disclaimers", "This item is high in sodium." }));
 
             // The airport's menu, opened from its details, has no label, so its drinks show no disclaimer.
-            Android.App.ActivityStack.Top.OnBackPressed();
-            Android.App.ActivityStack.Top.OnBackPressed();
+            RunningApp.Back();
+            RunningApp.Back();
             Assert.Same(find, app.Shows<FindLocationsViewModel>());
             RunningApp.Click(Row(RunningApp.Labelled(find, Airport)).OfType<ImageView>().Single());
             RunningApp.Click(app.Shows<VendorInfoViewModel>(), "View menu");
@@ -480,7 +480,7 @@ namespace Tests.Droid
 
         static void CloseInfo(RunningApp app)
         {
-            Android.App.ActivityStack.Top.OnBackPressed();
+            RunningApp.Back();
             RunningApp.Until(() => !RunningApp.Fragments().Any(f => f.ViewModel is VendorInfoViewModel));
         }
 

@@ -53,9 +53,14 @@ namespace Android.App
         static Application _current;
         readonly List<IActivityLifecycleCallbacks> _callbacks = new List<IActivityLifecycleCallbacks>();
 
-        /// <summary>A device always has a locale: en-US where the process has none (LANG=C); one the environment sets is kept.</summary>
+        /// <summary>
+        /// A device always has a locale: en-US where the process has none (LANG=C); one the environment sets is kept.
+        /// App work sent to the main thread runs as a UI operation of the main looper.
+        /// </summary>
         static Application()
         {
+            Xamarin.Essentials.MainThread.Dispatcher = Looper.MainLooper.Post;
+            Xamarin.Essentials.MainThread.OnHostMainThread = () => Looper.IsMainThread;
             if (System.Globalization.CultureInfo.CurrentCulture.Name == "")
                 System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
         }

@@ -1,7 +1,8 @@
-// Stand-in for Android.OS: bundles, the build version, and the main looper. The main looper is a plain
-// queue run on the host's thread: work posted while a UI operation runs (an activity starting, a
-// fragment transaction, RunOnUiThread) runs when that operation returns; work posted while nothing
-// runs runs at once. Transition ends wait in the queue for the next UI operation or RunQueued().
+// Stand-in for Android.OS: bundles, the build version, and the main looper. The main looper stands for
+// the device's one main thread: each UI operation (an activity starting, a fragment transaction, a tap,
+// RunOnUiThread) holds it, so UI operations run one at a time whichever thread starts them. Work posted
+// while one runs runs when it returns; work posted while none runs runs at once on the posting thread.
+// Transition ends wait in the queue for the next UI operation or RunQueued().
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -56,17 +57,35 @@ namespace Android.OS
         public static Looper MyLooper() => MainLooper;
 
         readonly Queue<Action> _queue = new Queue<Action>();
+        /// <summary>Held by the thread running a UI operation: the device's main thread.</summary>
+        static readonly object Hold = new object();
         [ThreadStatic] static int _depth;
-        static int _draining;
+        /// <summary>The main thread's synchronization context, whichever thread runs the operation; what is posted to it runs on the thread pool.</summary>
+        static readonly SynchronizationContext Context = new SynchronizationContext();
 
-        /// <summary>Runs <paramref name="work"/> as one UI operation; queued work runs when the outermost one returns.</summary>
+        /// <summary>Whether this thread is running a UI operation, as code on the main thread is.</summary>
+        internal static bool IsMainThread => Monitor.IsEntered(Hold);
+
+        /// <summary>Runs <paramref name="work"/> as one UI operation once no other thread runs one; queued work runs when the outermost one returns.</summary>
         internal static void Run(Action work)
         {
-            _depth++;
-            try { work(); }
-            finally { _depth--; }
+            lock (Hold)
+                RunHeld(work);
             if (_depth == 0)
                 MainLooper.RunQueued();
+        }
+
+        static void RunHeld(Action work)
+        {
+            var caller = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Context);
+            _depth++;
+            try { work(); }
+            finally
+            {
+                _depth--;
+                SynchronizationContext.SetSynchronizationContext(caller);
+            }
         }
 
         internal static T Run<T>(Func<T> work)
@@ -76,7 +95,7 @@ namespace Android.OS
             return result;
         }
 
-        /// <summary>Queues work; runs it at once when no UI operation is running on this thread.</summary>
+        /// <summary>Queues work; runs it at once when no UI operation is running, else the running one runs it when it returns.</summary>
         internal void Post(Action action)
         {
             Enqueue(action);
@@ -90,30 +109,34 @@ namespace Android.OS
                 _queue.Enqueue(action);
         }
 
-        /// <summary>Stand-in only: runs queued work (posts, transition ends) until none is left; returns how many ran.</summary>
+        bool HasQueued { get { lock (_queue) return _queue.Count > 0; } }
+
+        /// <summary>
+        /// Stand-in only: runs queued work (posts, transition ends) until none is left; returns how many ran.
+        /// While another thread runs a UI operation it returns at once: that thread runs the queue when it is done.
+        /// </summary>
         public int RunQueued()
         {
-            if (Interlocked.CompareExchange(ref _draining, 1, 0) != 0)
-                return 0;
             var count = 0;
-            try
+            while (HasQueued && Monitor.TryEnter(Hold))
             {
-                while (true)
+                try
                 {
-                    Action next;
-                    lock (_queue)
+                    while (true)
                     {
-                        if (_queue.Count == 0)
-                            break;
-                        next = _queue.Dequeue();
+                        Action next;
+                        lock (_queue)
+                        {
+                            if (_queue.Count == 0)
+                                break;
+                            next = _queue.Dequeue();
+                        }
+                        RunHeld(next);
+                        count++;
                     }
-                    _depth++;
-                    try { next(); }
-                    finally { _depth--; }
-                    count++;
                 }
+                finally { Monitor.Exit(Hold); }
             }
-            finally { Interlocked.Exchange(ref _draining, 0); }
             return count;
         }
     }

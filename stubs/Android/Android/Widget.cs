@@ -96,11 +96,11 @@ namespace Android.Widget
         public InputTypes InputType { get; set; }
         public ColorStateList TextColors { get; private set; } = new ColorStateList(new[] { new int[0] }, new[] { (int)Color.Black });
 
-        /// <summary>Setting the text applies the length filters and raises the text-change events, as typing would.</summary>
+        /// <summary>Setting the text applies the length filters and raises the text-change events, as typing would, as one UI operation.</summary>
         public string Text
         {
             get => _text;
-            set
+            set => Looper.Run(() =>
             {
                 var old = _text;
                 var text = value ?? "";
@@ -119,7 +119,7 @@ namespace Android.Widget
                 foreach (var watcher in _watchers.ToArray())
                     watcher.AfterTextChanged(editable);
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(editable));
-            }
+            });
         }
 
         public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
@@ -632,13 +632,13 @@ namespace Android.Widget
             }
         }
 
-        void Populate()
+        void Populate() => Looper.Run(() =>
         {
             var old = Enumerable.Range(0, ChildCount).Select(GetChildAt).ToList();
             RemoveAllViews();
             for (var i = 0; _adapter != null && i < _adapter.Count; i++)
                 AddView(_adapter.GetView(i, i < old.Count ? old[i] : null, this));
-        }
+        });
 
         sealed class Observer : DataSetObserver
         {

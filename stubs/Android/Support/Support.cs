@@ -225,18 +225,18 @@ namespace Android.Support.V7.App
         /// <summary>The latest dialog shown, for a host to read and answer.</summary>
         public static AlertDialog Latest { get; private set; }
 
-        public override void Show()
+        public override void Show() => Looper.Run(() =>
         {
             base.Show();
             Latest = this;
-        }
+        });
 
         /// <summary>Checks an item, as a tap on it does.</summary>
-        public void CheckItem(int which)
+        public void CheckItem(int which) => Looper.Run(() =>
         {
             CheckedItem = which;
             _itemHandler?.Invoke(this, new DialogClickEventArgs(which));
-        }
+        });
 
         public Button GetButton(int whichButton) => _buttons.TryGetValue(whichButton, out var button) ? button : null;
 

@@ -205,28 +205,25 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>Adds the fragment (with no container) to the manager; its dialog shows.</summary>
-        public virtual void Show(FragmentManager manager, string tag)
+        public virtual void Show(FragmentManager manager, string tag) => Looper.Run(() =>
         {
             _dismissed = false;
             manager.BeginTransaction().Add(this, tag).Commit();
-        }
+        });
 
         public virtual void Dismiss() => DismissInternal();
         public virtual void DismissAllowingStateLoss() => DismissInternal();
 
-        void DismissInternal()
+        void DismissInternal() => Looper.Run(() =>
         {
             if (_dismissed)
                 return;
             _dismissed = true;
-            Looper.Run(() =>
-            {
-                Dialog?.Dismiss();
-                if (FragmentManager != null && Added)
-                    FragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
-                Dialog = null;
-            });
-        }
+            Dialog?.Dismiss();
+            if (FragmentManager != null && Added)
+                FragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+            Dialog = null;
+        });
 
         public virtual void OnDismiss(IDialogInterface dialog) => DismissInternal();
         public virtual void OnCancel(IDialogInterface dialog) { }
@@ -598,15 +595,15 @@ namespace Android.App
         bool Cancelable { get; set; } = true;
 
         public void SetCancelable(bool flag) => Cancelable = flag;
-        public virtual void Show() => IsShowing = true;
+        public virtual void Show() => Looper.Run(() => IsShowing = true);
 
-        public virtual void Dismiss()
+        public virtual void Dismiss() => Looper.Run(() =>
         {
             if (!IsShowing)
                 return;
             IsShowing = false;
             Dismissed?.Invoke();
-        }
+        });
 
         public virtual void Cancel()
         {

@@ -10,16 +10,16 @@ namespace Xamarin.Essentials
 {
     /// <summary>
     /// Work runs inline unless the host sets Dispatcher (which posts an action to its main thread)
-    /// and MainThreadId.
+    /// and OnHostMainThread (whether the calling thread is running as that thread).
     /// </summary>
     public static class MainThread
     {
         public static Action<Action> Dispatcher { get; set; }
 
-        public static int? MainThreadId { get; set; }
+        public static Func<bool> OnHostMainThread { get; set; }
 
         public static bool IsMainThread
-            => Dispatcher == null || MainThreadId == null || MainThreadId == Environment.CurrentManagedThreadId;
+            => Dispatcher == null || OnHostMainThread == null || OnHostMainThread();
 
         /// <summary>
         /// The main thread's synchronization context, as a device's main thread has one; with no
@@ -31,7 +31,7 @@ namespace Xamarin.Essentials
         {
             if (!IsMainThread)
             {
-                Dispatcher(action);
+                Dispatcher(() => BeginInvokeOnMainThread(action));
                 return;
             }
             var previous = SynchronizationContext.Current;
@@ -63,7 +63,7 @@ namespace Xamarin.Essentials
             }
 
             var completion = new TaskCompletionSource<T>();
-            Dispatcher(async () =>
+            BeginInvokeOnMainThread(async () =>
             {
                 try
                 {

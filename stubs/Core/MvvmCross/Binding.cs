@@ -565,10 +565,16 @@ namespace MvvmCross.Binding.Bindings
             }
         }
 
+        /// <summary>The view changes on the main thread, unless the binding has a new source by then.</summary>
         private void OnSourceChanged(object sender, EventArgs e)
         {
+            var source = _source;
             if (!_updatingSource)
-                UpdateTarget();
+                Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    if (_source == source)
+                        UpdateTarget();
+                });
         }
 
         private void UpdateTarget()
@@ -606,6 +612,7 @@ namespace MvvmCross.Binding.Bindings
             _target.ValueChanged -= OnTargetChanged;
             _target.Dispose();
             _source?.Dispose();
+            _source = null;
         }
     }
 }
