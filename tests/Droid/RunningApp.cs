@@ -54,11 +54,15 @@ namespace Tests.Droid
             return running;
         }
 
-        /// <summary>The fragments on screen, innermost and latest last.</summary>
+        /// <summary>The fragments on screen, innermost and latest last, as a person sees them: between the app's UI operations.</summary>
         public static IEnumerable<MvxFragment> Fragments()
         {
             var activity = ActivityStack.Top as FragmentActivity;
-            return activity == null ? Enumerable.Empty<MvxFragment>() : Walk(activity.SupportFragmentManager);
+            if (activity == null)
+                return Enumerable.Empty<MvxFragment>();
+            List<MvxFragment> shown = null;
+            activity.RunOnUiThread(() => shown = Walk(activity.SupportFragmentManager).ToList());
+            return shown;
         }
 
         private static IEnumerable<MvxFragment> Walk(FragmentManager manager) =>

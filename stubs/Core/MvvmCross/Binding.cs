@@ -507,20 +507,27 @@ namespace MvvmCross.Binding.Bindings
             _subscribed.Clear();
         }
 
+        /// <summary>A source may change on any thread, while the view disposes the path on the main thread.</summary>
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var index = _subscribed.IndexOf((INotifyPropertyChanged)sender);
-            if (index < 0 || !string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != _steps[index])
-                return;
-            Unsubscribe();
-            Subscribe();
+            lock (_subscribed)
+            {
+                var index = _subscribed.IndexOf((INotifyPropertyChanged)sender);
+                if (index < 0 || !string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != _steps[index])
+                    return;
+                Unsubscribe();
+                Subscribe();
+            }
             Changed?.Invoke(this, EventArgs.Empty);
         }
 
         public void Dispose()
         {
-            Unsubscribe();
-            _source = null;
+            lock (_subscribed)
+            {
+                Unsubscribe();
+                _source = null;
+            }
         }
     }
 
@@ -565,14 +572,13 @@ namespace MvvmCross.Binding.Bindings
             }
         }
 
-        /// <summary>The view changes on the main thread, unless the binding has a new source by then.</summary>
+        /// <summary>The view changes on the main thread, unless the binding has a new source or is disposed by then.</summary>
         private void OnSourceChanged(object sender, EventArgs e)
         {
-            var source = _source;
             if (!_updatingSource)
                 Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    if (_source == source)
+                    if (_source == sender)
                         UpdateTarget();
                 });
         }
