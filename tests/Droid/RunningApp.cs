@@ -188,12 +188,11 @@ namespace Tests.Droid
         /// <summary>Whether the app's loading indicator is up.</summary>
         public static bool Loading => ((FragmentActivity) ActivityStack.Top).SupportFragmentManager.Fragments.OfType<AppCoreUI.Droid.Dialogs.LoadingIndicatorFragment>().Any(f => f.IsAdded);
 
-        /// <summary>Presses Back as a person does: the key reaches the activity on the main thread; then the work it queued runs.</summary>
+        /// <summary>Presses Back as a person does: the key reaches the activity on the main thread, which then runs the work it queued.</summary>
         public static void Back()
         {
             var activity = ActivityStack.Top;
             activity.RunOnUiThread(activity.OnBackPressed);
-            Looper.MainLooper.RunQueued();
         }
 
         /// <summary>Taps the shown text (a button's, a row's) on the view model's screen.</summary>
