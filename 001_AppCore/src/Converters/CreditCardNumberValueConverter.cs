@@ -12,7 +12,7 @@ namespace AppCore.Converters
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Non-digits are stripped first, so the input may already contain spaces.
-            var sanitizedValue = Regex.Replace(value.ToString(), @"\D", "").Trim();
+            var sanitizedValue = Regex.Replace(value?.ToString() ?? string.Empty, @"\D", "").Trim();
             // Numbers starting with 37 or 34 are grouped 4-6-5, and all others are grouped in
             // fours.
             var indexList = !string.IsNullOrEmpty(sanitizedValue) && (sanitizedValue.StartsWith("37") || sanitizedValue.StartsWith("34"))
