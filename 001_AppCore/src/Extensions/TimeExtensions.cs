@@ -121,9 +121,9 @@ namespace AppCore.Extensions
 
         public static DateTime ToDateTime(this long milliseconds)
         {
-            // The epoch is converted to local time, so the result is local.
-            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
-            return epoch.AddMilliseconds(milliseconds);
+            // The UTC result is converted to local time, so the result is local.
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return epoch.AddMilliseconds(milliseconds).ToLocalTime();
         }
     }
 }
