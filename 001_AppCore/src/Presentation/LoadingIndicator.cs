@@ -36,7 +36,6 @@ namespace AppCore.Presentation
                 if (string.IsNullOrEmpty(message))
                 {
                     message = _language.GetText(DefaultLoadingMessage);
-                    _loadingIndicatorsShowing.Add((caller, message));
                 }
                 // A repeated (caller, message) pair is stored only once, so a single hide clears
                 // it however many times it was shown.
