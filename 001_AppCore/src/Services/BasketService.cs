@@ -458,17 +458,17 @@ namespace AppCore.Services
 
         public async Task ModifyRewards(long membershipId, List<string> rewardsToApply, List<long> rewardsToUnapply)
         {
-            // All unapply calls run concurrently. Both lists must be non-null.
+            // Unapply calls run one after another. Both lists must be non-null.
             var rewardsUnapplyTask = new List<Task<Basket>>();
             foreach (var rewardId in rewardsToUnapply)
             {
-                rewardsUnapplyTask.Add(_client.UnApplyReward(CurrentBasket.Id, rewardId));
+                rewardsUnapplyTask.Add(Task.FromResult(await _client.UnApplyReward(CurrentBasket.Id, rewardId)));
             }
             
             if (rewardsUnapplyTask.Any())
             {
                 // WhenAll keeps the input order, so the kept basket is the response for the last
-                // id in rewardsToUnapply, not the last call to finish.
+                // id in rewardsToUnapply, which is also the last call to finish.
                 var results = await Task.WhenAll(rewardsUnapplyTask);
                 if (results.Any())
                     _stateManager.CurrentBasket = results.Last();
@@ -511,7 +511,7 @@ namespace AppCore.Services
             foreach (var reward in allRewards)
             {
                 // A reward with no RewardId is sent as 0.
-                rewardUnapplyTask.Add(_client.UnApplyReward(CurrentBasket.Id, reward.RewardId.GetValueOrDefault()));
+                rewardUnapplyTask.Add(Task.FromResult(await _client.UnApplyReward(CurrentBasket.Id, reward.RewardId.GetValueOrDefault())));
             }
             
             if (rewardUnapplyTask.Any())
