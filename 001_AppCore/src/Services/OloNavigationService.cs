@@ -65,23 +65,28 @@ namespace AppCore.Services
 
             // Waits for the view model's initialization so LoadingSuccessful reflects its result
             // before the view is shown.
-            if (viewModel.InitializeTask?.Task != null) await viewModel.InitializeTask.Task.ConfigureAwait(false);
             var successfulLoad = false;
-
-            if (ShouldAwaitDialogCompletion)
+            try
             {
-                _dialogExecutionCompletionSource = new TaskCompletionSource<bool>();
-                // Blocks this navigation until SignalDialogExecutionComplete completes the task.
-                await _dialogExecutionCompletionSource.Task;
-            }
-            
-            if (viewModelBase.LoadingSuccessful && await ViewDispatcher.ShowViewModel(request))
-            {
-                OnAfterNavigate(this, args);
-                successfulLoad = true;
-            }
+                if (viewModel.InitializeTask?.Task != null) await viewModel.InitializeTask.Task.ConfigureAwait(false);
 
-            if (loadingIndicatorShown) _loadingIndicator.HideIndicator(this,loadingMessage);
+                if (ShouldAwaitDialogCompletion)
+                {
+                    _dialogExecutionCompletionSource = new TaskCompletionSource<bool>();
+                    // Blocks this navigation until SignalDialogExecutionComplete completes the task.
+                    await _dialogExecutionCompletionSource.Task;
+                }
+                
+                if (viewModelBase.LoadingSuccessful && await ViewDispatcher.ShowViewModel(request))
+                {
+                    OnAfterNavigate(this, args);
+                    successfulLoad = true;
+                }
+            }
+            finally
+            {
+                if (loadingIndicatorShown) _loadingIndicator.HideIndicator(this,loadingMessage);
+            }
             // Runs only after the indicator is hidden and the view was shown.
             if (successfulLoad) await viewModelBase.OnSuccessfulNavigation();
             
@@ -93,7 +98,7 @@ namespace AppCore.Services
             ShouldAwaitDialogCompletion = false;
             // Clears the flag first so later navigations do not wait; with no pending wait this
             // does nothing.
-            _dialogExecutionCompletionSource?.SetResult(true);
+            _dialogExecutionCompletionSource?.TrySetResult(true);
         }
 
         bool CanLoad(ViewModelBase viewModel)
