@@ -325,9 +325,10 @@ namespace AppCore.Services
             {
                 // SingleOrDefault throws if two items share this Id.
                 var optionSelectionItem = optionSelectionItems?.SingleOrDefault(o => o.Id == selectedOption.Id);
-                // Expects viewModel and its OptionSelectionItemsCache to be non-null. A cached
+                // Expects viewModel to be non-null. A cached
                 // entry under this option's Id becomes its own sub-selection.
-                viewModel.StateManager.OptionSelectionItemsCache.TryGetValue(selectedOption.Id, out var selectedSubItems);
+                List<OptionSelectionItem> selectedSubItems = null;
+                viewModel.StateManager.OptionSelectionItemsCache?.TryGetValue(selectedOption.Id, out selectedSubItems);
                 SelectOption(selectedOption, optionSelectionItem == null ? 1 : optionSelectionItem.Quantity, false, selectedSubItems, viewModel);
 
                 // The first inline option whose first, second or third child is among the ids ends
