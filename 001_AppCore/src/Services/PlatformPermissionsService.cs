@@ -20,18 +20,20 @@ namespace AppCore.Services
 		public async Task<PermissionStatus> RequestPermissionAsync(BasePlatformPermission permission)
 		{
 			// On iOS 14 and later the request is started without being awaited, and the status is
-			// polled every 50 ms until it leaves Unknown.
+			// polled every 50 ms until it leaves Unknown or the request finishes.
 			if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS)
 			{
 				if (DeviceInfo.Version.Major >= 14)
 				{
 
-					permission.RequestAsync();
-					// If the status never leaves Unknown, this loop never ends.
-					while (await CheckPermissionStatusAsync(permission) == PermissionStatus.Unknown)
+					var requestTask = permission.RequestAsync();
+					// The loop also ends once the request itself has finished.
+					while (!requestTask.IsCompleted && await CheckPermissionStatusAsync(permission) == PermissionStatus.Unknown)
 					{
 						await Task.Delay(50);
 					}
+					if (requestTask.IsCompleted)
+						return await requestTask;
 					return await CheckPermissionStatusAsync(permission);
 				}
 			}
