@@ -31,11 +31,12 @@ namespace AppCore
         }
 
         /// <summary>
-        /// Each Start makes a new cancellation source, so IsRunning follows the latest start only;
+        /// Each Start on a timer that is not running makes a new cancellation source, so IsRunning follows the latest start only;
         /// calling IsRunning before Start throws because the source is still null.
         /// </summary>
         public void Start()
         {
+            if (_cancellationSource != null && IsRunning) return;
             _cancellationSource = new CancellationTokenSource();
 
             // Scheduled on the caller's synchronization context, so callbacks run there, which
@@ -55,14 +56,13 @@ namespace AppCore
                                           }
                                           catch
                                           {
-                                              // The failure is rethrown either way; it ends this
+                                              // The failure is rethrown only when stopping on it; it ends this
                                               // loop and surfaces only inside the unobserved task.
                                               if (_shouldStopOnException)
                                               {
                                                   Stop();
+                                                  throw;
                                               }
-
-                                              throw;
                                           }
 
                                           // Only wait if this method was successful and we are still running
