@@ -213,6 +213,7 @@ namespace Tests.Droid
             RunningApp.Click(details, "I'm here");
             var choices = app.Shows<ManualFireHandoffChoicesViewModel>();
             RunningApp.Until(() => Rows(choices).Select(row => RunningApp.Texts(row).Single()).SequenceEqual(new[] { "Pickup", "Curbside" }));
+            RunningApp.Labelled(choices, "Handoff");
             RunningApp.Click(choices, "Curbside");
             var fields = app.Shows<ManualFireCustomFieldsViewModel>();
             RunningApp.Until(() => Rows(fields).Count == 1);

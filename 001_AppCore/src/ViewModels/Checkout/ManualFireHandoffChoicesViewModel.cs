@@ -66,9 +66,9 @@ namespace AppCore.ViewModels.Checkout
                 var header = Language.GetText("ManualFire_HandoffHeader");
                 var message = Language.GetText("ManualFire_HandoffPrompt");
 
-                // The prompt appears only when there is no header text; otherwise the result is
-                // empty.
-                return string.IsNullOrWhiteSpace(header) ? message : string.Empty;
+                // The prompt appears only when there is no header text; otherwise the header is
+                // shown.
+                return string.IsNullOrWhiteSpace(header) ? message : header;
             }
         }
 
