@@ -740,7 +740,20 @@ namespace AppCore.ViewModels.Checkout
                 // "asap", or a mode with no wanted time, is checked against the current time.
                 DateTime timeToCheck = CurrentTimeMode != "asap" && CurrentTimeWanted.HasValue ? CurrentTimeWanted.Value : DateTime.Now;
 
-                var pickupAvailable = await _searchService.IsAvailable(Vendor.Id, CurrentDeliveryMode, timeToCheck);
+                var pickupAvailable = false;
+                var checkSucceeded = false;
+                await SafeOperation(Task.Run(async () =>
+                {
+                    pickupAvailable = await _searchService.IsAvailable(Vendor.Id, CurrentDeliveryMode, timeToCheck);
+                }), onSuccess: () =>
+                {
+                    checkSucceeded = true;
+                    return OperationResult.NoMessage();
+                });
+
+                if (!checkSucceeded)
+                    return false;
+
                 if (!pickupAvailable)
                 {
                     var mode = CurrentDeliveryMode.GetFriendlyDescription(Vendor);
@@ -823,13 +836,13 @@ namespace AppCore.ViewModels.Checkout
 
             await SafeOperation(Task.Run(async () =>
             {
-                // Coverage is checked with the restaurant's first delivery mode, not the mode
-                // shown as selected; with no delivery modes the check is skipped and the address
-                // is accepted.
+                // Coverage is checked with the selected delivery mode, falling back to the
+                // restaurant's first delivery mode; with no delivery modes the check is skipped
+                // and the address is accepted.
                 var supportedModes = Vendor.GetSupportedDeliveryModes().Where(m => m.InMultiDelivery()).ToList();
 
                 if (!supportedModes.IsNullOrEmpty())
-                    availability = await _searchService.CheckDeliveryCoverage(Vendor.Id, address, supportedModes.First(), CurrentTimeMode, CurrentTimeWanted);
+                    availability = await _searchService.CheckDeliveryCoverage(Vendor.Id, address, supportedModes.Contains(CurrentDeliveryMode) ? CurrentDeliveryMode : supportedModes.First(), CurrentTimeMode, CurrentTimeWanted);
 
             }), onSuccess: () =>
                 {
