@@ -124,10 +124,9 @@ namespace AppCore.ViewModels.Checkout
 
             // A zero amount means a new payment, so it defaults to the whole remaining balance.
             Amount = parameters.Amount == decimal.Zero ? parameters.RemainingBalance : parameters.Amount;
-            // Overrides the value the Amount setter just computed, resetting it to the incoming
-            // remainder plus this payment's amount. With remaining 30 and amount 0 it shows 30,
-            // not 0.
-            RemainingBalance = parameters.RemainingBalance + parameters.Amount;
+            // Uses the same formula as the Amount setter, so the balance left after this payment
+            // is shown. With remaining 30 and amount 0 it shows 0.
+            RemainingBalance = TiplessTotal - _paidWithOtherMethodsBalance - Amount;
         }
 
         /// <summary>
