@@ -390,9 +390,15 @@ namespace AppCore.ViewModels.Vendor
         protected async Task SearchByAddressCache()
         {
             IsSearchingByAddress = true;
-            // Searches by the ZIP code of the current handoff address only, not the full address.
-            Restaurants = await SearchByAddress(StateManager.CurrentHandoffSelection.Address.ZipCode);
-            IsSearchingByAddress = false;
+            try
+            {
+                // Searches by the ZIP code of the current handoff address only, not the full address.
+                Restaurants = await SearchByAddress(StateManager.CurrentHandoffSelection.Address.ZipCode);
+            }
+            finally
+            {
+                IsSearchingByAddress = false;
+            }
         }
 
         private async Task<IEnumerable<BindableRestaurant>> SearchBySlug(string address)
@@ -571,7 +577,7 @@ namespace AppCore.ViewModels.Vendor
 
         /// <summary>
         /// Duplicate selections are dropped while one is still being handled. IsSelectingVendor is
-        /// not reset if validation or selection throws.
+        /// reset even if validation or selection throws.
         /// </summary>
         private async Task OnRestaurantSelected(BindableRestaurant restaurant)
         {
@@ -583,8 +589,16 @@ namespace AppCore.ViewModels.Vendor
 
             IsSelectingVendor = true;
 
-            if (await ValidateRestaurantSelection(restaurant))
-                await OnValidRestaurantSelected(restaurant);
+            try
+            {
+                if (await ValidateRestaurantSelection(restaurant))
+                    await OnValidRestaurantSelected(restaurant);
+            }
+            catch
+            {
+                IsSelectingVendor = false;
+                throw;
+            }
 
             // Reports the selected restaurant's position in the filtered list. The position is -1
             // if it is not there, and 0 when no filtered list exists.
@@ -601,10 +615,10 @@ namespace AppCore.ViewModels.Vendor
             // All option names start selected. When nothing is deselected, or nothing is selected,
             // the full list is shown unfiltered.
             var selectedFilters = FilterOptions
-                .Where(filterOption => filterOption.IsSelected)
+                ?.Where(filterOption => filterOption.IsSelected)
                 .Select(filterOption => filterOption.Name);
             var filteredOutFilters = FilterOptions
-                .Where(filterOption => !filterOption.IsSelected)
+                ?.Where(filterOption => !filterOption.IsSelected)
                 .Select(filterOption => filterOption.Name);
 
             if (Restaurants == null || selectedFilters == null || !selectedFilters.Any() || !filteredOutFilters.Any())
