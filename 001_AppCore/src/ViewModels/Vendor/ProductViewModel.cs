@@ -56,7 +56,7 @@ namespace AppCore.ViewModels.Vendor
                     await AddToBasket();
                 },
                 () => ValidateSelections(),
-                (obj) => Restaurant.SupportsOnlineOrdering && !IsAddingToBasket));
+                (obj) => Restaurant?.SupportsOnlineOrdering == true && !IsAddingToBasket));
         }
 
         private ICommand _autoContinueCommand;
@@ -68,7 +68,7 @@ namespace AppCore.ViewModels.Vendor
                                    await AddToBasket();
                                },
                                () => ValidateSelections(),
-                               (obj) => Restaurant.SupportsOnlineOrdering && !IsAddingToBasket));
+                               (obj) => Restaurant?.SupportsOnlineOrdering == true && !IsAddingToBasket));
         }
 
         public override async Task Initialize()
