@@ -249,6 +249,10 @@ namespace AppCore.ViewModels.Vendor
             }
         }
 
-        public void Prepare(NavigationParameters parameter) => _parameters = parameter;
+        public void Prepare(NavigationParameters parameter)
+        {
+            _parameters = parameter;
+            DisplayShowMenuItem = parameter?.DisplayShowMenuItem ?? false;
+        }
     }
 }
