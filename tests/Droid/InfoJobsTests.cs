@@ -118,16 +118,27 @@ namespace Tests.Droid
             Assert.DoesNotContain(version, RunningApp.Texts(menu));
         }
 
-        /// <summary>ralmevel://menu/&lt;slug&gt;, sent as the OS sends a link, opens that location's menu in the running app.</summary>
+        /// <summary>
+        /// ralmevel://menu/&lt;slug&gt;, sent as the OS sends a link, opens that location's menu in the running app;
+        /// opened again, it keeps the basket begun at that location.
+        /// </summary>
         [Fact]
         public void MenuLinkOpensThatLocationsMenu()
         {
             var app = RunningApp.Start();
             Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("ralmevel://menu/riverside")));
 
-            app.Shows<VendorMenuViewModel>();
+            var menu = app.Shows<VendorMenuViewModel>(vm => !vm.IsLoading);
             var toolbar = ActivityStack.Top.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.Toolbar);
             RunningApp.Until(() => RunningApp.Texts(toolbar).Contains("Mellania Riverside"));
+
+            RunningApp.Click(menu, "Sides");
+            RunningApp.Click(app.Shows<CategoryViewModel>(vm => !vm.IsLoading), "Fries");
+            RunningApp.Click(app.Shows<ProductViewModel>(vm => !vm.IsLoading), "Add to order");
+            RunningApp.Until(() => menu.CurrentBasket?.Products.Count == 1);
+
+            Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("ralmevel://menu/riverside")));
+            Assert.Equal(1, app.Shows<VendorMenuViewModel>(vm => vm != menu && !vm.IsLoading).CurrentBasket?.Products.Count);
         }
 
         private static JObject SentFeedback() =>

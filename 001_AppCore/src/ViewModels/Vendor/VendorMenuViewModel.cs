@@ -116,16 +116,16 @@ namespace AppCore.ViewModels.Vendor
 
         private async Task InitializeMenu()
         {
-            // A basket belonging to another vendor is closed before this menu loads. When the menu
-            // is opened by slug, VendorId is 0, so any existing basket is closed.
-            if (!(CurrentBasket is null) && CurrentBasket.VendorId != _parameters.VendorId)
-                BasketService.CloseBasket();
-
             // VendorId takes priority. A value of 0 means the screen was opened by slug instead.
             if (_parameters.VendorId != 0)
                 Restaurant = await _searchService.GetRestaurant(_parameters.VendorId);
             else
                 Restaurant = await _searchService.GetRestaurantBySlug(_parameters.Slug);
+
+            // A basket belonging to another vendor is closed before the categories load. The
+            // loaded restaurant's Id is compared, so this also works when opened by slug.
+            if (!(CurrentBasket is null) && CurrentBasket.VendorId != Restaurant.Id)
+                BasketService.CloseBasket();
 
             // Restaurant.Id is used rather than the navigation parameter so this also works when
             // the screen was opened by slug.
