@@ -69,7 +69,8 @@ namespace AppCoreUI.Droid.Accessibility
                 var child = viewGroup.GetChildAt(i);
                 if (child is ViewGroup childViewGroup)
                 {
-                    BuildContentDescription(childViewGroup, description);
+                    if (childViewGroup.Visibility == ViewStates.Visible && !childViewGroup.Focusable)
+                        BuildContentDescription(childViewGroup, description);
                 }
                 else
                 {
