@@ -3,6 +3,7 @@ using Android.Widget;
 
 using JetBrains.Annotations;
 
+using MvvmCross.Binding;
 using MvvmCross.Platforms.Android.Binding.Target;
 
 namespace AppCoreUI.Droid.Binding
@@ -18,6 +19,8 @@ namespace AppCoreUI.Droid.Binding
 		}
 
         private EditText View => (EditText)Target;
+
+		public override MvxBindingMode DefaultMode => MvxBindingMode.OneWay;
 
 		protected override void SetValueImpl([NotNull] object target, [CanBeNull] object toSet)
 		{
