@@ -67,7 +67,7 @@ namespace AppCoreUI.Droid.Binding
                 return string.Empty;
             }
 
-            return fullTag.TrimStart(AnnounceTagPrefix.ToCharArray());
+            return fullTag.Substring(AnnounceTagPrefix.Length);
         }
 
         private bool ShouldAnnounce(ViewStates currentState, ViewStates newState, string announceKey)
