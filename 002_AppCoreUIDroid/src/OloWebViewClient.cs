@@ -17,6 +17,7 @@ namespace AppCoreUI.Droid
         private WebView _webView;
         private bool _canGoBack;
         private bool _canGoForward;
+        private bool _pageLoadFailed;
 
         public Func<string, bool> OverrideUrlLoading { get; set; }
 
@@ -75,6 +76,7 @@ namespace AppCoreUI.Droid
         public override void OnPageStarted(WebView view, string url, Android.Graphics.Bitmap favicon)
         {
             base.OnPageStarted(view, url, favicon);
+            _pageLoadFailed = false;
 
             // UI work is posted to the activity thread, and it is skipped silently while the
             // fragment has no activity.
@@ -87,6 +89,7 @@ namespace AppCoreUI.Droid
         public override void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl)
         {
             base.OnReceivedError(view, errorCode, description, failingUrl);
+            _pageLoadFailed = true;
             _fragment?.Activity?.RunOnUiThread(() => _loadingIndicator.HideIndicator());
             PageLoadError?.Invoke(errorCode, description, failingUrl);
             // A failed load still raises PageLoadFinished, so listeners that only clean up on
@@ -99,8 +102,12 @@ namespace AppCoreUI.Droid
         {
             base.OnPageFinished(view, url);
             _fragment?.Activity?.RunOnUiThread(() => _loadingIndicator.HideIndicator());
-            PageLoadSuccess?.Invoke(url);
-            PageLoadFinished?.Invoke(url);
+            if (!_pageLoadFailed)
+            {
+                PageLoadSuccess?.Invoke(url);
+                PageLoadFinished?.Invoke(url);
+            }
+            _pageLoadFailed = false;
             // PageLoadSuccess is raised before PageLoadFinished; listeners may rely on that order.
             CheckNavigationHistoryChanged();
         }
