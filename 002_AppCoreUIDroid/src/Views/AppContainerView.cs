@@ -195,17 +195,15 @@ namespace AppCoreUI.Droid.Views
                 return;
             }
 
-            var tcs = new TaskCompletionSource<bool>();
             MainThread.BeginInvokeOnMainThread(async () =>
             {
-                tcs.SetResult(await _presenter.NavigateBack(true));
+                // Base handling runs only when the presenter reports that it had nothing to navigate
+                // back from.
+                if (!await _presenter.NavigateBack(true))
+                {
+                    base.OnBackPressed();
+                }
             });
-            // Base handling runs only when the presenter reports that it had nothing to navigate
-            // back from.
-            if (!tcs.Task.Result)
-            {
-                base.OnBackPressed();
-            }
         }
 
         protected override void OnCreate(Bundle bundle)
