@@ -178,7 +178,7 @@ namespace AppCoreUI.Droid.Views.Checkout
             // or an offers inbox with at least one reward applied.
             if (ViewModel.Restaurant != null && ViewModel.Restaurant.SupportsLoyalty && ViewModel.LoyaltyScheme != null &&
                 ViewModel.CurrentUser != null && !ViewModel.Configuration.SupportsOffersInbox ||
-                ViewModel.Configuration.SupportsOffersInbox && ViewModel.CurrentBasket.AppliedRewards.Any())
+                ViewModel.Configuration.SupportsOffersInbox && ViewModel.CurrentBasket != null && ViewModel.CurrentBasket.AppliedRewards.Any())
             {
                 _rewardsContainer.Visibility = ViewStates.Visible;
                 _textAppliedRewards = View.FindViewById<TextView>(Resource.Id.TextAppliedRewards);
@@ -232,7 +232,7 @@ namespace AppCoreUI.Droid.Views.Checkout
         {
             // Returns early until the views are found and loading has finished; OnLoadingComplete
             // and the property-change handler call it again later.
-            if (_wantedTimeContainer == null || _deliveryModeContainer == null || _productList == null || ViewModel.IsLoading)
+            if (_wantedTimeContainer == null || _deliveryModeContainer == null || _productList == null || ViewModel.IsLoading || ViewModel.CurrentBasket == null)
             {
                 return;
             }
