@@ -175,6 +175,10 @@ namespace AppCoreUI.Droid.Views
         {
             base.OnStop();
             ViewModel.LoadingComplete -= OnLoadingComplete;
+            if (!_loaded)
+            {
+                _viewShouldRegisterLoadingComplete = true;
+            }
             _isVisible = false;
             // Clearing the loaded flag stops focus from being set again until loading completes
             // anew.
