@@ -106,7 +106,7 @@ namespace AppCoreUI.Droid.Views.User
             {
                 // Either request code means the user answered a replace warning; OK applies the
                 // offer, any other result is a cancel and focus goes back to the apply button.
-                _applyOfferWarningDialog.Dismiss();
+                (_applyOfferWarningDialog ?? FragmentManager?.FindFragmentByTag("textInputDlg") as ConfirmDialogFragment)?.Dismiss();
 
                 if (resultCode == (int) Android.App.Result.Ok)
                 { 
