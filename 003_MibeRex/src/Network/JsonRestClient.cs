@@ -21,6 +21,7 @@ namespace MibeRex.Network
         private readonly string _deviceId;
         private readonly Func<HttpClient> _httpClientFactory;
         private readonly ICircuitBreaker _circuitBreaker;
+        private readonly bool _ownsClient;
         /// <summary>
         /// This is overwritten on every request and holds only the most recent check.
         /// </summary>
@@ -38,6 +39,7 @@ namespace MibeRex.Network
             this._deviceId = deviceId;
             _circuitBreaker = circuitBreaker;
             // Without a factory, each request creates a new HttpClient.
+            _ownsClient = httpClientFactory == null;
             _httpClientFactory = httpClientFactory ?? (() => new HttpClient());
         }
 
@@ -137,14 +139,15 @@ namespace MibeRex.Network
                 var json = JsonConvert.SerializeObject(payload);
                 var content = new StringContent(json);
                 content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
-                var response = await client.PostAsync(uri, content);
-
-                return await ProcessResponse<TResponsePayload>(response);
+                using (_ownsClient ? client : null)
+                using (var response = await client.PostAsync(uri, content))
+                    return await ProcessResponse<TResponsePayload>(response);
             }
             else
             {
-                var response = await client.GetAsync(uri);
-                return await ProcessResponse<TResponsePayload>(response);
+                using (_ownsClient ? client : null)
+                using (var response = await client.GetAsync(uri))
+                    return await ProcessResponse<TResponsePayload>(response);
             }
         }
 
