@@ -269,11 +269,11 @@ namespace AppCore.ViewModels.Vendor
                 {
                     var supportedModes = restaurant.GetSupportedDeliveryModes().Where(m => m.InMultiDelivery())
                         .ToList();
-                    // Only the first supported delivery mode is checked; with none, availability
-                    // stays null and no coverage error is raised.
+                    // The chosen delivery mode is checked, falling back to the first supported one;
+                    // with none, availability stays null and no coverage error is raised.
                     if (!supportedModes.IsNullOrEmpty())
                         availability = await _searchService.CheckDeliveryCoverage(restaurant.Id,
-                            handoffSelections.Address, supportedModes.First(), handoffSelections.TimeMode,
+                            handoffSelections.Address, supportedModes.Contains(currentMode) ? currentMode : supportedModes.First(), handoffSelections.TimeMode,
                             handoffSelections.TimeWanted);
                 }), () => CheckingDeliveryAvailability, false, null, () =>
                 {
