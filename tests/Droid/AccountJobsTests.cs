@@ -61,7 +61,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J18: main menu "Sign In" opens the e-mail sign-in; a bad e-mail, an empty password and a
+        /// Main menu "Sign In" opens the e-mail sign-in; a bad e-mail, an empty password and a
         /// wrong password show their messages; the right one signs in, the main menu shows the
         /// user's name, and a second start finds the user still signed in.
         /// </summary>
@@ -88,7 +88,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J18 with a brand whose sign-in is an outside provider's: "Sign In" opens the external
+        /// Sign-in with a brand whose sign-in is an outside provider's: "Sign In" opens the external
         /// sign-in, which hands the provider's page to the browser; the page's return link, given
         /// to the app as Android gives it, signs the provider's user in.
         /// </summary>
@@ -123,7 +123,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J19: sign-in's "Create account" opens the account form; with no location chosen it
+        /// Sign-in's "Create account" opens the account form; with no location chosen it
         /// offers Canada and the United States, and the opt-in follows the country picked until
         /// the user taps it; an invalid e-mail, a short password and passwords that don't match
         /// show their messages; then the server makes the account and the app signs it in.
@@ -168,7 +168,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J19 for a guest order: the guest's "Your recent orders" opens the order, whose create
+        /// An account for a guest order: the guest's "Your recent orders" opens the order, whose create
         /// account button asks for a password; OK stays disabled while the password is too short,
         /// and a valid one has the server turn the order's guest into an account.
         /// </summary>
@@ -202,7 +202,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J20: sign-in's "Forgot Password" asks for an e-mail; an invalid one shows its message,
+        /// Sign-in's "Forgot Password" asks for an e-mail; an invalid one shows its message,
         /// a valid one goes to the server, which starts the reset, and the screen closes.
         /// </summary>
         [Fact]
@@ -225,7 +225,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J21: the signed-in user's menu, under the user's name: the name and e-mail change (a
+        /// The signed-in user's menu, under the user's name: the name and e-mail change (a
         /// blank name is refused), the contact options are saved, the licences open, the password
         /// changes (short, unmatched and wrong ones are refused) and asks for a new sign-in, and
         /// signing out leaves a guest.

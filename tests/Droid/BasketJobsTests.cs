@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.Droid
 {
-    /// <summary>J9-J13: the basket, its handoff and time, coupon, loyalty and transfer.</summary>
+    /// <summary>The basket, its handoff and time, coupon, loyalty and transfer.</summary>
     [Collection("Mvx")]
     public class BasketJobsTests
     {
@@ -24,7 +24,7 @@ namespace Tests.Droid
             _app.Shows<T>(vm => !vm.IsLoading && (ready == null || ready(vm)));
 
         /// <summary>
-        /// A basket as J8 makes it: Start new order, pickup ASAP, the Downtown location near me, then each
+        /// A basket as a customised product makes it: Start new order, pickup ASAP, the Downtown location near me, then each
         /// product from its category, added as it comes; ends on the basket screen. Signs in first if asked.
         /// </summary>
         private BasketViewModel Basket(bool signedIn, params (string Category, string Product)[] products)
@@ -78,7 +78,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J9_TheBasketShowsTheServersTotalsAndItsItemsAreEditedAndRemoved()
+        public void TheBasketShowsTheServersTotalsAndItsItemsAreEditedAndRemoved()
         {
             var basket = Basket(false, ("Burgers", "Burger"), ("Sides", "Fries"));
             Reads(Part(basket, Resource.Id.LinearLayoutItems), "1x Burger", "$6.50" + Environment.NewLine + "Single", "1x Fries", "$2.75");
@@ -102,7 +102,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J10_TheBasketGoesToDeliveryToANewAddressAndLaterAndTheSavedAddressIsDeleted()
+        public void TheBasketGoesToDeliveryToANewAddressAndLaterAndTheSavedAddressIsDeleted()
         {
             var basket = Basket(true, ("Sides", "Fries"));
 
@@ -154,7 +154,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J11_ACouponIsAppliedAndRemoved()
+        public void ACouponIsAppliedAndRemoved()
         {
             var basket = Basket(false, ("Sides", "Fries"));
 
@@ -175,7 +175,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J12_ALoyaltyMembershipIsLinkedAndARewardApplied()
+        public void ALoyaltyMembershipIsLinkedAndARewardApplied()
         {
             var basket = Basket(true, ("Burgers", "Burger"));
 
@@ -202,7 +202,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J13_TheBasketMovesToAnotherLocationAndTellsWhatStayedBehind()
+        public void TheBasketMovesToAnotherLocationAndTellsWhatStayedBehind()
         {
             var basket = Basket(false, ("Burgers", "Burger"), ("Burgers", "Burger"), ("Sides", "Fries"));
 
@@ -215,7 +215,7 @@ namespace Tests.Droid
             var moved = Loaded<BasketViewModel>(vm => vm != basket);
             Reads(Part(moved, Resource.Id.LinearLayoutItems), "1x Fries", "$2.75");
             Reads(Totals(moved), "Subtotal", "$2.75", "Estimated Sales Tax", "$0.22", "Total", "$2.97");
-            // The basket names its new location, whose details a tap opens (J5).
+            // The basket names its new location, whose details a tap opens.
             RunningApp.Click(moved, "Mellania Airport Express");
             RunningApp.Until(() => RunningApp.Texts(RunningApp.ViewOf(_app.Shows<VendorInfoViewModel>())).Contains("1 Terminal Way"));
         }

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests.Droid
 {
-    /// <summary>J14-J15: checkout (upsell, custom fields, guest details or sign-in), payment and the order placed.</summary>
+    /// <summary>Checkout (upsell, custom fields, guest details or sign-in), payment and the order placed.</summary>
     [Collection("Mvx")]
     public class CheckoutJobsTests
     {
@@ -88,7 +88,7 @@ namespace Tests.Droid
             var app = RunningApp.Start(NearDowntown);
             Checkout(Basket(app, Downtown, handoff: 1));
 
-            // J14: the upsell offers the cookie (at most 10), then the curbside field, then guest details.
+            // Checkout: the upsell offers the cookie (at most 10), then the curbside field, then guest details.
             var upsell = Loaded<UpsellViewModel>(app);
             Type(FieldOf(upsell, "Cookie"), "11");
             RunningApp.Click(upsell, "Continue");
@@ -114,7 +114,7 @@ namespace Tests.Droid
             RunningApp.Type(guest, Resource.Id.Email, "ann@example.com");
             RunningApp.Click(guest, "Continue as guest");
 
-            // J15: nothing chosen yet, then a new card, billed in Canada (Luhn, zip, month and expiry checked), takes the whole balance.
+            // Payment: nothing chosen yet, then a new card, billed in Canada (Luhn, zip, month and expiry checked), takes the whole balance.
             var options = Loaded<PaymentOptionsViewModel>(app);
             RunningApp.Click(options, "Continue");
             Assert.Equal("$4.59 remains to be paid. Please add another payment method.", Message());
@@ -193,8 +193,8 @@ namespace Tests.Droid
             new OloClient(RunningApp.ApiUrl, "tests", "1.0", "device-1").CreateUserAsync("Bo", "Ray", email, "secret1").GetAwaiter().GetResult();
             var app = RunningApp.Start(NearDowntown);
 
-            // J14 where guests can't order: checkout asks a guest to sign in, then goes on to payment;
-            // J15 at a place that asks for a phone number, for tomorrow noon (Monday's when tomorrow it is closed).
+            // Checkout where guests can't order: checkout asks a guest to sign in, then goes on to payment;
+            // Payment at a place that asks for a phone number, for tomorrow noon (Monday's when tomorrow it is closed).
             var later = DateTime.Today.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Saturday ? 2 : 1).AddHours(12);
             var basket = Basket(app, Riverside, later: later);
             Shows(basket, "Service fee");

@@ -18,12 +18,12 @@ using Xunit;
 
 namespace Tests.Droid
 {
-    /// <summary>J25 feedback, J26 the legal pages and licences, J27 the version label, and the menu link.</summary>
+    /// <summary>Feedback, the legal pages and licences, the version label, and the menu link.</summary>
     [Collection("Mvx")]
     public class InfoJobsTests
     {
         /// <summary>
-        /// J25 as a guest, through the views' buttons and fields: about service, an issue, on the
+        /// Feedback as a guest, through the views' buttons and fields: about service, an issue, on the
         /// location picked near the device; each missing field is asked for in turn.
         /// </summary>
         [Fact]
@@ -75,7 +75,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J26: the web pages open in the app's web view, which loads nothing from the web; the
+        /// The web pages open in the app's web view, which loads nothing from the web; the
         /// licences, from the menu or from sign-in, show the shipped text.
         /// </summary>
         [Fact]
@@ -102,7 +102,7 @@ namespace Tests.Droid
             Assert.Equal(Asset("Licenses.html"), PageText(app, "file:///android_asset/Licenses.html"));
         }
 
-        /// <summary>J27: a tap at the foot of the main menu shows the version label and environment, another hides it.</summary>
+        /// <summary>A tap at the foot of the main menu shows the version label and environment, another hides it.</summary>
         [Fact]
         public void MainMenuTogglesTheVersionLabel()
         {

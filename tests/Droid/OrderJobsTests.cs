@@ -87,7 +87,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J16_RecentOrdersListNewestFirstAndOpenDetails()
+        public void RecentOrdersListNewestFirstAndOpenDetails()
         {
             var (app, _) = SignedInWithOrders(null, Curbside);
 
@@ -107,7 +107,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J16_AGuestSeesTheStoredOrder_WithNoReorderOrFavourite()
+        public void AGuestSeesTheStoredOrder_WithNoReorderOrFavourite()
         {
             RunningApp.Start();
             Place(Mvx.IoCProvider.Resolve<IOloClient>(), null, null);
@@ -120,7 +120,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J16_AFailedLoadShowsItsError()
+        public void AFailedLoadOfRecentOrdersShowsItsError()
         {
             // Home counts the held order once its own load of the recent orders is done; only then does the token stop working.
             var (app, _) = SignedInWithOrders(Held);
@@ -136,7 +136,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J17_SaveAFavouriteReorderOrderTheFavouriteAndDeleteIt()
+        public void SaveAFavouriteReorderOrderTheFavouriteAndDeleteIt()
         {
             var (app, _) = SignedInWithOrders((c, b) => c.AddProductBatchAsync(b, 103, 2, new Dictionary<long, int> { { 309, 1 } }, null, null, null).GetAwaiter().GetResult());
             var details = OpenRecentOrder(app, 0);
@@ -175,7 +175,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J22_EditOneOrderAndCancelAnother()
+        public void EditOneOrderAndCancelAnother()
         {
             var (app, orders) = SignedInWithOrders(null, (c, b) => c.AddProductBatchAsync(b, 104, 3, null, null, null, null).GetAwaiter().GetResult());
             var details = OpenRecentOrder(app, 0);
@@ -203,7 +203,7 @@ namespace Tests.Droid
         private static void Held(IOloClient client, string basketId) => client.SetWantedManualFireAsync(basketId).GetAwaiter().GetResult();
 
         [Fact]
-        public void J23_ReleaseAHeldOrderAtCurbside()
+        public void ReleaseAHeldOrderAtCurbside()
         {
             var (app, orders) = SignedInWithOrders(Held);
             RunningApp.Click(app.Home, "Pending order");
@@ -232,7 +232,7 @@ namespace Tests.Droid
         /// Two held orders: Home's item lists just those; one released meanwhile elsewhere can't be released again.
         /// </summary>
         [Fact]
-        public void J23_PendingOrdersListTheHeldOnes_AndAReleasedOneShowsTheError()
+        public void PendingOrdersListTheHeldOnes_AndAReleasedOneShowsTheError()
         {
             var (app, orders) = SignedInWithOrders(Held, null, Held);
             RunningApp.Click(app.Home, "Pending orders");
@@ -248,7 +248,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J23_CheckInOnArrival()
+        public void CheckInOnArrival()
         {
             var (app, orders) = SignedInWithOrders(Curbside, null, Curbside);
             RunningApp.Click(app.Home, "Pending orders");
@@ -276,7 +276,7 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public void J24_TrackADelivery()
+        public void TrackADelivery()
         {
             var (app, orders) = SignedInWithOrders(Dispatch);
             RunningApp.Click(app.Home, "Track order");

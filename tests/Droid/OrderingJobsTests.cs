@@ -22,7 +22,7 @@ using Xunit;
 namespace Tests.Droid
 {
     /// <summary>
-    /// J1-J8 from the home screen, through the views: setting up an order, finding a location, its
+    /// Ordering from the home screen, through the views: setting up an order, finding a location, its
     /// menu and details, favourites, the ordering notice and a customised product added to the basket.
     /// </summary>
     [Collection("Mvx")]
@@ -31,7 +31,7 @@ namespace Tests.Droid
         const string Downtown = "Mellania Downtown", Riverside = "Mellania Riverside", Airport = "Mellania Airport Express";
 
         /// <summary>
-        /// J1: delivery later to a typed address, left at the door; a blank street is refused first,
+        /// Delivery later to a typed address, left at the door; a blank street is refused first,
         /// then only the location that delivers there is listed.
         /// </summary>
         [Fact]
@@ -66,7 +66,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J1's time rules at a location: a later order needs a time, and the time must be within
+        /// The order setup's time rules at a location: a later order needs a time, and the time must be within
         /// the location's hours for the mode.
         /// </summary>
         [Fact]
@@ -93,7 +93,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J1 signed in: the saved addresses are listed for delivery; one is removed (after a No, then
+        /// Order setup signed in: the saved addresses are listed for delivery; one is removed (after a No, then
         /// a Yes), the form for a new address can be opened and left, and the one picked is used.
         /// </summary>
         [Fact]
@@ -136,7 +136,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J2: locations near the device, filtered to drive-thru, then near an address typed into the
+        /// Locations near the device, filtered to drive-thru, then near an address typed into the
         /// toolbar's search box, which is back after the filter screen closes.
         /// </summary>
         [Fact]
@@ -168,7 +168,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J2's other searches: an address the device's geocoder doesn't know goes to the server's
+        /// The other location searches: an address the device's geocoder doesn't know goes to the server's
         /// search, "vendor:slug" finds one location, and a place with none near shows the message.
         /// </summary>
         [Fact]
@@ -188,7 +188,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J2 for delivery: a location that can't deliver to the address says so and offers the
+        /// Finding a location for delivery: a location that can't deliver to the address says so and offers the
         /// other locations, and a search that finds only locations without delivery names the mode.
         /// </summary>
         [Fact]
@@ -216,7 +216,7 @@ namespace Tests.Droid
             Assert.Equal("No locations found for Delivery.", RunningApp.Answer().Message);
         }
 
-        /// <summary>J3: Home shows the location closest to the device and starts an order there.</summary>
+        /// <summary>Home shows the location closest to the device and starts an order there.</summary>
         [Fact]
         public void HomeOrdersFromTheClosestLocation()
         {
@@ -230,7 +230,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J4: a location picked from the list, or its details' View menu, opens its menu; a category
+        /// A location picked from the list, or its details' View menu, opens its menu; a category
         /// lists its products, with the disclaimers of the labels on that location's menu only.
         /// </summary>
         [Fact]
@@ -260,7 +260,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J5: a listed location's details with its weekly hours, a call to it and its map.
+        /// A listed location's details with its weekly hours, a call to it and its map.
         /// </summary>
         [Fact]
         public void LocationDetailsHoursCallAndMap()
@@ -295,7 +295,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J6, from the order setup's location info: signed out, saving a favourite is refused with the
+        /// A favourite location, from the order setup's location info: signed out, saving a favourite is refused with the
         /// default error; signed in, it is saved, shown as a favourite when the details open again,
         /// and removed.
         /// </summary>
@@ -330,7 +330,7 @@ namespace Tests.Droid
             Assert.False(FavoriteIcon(app, setup).Selected);
         }
 
-        /// <summary>J7: asking to be told when ordering opens; an invalid e-mail is refused first.</summary>
+        /// <summary>Asking to be told when ordering opens; an invalid e-mail is refused first.</summary>
         [Fact]
         public void AskToBeToldWhenOrderingOpens()
         {
@@ -350,7 +350,7 @@ namespace Tests.Droid
         }
 
         /// <summary>
-        /// J8: a burger with a size, cheese chosen on the nested screen and sauces in amounts set with
+        /// A burger with a size, cheese chosen on the nested screen and sauces in amounts set with
         /// the sliders, added to a new basket that first takes the handoff set up for the order.
         /// </summary>
         [Fact]
@@ -421,7 +421,7 @@ namespace Tests.Droid
             return RunningApp.Answer(item: Array.IndexOf(AlertDialog.Latest.Items, item));
         }
 
-        /// <summary>The menu of the location closest to the device (Downtown, open all day), as J3 opens it.</summary>
+        /// <summary>The menu of the location closest to the device (Downtown, open all day), as Home opens it.</summary>
         static VendorMenuViewModel Menu(out RunningApp app, Action<OrderSetupViewModel> setUp = null)
         {
             app = RunningApp.Start(deviceLocation: "40.7200,-74.0000");
