@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using MibeRex.Converters;
 using MibeRex.Entities;
+using MibeRex.Responses;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -252,7 +253,7 @@ namespace MellaniaApi
         // Users
 
         public Account User(string token) =>
-            token != null && _tokens.TryGetValue(token, out var account) ? account : throw new Fault(2, "Your session has expired. Please sign in again.");
+            token != null && _tokens.TryGetValue(token, out var account) ? account : throw new Fault((int)ErrorCode.SessionExpired, "Your session has expired. Please sign in again.");
 
         private Account OptionalUser(string token) => Blank(token) ? null : User(token);
 
@@ -323,8 +324,8 @@ namespace MellaniaApi
             var order = Order(b.Value<string>("orderid"));
             if (order.Account != null) throw Fault.Customer("This order already belongs to an account.");
             if (Blank(b.Value<string>("password"))) throw Fault.Customer("Please enter a password.");
-            var s = order.Submission;
-            var account = NewAccount(s.Value<string>("firstname"), s.Value<string>("lastname"), s.Value<string>("emailaddress"), b.Value<string>("password"));
+            var submission = order.Submission;
+            var account = NewAccount(submission.Value<string>("firstname"), submission.Value<string>("lastname"), submission.Value<string>("emailaddress"), b.Value<string>("password"));
             order.Account = account;
             account.Orders.Add(order.Status.Id);
             return SignIn(account, null);
@@ -431,24 +432,24 @@ namespace MellaniaApi
             return Totals(basket);
         }
 
-        private Basket Totals(Basket b)
+        private Basket Totals(Basket basket)
         {
-            var vendor = Vendor(b.VendorId);
-            foreach (var p in b.Products)
+            var vendor = Vendor(basket.VendorId);
+            foreach (var p in basket.Products)
                 p.TotalCost = Money((p.BaseCost + p.Choices.Sum(c => c.Cost * c.Quantity)) * p.Quantity);
-            b.SubTotal = b.Products.Sum(p => p.TotalCost);
-            var coupon = _seed.Coupons.FirstOrDefault(c => b.Coupon != null && c.Value<string>("couponcode") == b.Coupon.CouponCode);
-            b.CouponDiscount = Math.Min(coupon?.Value<decimal>("amount") ?? 0, b.SubTotal);
-            b.Discount = Math.Min(b.AppliedRewards.Sum(r => r.Value ?? 0), b.SubTotal - b.CouponDiscount);
-            b.CustomerHandoffCharge = b.DeliveryMode == DeliveryMode.Delivery || b.DeliveryMode == DeliveryMode.Dispatch ? vendor.Info.DeliveryFee : 0;
-            var taxable = b.SubTotal - b.CouponDiscount - b.Discount;
-            b.SalesTax = Money(taxable * _seed.TaxRate);
-            b.Taxes = new List<TaxResult> { new TaxResult { Label = "Sales Tax", Tax = b.SalesTax } };
-            b.SuggestedTipAmount = Money(b.SubTotal * b.SuggestedTipPercentage / 100);
-            b.Total = taxable + b.SalesTax + b.Tip + b.CustomerHandoffCharge + b.Fees.Sum(f => f.Amount);
+            basket.SubTotal = basket.Products.Sum(p => p.TotalCost);
+            var coupon = _seed.Coupons.FirstOrDefault(c => basket.Coupon != null && c.Value<string>("couponcode") == basket.Coupon.CouponCode);
+            basket.CouponDiscount = Math.Min(coupon?.Value<decimal>("amount") ?? 0, basket.SubTotal);
+            basket.Discount = Math.Min(basket.AppliedRewards.Sum(r => r.Value ?? 0), basket.SubTotal - basket.CouponDiscount);
+            basket.CustomerHandoffCharge = basket.DeliveryMode == DeliveryMode.Delivery || basket.DeliveryMode == DeliveryMode.Dispatch ? vendor.Info.DeliveryFee : 0;
+            var taxable = basket.SubTotal - basket.CouponDiscount - basket.Discount;
+            basket.SalesTax = Money(taxable * _seed.TaxRate);
+            basket.Taxes = new List<TaxResult> { new TaxResult { Label = "Sales Tax", Tax = basket.SalesTax } };
+            basket.SuggestedTipAmount = Money(basket.SubTotal * basket.SuggestedTipPercentage / 100);
+            basket.Total = taxable + basket.SalesTax + basket.Tip + basket.CustomerHandoffCharge + basket.Fees.Sum(f => f.Amount);
             var now = Now;
-            b.EarliestReadyTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0).AddMinutes(b.LeadTimeEstimateMinutes);
-            return b;
+            basket.EarliestReadyTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0).AddMinutes(basket.LeadTimeEstimateMinutes);
+            return basket;
         }
 
         public Basket CreateBasket(JObject b) =>
@@ -856,7 +857,7 @@ namespace MellaniaApi
             return order;
         }
 
-        public OrderStatus Submit(string id, JObject s)
+        public OrderStatus Submit(string id, JObject submission)
         {
             var basket = Totals(BasketOf(id));
             var vendor = Vendor(basket.VendorId);
@@ -865,13 +866,13 @@ namespace MellaniaApi
             if (basket.CustomFields.FirstOrDefault(f => f.IsRequired && Blank(f.Value) && Applies(f, basket.DeliveryMode)) is CustomField missing)
                 throw Fault.Customer("Please fill in " + missing.Label + ".");
             Account account = null;
-            if (s.Value<string>("usertype") == "user") account = User(s.Value<string>("authtoken"));
+            if (submission.Value<string>("usertype") == "user") account = User(submission.Value<string>("authtoken"));
             else if (!vendor.Info.SupportsGuestOrdering) throw Fault.Customer("Please sign in to order from this location.");
-            else if (Blank(s.Value<string>("firstname")) || Blank(s.Value<string>("lastname")) || !(s.Value<string>("emailaddress") ?? "").Contains("@"))
+            else if (Blank(submission.Value<string>("firstname")) || Blank(submission.Value<string>("lastname")) || !(submission.Value<string>("emailaddress") ?? "").Contains("@"))
                 throw Fault.Customer("Please enter your first name, last name and email address.");
-            if (vendor.Info.RequiresPhoneNumber && Blank(s.Value<string>("contactnumber")))
+            if (vendor.Info.RequiresPhoneNumber && Blank(submission.Value<string>("contactnumber")))
                 throw Fault.Customer("Please enter a phone number.");
-            var payments = s["billingaccounts"]?.Children<JObject>().ToList() ?? new List<JObject>();
+            var payments = submission["billingaccounts"]?.Children<JObject>().ToList() ?? new List<JObject>();
             if (!payments.Any()) throw Fault.Customer("Please choose a payment method.");
             // Each line's amount includes its tip portion (OrderSubmissionBuilder), so together they pay the total.
             if (payments.Sum(pay => pay.Value<decimal>("amount")) != basket.Total) throw Fault.Customer("The payments do not add up to the order's total.");
@@ -883,12 +884,12 @@ namespace MellaniaApi
                 {
                     case "creditcard":
                         var number = pay.Value<string>("cardnumber")?.Replace(" ", "");
-                        if (Blank(number) || Blank(pay.Value<string>("cvv")) || pay.Value<int>("expiryyear") == 0) throw new Fault(203, "Please fill in all of the card's details.");
-                        if (!Luhn(number)) throw new Fault(202, "The card number is not valid.");
-                        if (!Regex.IsMatch(pay.Value<string>("cvv"), @"^\d{3,4}$")) throw new Fault(204, "The card's security code is not valid.");
+                        if (Blank(number) || Blank(pay.Value<string>("cvv")) || pay.Value<int>("expiryyear") == 0) throw new Fault((int)ErrorCode.CreditCardMissingFields, "Please fill in all of the card's details.");
+                        if (!Luhn(number)) throw new Fault((int)ErrorCode.CreditCardValidationFailed, "The card number is not valid.");
+                        if (!Regex.IsMatch(pay.Value<string>("cvv"), @"^\d{3,4}$")) throw new Fault((int)ErrorCode.CreditCardInvalidCvv, "The card's security code is not valid.");
                         if (new DateTime(pay.Value<int>("expiryyear"), Math.Clamp(pay.Value<int>("expirymonth"), 1, 12), 1).AddMonths(1) <= Now)
-                            throw new Fault(202, "The card has expired.");
-                        if (Blank(pay.Value<string>("zip"))) throw new Fault(205, "The billing zip code is not valid.");
+                            throw new Fault((int)ErrorCode.CreditCardValidationFailed, "The card has expired.");
+                        if (Blank(pay.Value<string>("zip"))) throw new Fault((int)ErrorCode.CreditCardInvalidZip, "The billing zip code is not valid.");
                         if (pay.Value<bool>("saveonfile") && account != null)
                             saves.Add(() => account.Billing.Add((_seed.BillingSchemes.First(x => x.Type == BillingSchemeType.CreditCard).Id, new BillingAccount
                             {
@@ -935,7 +936,7 @@ namespace MellaniaApi
             var ready = basket.TimeWanted ?? basket.EarliestReadyTime;
             var order = new OrderStatus
             {
-                Id = Guid.NewGuid().ToString("N"), OloId = NextId().ToString(), OrderReference = s.Value<string>("orderref"),
+                Id = Guid.NewGuid().ToString("N"), OloId = NextId().ToString(), OrderReference = submission.Value<string>("orderref"),
                 Status = basket.TimeMode == TimeMode.ManualFire ? OrderState.PendingManualFire : OrderState.InProgress,
                 SubTotal = basket.SubTotal, Total = basket.Total, TimePlaced = Now, ReadyTime = ready, TimeMode = basket.TimeMode,
                 VendorName = vendor.Info.Name, VendorId = vendor.Info.Id, DeliveryMode = basket.DeliveryMode, Mode = basket.Mode,
@@ -948,7 +949,7 @@ namespace MellaniaApi
                     Choices = p.Choices.Select(c => new OrderStatusProductChoice { Name = c.Name, Quantity = c.Quantity }).ToList()
                 }).ToList()
             };
-            _orders[order.Id] = new OrderRecord { Status = order, Basket = Copy(basket), Account = account, Submission = s };
+            _orders[order.Id] = new OrderRecord { Status = order, Basket = Copy(basket), Account = account, Submission = submission };
             account?.Orders.Add(order.Id);
             _baskets.Remove(id);
             return Order(order.Id).Status;

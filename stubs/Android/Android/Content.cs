@@ -1,6 +1,6 @@
 // Stand-in for Android.Content (contexts, intents, in-memory shared preferences), Android.Content.PM,
-// Android.Net, Android.Provider and Android.Database. A context gives the app's resources, files under
-// the temp folder, system services that do nothing, and StartActivity, which runs the activity life cycle.
+// Android.Net, Android.Provider and Android.Database. A context gives the app's resources, files in the
+// folder data/ beside the program, system services that do nothing, and StartActivity, which runs the activity life cycle.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,7 +61,7 @@ namespace Android.Content
         protected Context() { }
         protected Context(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 
-        public virtual Context ApplicationContext => (Context)Android.App.Application.Context ?? this;
+        public virtual Context ApplicationContext => Android.App.Application.Context ?? this;
         public virtual string PackageName => AppPackage.Name;
         /// <summary>The app's own storage: a folder beside the program, so that each checkout's runs keep their own.</summary>
         public virtual Java.IO.File FilesDir => new Java.IO.File(System.IO.Path.Combine(AppContext.BaseDirectory, "data", PackageName, "files"));

@@ -83,7 +83,7 @@ namespace MvvmCross.Core
         }
 
         /// <summary>
-        /// Builds a T from such a dictionary: each writable property named in it is set from its text.
+        /// Builds an object of the given type from such a dictionary: each writable property named in it is set from its text.
         /// </summary>
         public static object Read(this IDictionary<string, string> data, Type type)
         {
