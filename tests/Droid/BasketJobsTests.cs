@@ -24,7 +24,7 @@ namespace Tests.Droid
             _app.Shows<T>(vm => !vm.IsLoading && (ready == null || ready(vm)));
 
         /// <summary>
-        /// A basket as a customised product makes it: Start new order, pickup ASAP, the Downtown location near me, then each
+        /// A basket as a person builds it: Start new order, pickup ASAP, the Downtown location near me, then each
         /// product from its category, added as it comes; ends on the basket screen. Signs in first if asked.
         /// </summary>
         private BasketViewModel Basket(bool signedIn, params (string Category, string Product)[] products)

@@ -102,7 +102,7 @@ namespace Tests.Droid
             var email = $"sam{Guid.NewGuid():N}@example.com";
             var client = new OloClient(RunningApp.ApiUrl, "tests", "1.0", "device-1");
             var user = await client.CreateUserAsync("Sam", "Saved", email, "secret-12");
-            var basket = await client.CreateBasketAsync(1, user.AuthToken, "orderahead");
+            var basket = await client.CreateBasketAsync(1, user.AuthToken, OrderMode.OrderAhead);
             foreach (var (street, zip) in new[] { ("12 Main Street", "11001"), ("80 River Road", "11002") })
                 await client.SetDeliveryAddressAsync(basket.Id, new DeliveryAddress { StreetAddress = street, City = "Springfield", ZipCode = zip });
 

@@ -204,7 +204,7 @@ namespace Tests.Droid
             var toolbar = ViewsIn<Android.Support.V7.Widget.Toolbar>(ActivityStack.Top.FindViewById(AppCoreUI.DroidResources.Resource.Id.AppRoot))
                 .LastOrDefault(shown => IsShown(shown) && shown.Menu.FindItem(itemId)?.IsVisible == true);
             Assert.True(toolbar != null, "No toolbar shows such an item.");
-            toolbar.Menu.PerformIdentifierAction(itemId, 0);
+            toolbar.Menu.PerformIdentifierAction(itemId, Android.Views.MenuPerformFlags.None);
             Looper.MainLooper.RunQueued();
         }
 
