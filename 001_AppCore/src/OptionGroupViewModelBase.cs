@@ -243,7 +243,7 @@ namespace AppCore
             //if must not close, create item for the cache
             _ogmCacheItem = new OptionGroupManagerCacheItem
             {
-                AutoContinue = _optionGroupManager.OptionGroups.All(wid => wid.AutoContinue),
+                AutoContinue = _optionGroupManager.OptionGroups.All(optionGroup => optionGroup.AutoContinue),
                 OptionGroupManager = _optionGroupManager
                 //SelectedChoice is updated with ToggleOption
             };
@@ -290,7 +290,7 @@ namespace AppCore
             while (ogmCache.Any())
             {
                 // Taken before switching managers, so each parent receives its child's selections.
-                var selectedPrint = ogm.GetSelectedOptions();
+                var selectedOptions = ogm.GetSelectedOptions();
                 var autoContinueItem =
                     ogmCache.FirstOrDefault(c => c.Value.SelectedOption?.Id == nextOptionId);
 
@@ -300,7 +300,7 @@ namespace AppCore
                     nextOptionId = autoContinueItem.Key;
                     ogm = nextOgm;
 
-                    nextOgm.ProcessAutoContinueOptions(selectedPrint,
+                    nextOgm.ProcessAutoContinueOptions(selectedOptions,
                                                        autoContinueItem.Value.SelectedOption,
                                                        this);
 

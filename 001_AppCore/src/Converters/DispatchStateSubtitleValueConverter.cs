@@ -112,11 +112,11 @@ namespace AppCore.Converters
             return FormatPrepareDescription(language);
 
          readyTime = order.ReadyTime.Value;
-         string descriptionKey = language.GetText(PREPARE_ADVANCE_ORDER_KEY);
+         string descriptionFormat = language.GetText(PREPARE_ADVANCE_ORDER_KEY);
 
          // {0} gets the time, e.g. "2:30 PM", and {1} the month and day without leading zeros.
          // Both follow the current culture.
-         return string.Format(descriptionKey, readyTime.ToString("h:mm tt"), readyTime.ToString("M/d"));
+         return string.Format(descriptionFormat, readyTime.ToString("h:mm tt"), readyTime.ToString("M/d"));
       }
 
       private string FormatPickupDescription(string descriptionKey, string provider, IMvxLanguageBinder language)

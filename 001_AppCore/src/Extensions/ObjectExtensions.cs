@@ -50,7 +50,7 @@ namespace AppCore.Extensions
                 .ToLookup(i => (keySelector(i) ?? string.Empty).Trim());
         }
 
-        public static IEnumerable<T> GroupWithEmptyKeysFirst2<T>(this IEnumerable<T> items, System.Func<T, string> keySelector)
+        public static IEnumerable<T> OrderWithEmptyKeysFirst<T>(this IEnumerable<T> items, System.Func<T, string> keySelector)
         {
             return (items ?? Enumerable.Empty<T>())
                 .OrderByDescending(i => string.IsNullOrWhiteSpace(keySelector(i)));
@@ -64,10 +64,10 @@ namespace AppCore.Extensions
         {
             if (!string.IsNullOrWhiteSpace(optionGroup.Description))
                 optionGroup.Description = optionGroup.Description.TrimEnd(':');
-            foreach (var option in optionGroup.Options.SelectMany(option => option.Fields ?? new List<OptionCustomField>()))
+            foreach (var field in optionGroup.Options.SelectMany(option => option.Fields ?? new List<OptionCustomField>()))
             {
-                if (!string.IsNullOrWhiteSpace(option.Label))
-                    option.Label = option.Label.TrimEnd(':');
+                if (!string.IsNullOrWhiteSpace(field.Label))
+                    field.Label = field.Label.TrimEnd(':');
             }
             return optionGroup;
         }

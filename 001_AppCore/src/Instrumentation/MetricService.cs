@@ -17,9 +17,9 @@ namespace AppCore.Instrumentation
 		/// </summary>
 		private const int FlushWindowMinutes = 5;
 		/// <summary>
-		/// Despite its name this value is in milliseconds: 30 × 1000 = 30000, a 30-second delay.
+		/// The delay between flushes: 30 × 1000 = 30000 milliseconds, i.e. 30 seconds.
 		/// </summary>
-		private const int FlushIntervalSeconds = 30 * MillisecondsPerSecond;
+		private const int FlushIntervalMilliseconds = 30 * MillisecondsPerSecond;
 		private const string MetricSource = "apps";
 
 		private readonly IClock _clock;
@@ -54,7 +54,7 @@ namespace AppCore.Instrumentation
 			{
 				while (_isSyncing)
 				{
-					await Task.Delay(FlushIntervalSeconds).ConfigureAwait(false);
+					await Task.Delay(FlushIntervalMilliseconds).ConfigureAwait(false);
 					await Flush().ConfigureAwait(false);
 				}
 			});

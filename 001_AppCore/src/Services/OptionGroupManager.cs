@@ -203,9 +203,9 @@ namespace AppCore.Services
             IList<BasketChoice> basketChoices)
         {
             var selectedOptionPairs = OptionGroups
-                .SelectMany(groups => groups.Options)
-                .Join(basketChoices, option => option.Id, basket => basket.OptionId,
-                    (option, basket) => new { Option = option, BasketChoice = basket });
+                .SelectMany(group => group.Options)
+                .Join(basketChoices, option => option.Id, choice => choice.OptionId,
+                    (option, choice) => new { Option = option, BasketChoice = choice });
 
             // The reordered list is used only for the index and indent scan below. The join above
             // already received the list in its original order. Sorting by Metric puts each child
@@ -262,13 +262,13 @@ namespace AppCore.Services
 
             // Load inline selections from basket choices
             var selectedInlineOptionData = OptionGroups
-                .SelectMany(groups => groups.Options)
+                .SelectMany(group => group.Options)
                 .Where(option => option is IMenuOptionInline) // Select all inline options whether selected or not
                 .Select(container => container as IMenuOptionInline)
                 .SelectMany(container => container.InlineOptions
                     .Select(option => new { Container = container, Option = option }))
-                .Join(basketChoices, container => container.Option.Id, basket => basket.OptionId,
-                    (container, basket) => new { Container = container.Container, Option = container.Option, BasketChoice = basket });
+                .Join(basketChoices, container => container.Option.Id, choice => choice.OptionId,
+                    (container, choice) => new { Container = container.Container, Option = container.Option, BasketChoice = choice });
 
             // Each inline child found in the basket is replayed as a two-item selection: the
             // container, whose item carries no quantity, and the child with its basket quantity.

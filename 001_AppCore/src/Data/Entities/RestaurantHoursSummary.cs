@@ -25,7 +25,7 @@ namespace AppCore.Data.Entities
             // Null ranges count as none. Each weekday's ranges are sorted by start, then end,
             // before formatting.
             Days = (calendar.Ranges ?? new List<TimeRange>()).GroupBy(range => range.Weekday)
-                .Select(days => new {Weekday = days.Key, Ranges = days.OrderBy(day => day.Start).ThenBy(day => day.End).Select(day => day.GetRangeSummary()).ToList()})
+                .Select(days => new {Weekday = days.Key, Ranges = days.OrderBy(range => range.Start).ThenBy(range => range.End).Select(range => range.GetRangeSummary()).ToList()})
                 .ToDictionary(day => day.Weekday, day => day.Ranges);
 
             // Weekdays with no ranges show "Closed".

@@ -454,7 +454,7 @@ namespace AppCore.ViewModels.Checkout
             // Every applied reward that has an id is removed; the apply list is empty.
             var appliedOffer = CurrentBasket.AppliedRewards
                 .Where(reward => reward.RewardId.HasValue)
-                .Select(wid => wid.RewardId.Value)
+                .Select(reward => reward.RewardId.Value)
                 .ToList();
 
             OperationResult SuccessCallback()

@@ -558,11 +558,11 @@ namespace AppCore.ViewModels.Checkout
                 NeutralButton = Language.GetText("Basket_DialogCancelPrompt")
             };
 
-            var deliveryMode = await InputService.GetChoiceListAsync(parameters);
+            var selectedIndex = await InputService.GetChoiceListAsync(parameters);
             // A null result means the dialog was cancelled, and the selection is left unchanged.
-            if (deliveryMode != null)
+            if (selectedIndex != null)
             {
-                CurrentDeliveryMode = SupportedDeliveryModes[deliveryMode.Value];
+                CurrentDeliveryMode = SupportedDeliveryModes[selectedIndex.Value];
 
                 var modeLabelIndex = SupportedDeliveryModes.IndexOf(CurrentDeliveryMode);
                 StateManager.CurrentHandoffSelection.DeliveryModeLabel = choices[modeLabelIndex];
@@ -588,9 +588,9 @@ namespace AppCore.ViewModels.Checkout
                     NeutralButton = Language.GetText("Basket_DialogCancelPrompt")
                 };
 
-                var timeMode = await InputService.GetChoiceListAsync(timeModeParameters);
-                if (timeMode != null)
-                    CurrentTimeMode = SupportedTimeModes[timeMode.Value];
+                var selectedIndex = await InputService.GetChoiceListAsync(timeModeParameters);
+                if (selectedIndex != null)
+                    CurrentTimeMode = SupportedTimeModes[selectedIndex.Value];
                 else
                     continueToTimeSelection = false;
             }

@@ -158,7 +158,7 @@ namespace AppCore.ViewModels.User
 
                     // Polling stops once every delivery is Delivered or Canceled. If Deliveries is
                     // empty, All returns true, so the timer stops on that response.
-                    if (deliveryStatus.Deliveries.All(wid => wid.Status == DeliveryState.Delivered || wid.Status == DeliveryState.Canceled))
+                    if (deliveryStatus.Deliveries.All(delivery => delivery.Status == DeliveryState.Delivered || delivery.Status == DeliveryState.Canceled))
                         _updateTimer.Stop();
                 }
             }

@@ -133,7 +133,7 @@ namespace AppCore.ViewModels.User
                     if (CurrentBasket.AppliedRewards.Select(reward => reward.Reference).Contains(Offer.Reference)) return;
                     
                     var appliedOffer = CurrentBasket.AppliedRewards.Where(reward => reward.RewardId != null)
-                                                            .Select(wid => wid.RewardId.Value).ToList();
+                                                            .Select(reward => reward.RewardId.Value).ToList();
                     await BasketService.ModifyRewards(Offer.MembershipId, new List<string> {Offer.Reference}, appliedOffer);
                 }
                 else if (IsCouponApplied)

@@ -74,14 +74,14 @@ namespace AppCore.ViewModels.Vendor
 
             // The fetch runs on a worker thread; Restaurant is assigned there, so its change
             // notice is raised off the UI thread.
-            await SafeOperation(Task.Run(async () => await GetVendors()),
+            await SafeOperation(Task.Run(async () => await LoadRestaurant()),
                                  errorHandler: InitResultError,
                                  onSuccess: InitResultSuccess);
 
             await base.Initialize();
         }
 
-        private async Task<Restaurant> GetVendors()
+        private async Task<Restaurant> LoadRestaurant()
         {
             // Stores the restaurant as well as returning it; a failure reaches SafeOperation and
             // InitResultError.

@@ -178,11 +178,11 @@ namespace AppCore.ViewModels.Vendor
 
         private void HandleInlineSelectionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            var allOptions = (IMenuOptionInline)sender;
+            var inlineOption = (IMenuOptionInline)sender;
             // Deselecting an inline option does nothing. Sub-options are toggled only when it
             // becomes selected.
-            if (!allOptions.IsSelected) return;
-            ToggleSubOption(allOptions, allOptions.SelectedOptions);
+            if (!inlineOption.IsSelected) return;
+            ToggleSubOption(inlineOption, inlineOption.SelectedOptions);
         }
     }
 }

@@ -170,9 +170,9 @@ namespace AppCore.ViewModels.Vendor
         /// Matches a saved favourite against the VendorId this screen was opened with, not against
         /// the loaded Restaurant.
         /// </summary>
-        private bool IsFavoriteLocation(FaveLocation wid)
+        private bool IsFavoriteLocation(FaveLocation favoriteLocation)
         {
-            return wid.VendorId == _parameters.VendorId;
+            return favoriteLocation.VendorId == _parameters.VendorId;
         }
 
         public ICommand ShowLocationCommand => new MvxAsyncCommand(async () =>

@@ -132,7 +132,7 @@ namespace AppCore.ViewModels.Vendor
             var categories = (await _searchService.GetMenu(Restaurant.Id, CurrentBasket?.Id)).ToList();
             // Images are shown for every category if at least one category has a "mobile-app"
             // image. This keeps the list layout uniform.
-            IncludeCategoryImages = categories.Any(wid => wid.Images?.GetImageUrl("mobile-app") != null);
+            IncludeCategoryImages = categories.Any(category => category.Images?.GetImageUrl("mobile-app") != null);
             Categories = categories
                 .Select(category => new BindableCategory(category, IncludeCategoryImages))
                 .ToList();
