@@ -46,8 +46,7 @@ namespace AppCore
             // "1" marks a guest (no signed-in user), "2" a signed-in user.
             parameters.Add("isguest", viewModel.CurrentUser == null ? "1" : "2");
 
-            var url = createUrl(viewModel.Configuration.FeedbackUrl, parameters);
-            return url;
+            return createUrl(viewModel.Configuration.FeedbackUrl, parameters);
         }
 
         /// <summary>
@@ -65,9 +64,7 @@ namespace AppCore
                                                       par => $"{par.Key}={Uri.EscapeUriString(par.Value)}"));
             // Leading slashes are removed from the base address, so "/fb" becomes
             // "fb?gateway=FullOLO".
-            var urlWithParams = url.TrimStart('/') + "?" + stringArguments;
-
-            return urlWithParams;
+            return url.TrimStart('/') + "?" + stringArguments;
         }
     }
 }

@@ -20,10 +20,8 @@ namespace AppCore.Converters
 
             // The street address and building go on the first line, and the city and ZIP on the
             // second.
-            var description = address.StreetAddress + " " + address.Building + Environment.NewLine
-                              + address.City + ", " + address.ZipCode;
-
-            return description;
+            return address.StreetAddress + " " + address.Building + Environment.NewLine
+                   + address.City + ", " + address.ZipCode;
         }
     }
 }

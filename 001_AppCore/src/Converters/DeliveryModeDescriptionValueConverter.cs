@@ -17,8 +17,7 @@ namespace AppCore.Converters
             if (parameter is Restaurant restaurant)
                 return value.GetFriendlyDescription(restaurant);
 
-            var bindableRestauant = parameter as BindableRestaurant;
-            return value.GetFriendlyDescription(bindableRestauant);
+            return value.GetFriendlyDescription(parameter as BindableRestaurant);
         }
     }
 }

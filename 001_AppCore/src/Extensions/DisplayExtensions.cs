@@ -53,8 +53,7 @@ namespace AppCore.Extensions
 		public static string GetAboutManualFire(this Restaurant vendor, IMvxLanguageBinder language)
 		{
 			var manualFireName = vendor.GetManualFireLabel(language);
-			var text = language.GetText("ManualFire_About", manualFireName);
-			return text;
+			return language.GetText("ManualFire_About", manualFireName);
 		}
 
 		public static string GetFriendlyDescription(this OrderState orderState, IMvxLanguageBinder language, Restaurant restaurant)

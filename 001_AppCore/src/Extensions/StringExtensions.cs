@@ -64,8 +64,7 @@ namespace AppCore.Extensions
             // Accepts a five-digit zip code, or a letter-digit-letter, digit-letter-digit postcode
             // with an optional space.
             var regex = new Regex(@"^((\d{5})|([a-zA-Z]\d[a-zA-Z]\s?\d[a-zA-Z]\d))$");
-            var match = regex.Match(input.Trim());
-            return match.Success;
+            return regex.Match(input.Trim()).Success;
         }
 
         public static string FormatZipCode(this string input)

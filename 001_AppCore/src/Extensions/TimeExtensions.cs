@@ -115,8 +115,7 @@ namespace AppCore.Extensions
             // Unspecified kind is treated as local time, and the cast truncates fractional
             // milliseconds.
             var dt = dateTime.ToUniversalTime();
-            var dt1 = (dt - utcDate).TotalMilliseconds;
-            return (long)dt1;
+            return (long)(dt - utcDate).TotalMilliseconds;
         }
 
         public static DateTime ToDateTime(this long milliseconds)

@@ -15,8 +15,7 @@ namespace AppCore.Extensions
 
             // Splits on the first '=' only, so values may contain '='. Only values are unescaped,
             // and a repeated key makes ToDictionary throw ArgumentException.
-            var kvps = query.Split('&').Select(part => part.Split(new[] { '=' }, 2)).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : string.Empty);
-            return kvps;
+            return query.Split('&').Select(part => part.Split(new[] { '=' }, 2)).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : string.Empty);
         }
     }
 }

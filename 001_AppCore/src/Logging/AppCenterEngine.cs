@@ -99,7 +99,7 @@ namespace AppCore.Logging
 
         private IDictionary<string, string> CreateProductDictionary(BasketProduct basketProduct)
         {
-            var customProperties = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { ItemNameKey, basketProduct.Name },
                 { ItemIdKey, basketProduct.Id.ToString() },
@@ -107,7 +107,6 @@ namespace AppCore.Logging
                 { CurrencyKey, CurrencyValue },
                 { QuantityKey, basketProduct.Quantity.ToString() }
             };
-            return customProperties;
         }
     }
 }

@@ -39,9 +39,7 @@ namespace AppCore.Data.Repositories
         {
             using (StartTimer(nameof(Get), key))
             {
-                var value = _barrel.Get<T>(key.ToString(), jsonSettings);
-
-                return value;
+                return _barrel.Get<T>(key.ToString(), jsonSettings);
             }
         }
 

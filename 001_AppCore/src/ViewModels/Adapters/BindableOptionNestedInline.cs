@@ -99,13 +99,11 @@ namespace AppCore.ViewModels.Adapters
                     }
                 };
 
-                var selection = new OptionSelection
+                return new OptionSelection
                 {
                     Options = options,
                     ParentOptionId = Id
                 };
-
-                return selection;
             }
         }
 

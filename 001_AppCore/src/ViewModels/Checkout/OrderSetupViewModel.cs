@@ -232,10 +232,9 @@ namespace AppCore.ViewModels.Checkout
                 {
                     // Last allowed slot today: midnight after the minimum date minus one interval,
                     // e.g. a 10:15 minimum gives 23:45 the same day.
-                    var endToday = LocalAdvanceOrderTimeMinimum.Date
+                    return LocalAdvanceOrderTimeMinimum.Date
                         .AddDays(1)
                         .AddMinutes(-WantedTimeIntervalMinutes);
-                    return endToday;
                 }
                 else
                 {

@@ -205,7 +205,7 @@ namespace AppCore.ViewModels.Checkout
             var dialogParams = new ChoiceListDialogParameters
             {
                 Title = Language.GetText("PayWithNewCreditCard_SelectCountryLabel"),
-                Choices = ((System.Collections.Generic.IEnumerable<string>)Restaurant.SupportedCountries).Select((string c) => c.GetFullCountryName()).ToList(),
+                Choices = Restaurant.SupportedCountries.Select(c => c.GetFullCountryName()).ToList(),
                 NeutralButton = Language.GetText("Button_Cancel")
             };
             var selection = await InputService.GetChoiceListAsync(dialogParams);

@@ -473,8 +473,7 @@ namespace AppCore.ViewModels.Checkout
             var schemes = await BasketService.GetBillingSchemes();
             // Restaurant must be set before options are used, because split support, country and
             // phone requirements are read from it.
-            var restaurant = await _searchService.GetRestaurant(CurrentBasket.VendorId);
-            Restaurant = restaurant;
+            Restaurant = await _searchService.GetRestaurant(CurrentBasket.VendorId);
             
             UpdatePaymentOptions(schemes);
             // The handler is attached only after PaymentOptions is assigned, since the setter

@@ -56,8 +56,7 @@ namespace AppCore.ViewModels.User
                 var faves = await UserService.ListFavorites();
                 // Assigning through the Faves property raises change notification, so bound views
                 // refresh once the list arrives.
-                var result = Faves = new ObservableCollection<Fave>(faves);
-                return result;
+                return Faves = new ObservableCollection<Fave>(faves);
             }), null, false, InitResultError, InitResultSuccess, null, false);
 
             await base.Initialize();

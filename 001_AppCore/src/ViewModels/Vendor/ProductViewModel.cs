@@ -78,8 +78,7 @@ namespace AppCore.ViewModels.Vendor
             Quantity = 1;
             // Parameters come from Prepare, which must run before Initialize, or _parameters is
             // null.
-            var initTask = SafeOperation(() => Initialize(_parameters.Id, _parameters.VendorId, categoryName: _parameters.CategoryName), null, false, InitResultError, InitResultSuccess);
-            await initTask;
+            await SafeOperation(() => Initialize(_parameters.Id, _parameters.VendorId, categoryName: _parameters.CategoryName), null, false, InitResultError, InitResultSuccess);
             await base.Initialize();
         }
 

@@ -362,14 +362,12 @@ namespace AppCore.ViewModels.Vendor
             {
                 // When the minimum and maximum are equal, an exact-total message is used instead
                 // of the range message.
-                var validationResult = _minimumQuantity == _maximumQuantity
+                return _minimumQuantity == _maximumQuantity
                     ? CommandValidationLocalizedFailure("QuantifiableOptions_Validation_ErrorMessage_TotalQuantity",
                         TotalQuantityError, _minimumQuantity, _maximumQuantity)
                     : CommandValidationLocalizedFailure(
                         "QuantifiableOptions_Validation_ErrorMessage_TotalQuantity_Range",
                         TotalQuantityError, _minimumQuantity, _maximumQuantity);
-
-                return validationResult;
             }
 
             // Per-option bounds are checked only after the total passes, so a total error is
