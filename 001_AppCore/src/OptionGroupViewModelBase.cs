@@ -198,7 +198,7 @@ namespace AppCore
             {
                 // Stop spinner increasing by one for each error.
                 return CommandValidationResult.Failure(validationResult,
-                    _ => { PublishCommandFinishedMessage(101); });
+                    _ => { PublishCommandFinishedMessage(OptionGroupManager.OptionGroupError); });
             }
 
             return validationResult;

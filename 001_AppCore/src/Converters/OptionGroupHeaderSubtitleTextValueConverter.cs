@@ -53,7 +53,7 @@ namespace AppCore.Converters
 
             // Limits above the option count are clamped; e.g. min 2, max 6 with 4 options becomes
             // min 2, max 4, which reads "at least 2".
-            if(optionCount > 0)
+            if(optionCount > CHOOSE_ZERO)
             {
                 minSelects = (minSelects > optionCount) ? optionCount : minSelects;
                 maxSelects = (maxSelects > optionCount) ? optionCount : maxSelects;

@@ -60,7 +60,7 @@ namespace AppCore.Extensions
 		public static int SafeIndexOf<T>(this IList<T> items, T item)
 		{
 			// Returns -1 for a null or empty list, matching IndexOf when the item is absent.
-			return items.IsNullOrEmpty() ? -1 : items.IndexOf(item);
+			return items.IsNullOrEmpty() ? Constants.InvalidIndex : items.IndexOf(item);
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace AppCore.Extensions
                 failIndex++;
             }
 
-            return new Tuple<CommandValidationResult, int>(CommandValidationResult.Success(), -1);
+            return new Tuple<CommandValidationResult, int>(CommandValidationResult.Success(), Constants.InvalidIndex);
         }
     }
 }

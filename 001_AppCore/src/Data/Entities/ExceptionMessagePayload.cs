@@ -8,7 +8,7 @@ namespace AppCore.Data.Entities
 {
     public class ExceptionMessagePayload : UserMessagePayload
     {
-        public ExceptionMessagePayload(Exception exception, Action<int> action = null, Func<System.Threading.Tasks.Task> task = null, int id = -1)
+        public ExceptionMessagePayload(Exception exception, Action<int> action = null, Func<System.Threading.Tasks.Task> task = null, int id = DefaultId)
             : base(string.Empty, action, task, id)
         {
             Exception = exception;

@@ -75,7 +75,7 @@ namespace AppCore.ViewModels.Adapters
         /// <summary>
         /// A third choice counts only when the group has exactly three options.
         /// </summary>
-        public bool HasThirdOption => _inlineGroup?.Options?.Count == 3;
+        public bool HasThirdOption => _inlineGroup?.Options?.Count == MaxInlineOptions;
 
         public IMenuOption InlineFirstOption => _inlineGroup.Options?.ElementAtOrDefault(0);
         public IMenuOption InlineSecondOption => _inlineGroup.Options?.ElementAtOrDefault(1);

@@ -642,7 +642,7 @@ namespace AppCore.ViewModels.Base
 
                     if (!this.CanEditCancelOrder)
                     {
-                        this.PublishCommandFinishedMessage(0);
+                        this.PublishCommandFinishedMessage(NoError);
                         return;
                     }
 
@@ -664,7 +664,7 @@ namespace AppCore.ViewModels.Base
 
                 if (!CanEditCancelOrder)
                 {
-                    this.PublishCommandFinishedMessage(0);
+                    this.PublishCommandFinishedMessage(NoError);
                     return;
                 }
 
@@ -682,7 +682,7 @@ namespace AppCore.ViewModels.Base
                 if (button == ButtonType.Positive)
                 {
                     // 'No' clicked, cancel further actions
-                    this.PublishCommandFinishedMessage(0);
+                    this.PublishCommandFinishedMessage(NoError);
                     return;
                 }
 
@@ -790,7 +790,7 @@ namespace AppCore.ViewModels.Base
 
                     if (!SupportsOloAuthentication)
                     {
-                        this.PublishCommandFinishedMessage(0);
+                        this.PublishCommandFinishedMessage(NoError);
                         return;
                     }
 
@@ -810,7 +810,7 @@ namespace AppCore.ViewModels.Base
                     var password = await _inputService.GetStringAsync(inputParameters, input => input.IsValidPassword());
                     if (string.IsNullOrWhiteSpace(password))
                     {
-                        this.PublishCommandFinishedMessage(0);
+                        this.PublishCommandFinishedMessage(NoError);
                         return;
                     }
 
@@ -886,7 +886,7 @@ namespace AppCore.ViewModels.Base
 
                         await _inputService.GetChoiceAsync(choiceParameters);
 
-                        this.PublishCommandFinishedMessage(0);
+                        this.PublishCommandFinishedMessage(NoError);
                         return;
                     }
 
@@ -904,7 +904,7 @@ namespace AppCore.ViewModels.Base
 
                     if (string.IsNullOrWhiteSpace(FavoriteName))
                     {
-                        this.PublishCommandFinishedMessage(0);
+                        this.PublishCommandFinishedMessage(NoError);
                         return;
                     }
 
@@ -991,7 +991,7 @@ namespace AppCore.ViewModels.Base
         {
             if (!canShowInfo())
             {
-                this.PublishCommandFinishedMessage(0);
+                this.PublishCommandFinishedMessage(NoError);
                 return;
             }
 
@@ -1003,7 +1003,7 @@ namespace AppCore.ViewModels.Base
             };
 
             await _inputService.GetChoiceAsync(dialogParamters);
-            this.PublishCommandFinishedMessage(0);
+            this.PublishCommandFinishedMessage(NoError);
         }
 
         /// <summary>

@@ -721,7 +721,7 @@ namespace AppCore.ViewModels.Base
             
             if (!await UserService.ManualFireOrder(order, deliveryMode, customFields))
             {
-                return OperationResult.ShowError(Language.GetText("ManualFire_ErrorMessage"), -1, null);
+                return OperationResult.ShowError(Language.GetText("ManualFire_ErrorMessage"), GeneralError, null);
             }
 
             return OperationResult.ShowInfo(Language.GetText("ManualFire_SuccessMessage"), async () =>

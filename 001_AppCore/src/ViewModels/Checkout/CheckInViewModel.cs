@@ -146,7 +146,7 @@ namespace AppCore.ViewModels.Checkout
 
             // The finished message is published only after the user closes the thank-you dialog,
             // and before the result is returned.
-            PublishCommandFinishedMessage(0);
+            PublishCommandFinishedMessage(NoError);
 
             await ReturnResult(Order.ArrivalStatus);
 

@@ -111,7 +111,7 @@ namespace AppCore.ViewModels.Checkout
                         // The command-finished message is published on every path except the early
                         // no-curbside return.
                         CurrentCommand = DisplayLocationPermissionPromptCommand;
-                        PublishCommandFinishedMessage(0);
+                        PublishCommandFinishedMessage(NoError);
                     }));
             }
         }

@@ -665,7 +665,7 @@ namespace AppCore.ViewModels.Checkout
                 NegativeButton = Language.GetText("OrderSetup_DialogNoPrompt")
             };
             // Choice 0 is the positive button; any other answer aborts the deletion.
-            if ((int)await InputService.GetChoiceAsync(inputParameters) != 0)
+            if (await InputService.GetChoiceAsync(inputParameters) != ButtonType.Positive)
             {
                 PublishCommandFinishedMessage(index);
                 return;

@@ -273,7 +273,7 @@ namespace AppCore.ViewModels.Checkout
 
             // Compared with today's date, so a card expiring this month still passes.
             if (expiry.Ticks < DateTime.Now.Date.Ticks)
-                return CommandValidationLocalizedFailure("PayWithNewCreditCard_Validation_ErrorMessage_ExpirationInPast", -1);
+                return CommandValidationLocalizedFailure("PayWithNewCreditCard_Validation_ErrorMessage_ExpirationInPast", GeneralError);
 
             // Amount and balance checks run only when the card fields are valid.
             return base.ValidateForSubmission();

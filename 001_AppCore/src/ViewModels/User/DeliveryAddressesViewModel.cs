@@ -108,7 +108,7 @@ namespace AppCore.ViewModels.User
             // EditModeText is computed from IsEditing, so it needs its own change notification.
             // EditModeAdaText gets none here.
             RaisePropertyChanged(() => EditModeText);
-            PublishCommandFinishedMessage(0);
+            PublishCommandFinishedMessage(NoError);
         }));
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace AppCore.ViewModels.User
             if (deliveryAddress == null)
             {
                 CurrentCommand = AddNewDeliveryAddressCommand;
-                PublishCommandFinishedMessage(0);
+                PublishCommandFinishedMessage(NoError);
                 return Task.CompletedTask;
             }
 

@@ -128,7 +128,7 @@ namespace AppCore.ViewModels.User
                                    // EditModeText is computed from IsEditing and has no setter, so
                                    // its change must be raised by hand.
                                    RaisePropertyChanged(() => EditModeText);
-                                   PublishCommandFinishedMessage(0);
+                                   PublishCommandFinishedMessage(NoError);
                                }));
 
         public IMvxAsyncCommand<Fave> OrderFavoriteCommand => _orderFavoriteCommand ??

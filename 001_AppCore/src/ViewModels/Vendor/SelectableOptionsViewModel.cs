@@ -181,7 +181,7 @@ namespace AppCore.ViewModels.Vendor
             if (targetSelects < _optionGroup.MinAggregateQuantity)
                 return CommandValidationLocalizedFailure(
                     "SelectableOptions_Validation_SelectMoreOptions",
-                    101);
+                    OptionGroupManager.OptionGroupError);
 
             return ValidateSelections();
         }
