@@ -15,7 +15,7 @@ namespace AppCoreUI.Droid
     {
         private View View => (View)Target;
 
-        public LeftBorderOverrideTintBinding(View relativeLayout) : base(relativeLayout)
+        public LeftBorderOverrideTintBinding(View view) : base(view)
         {
         }
 

@@ -25,7 +25,7 @@ namespace AppCoreUI.Droid
         /// </summary>
         private WeakReference<LoadingIndicatorFragment> _fragmentRef;
 
-        private MvxAppCompatActivity Activity => CrossCurrentActivity.Current.Activity as MvxAppCompatActivity is { } _activity && _activity.GetType() != typeof(SplashScreenView) ? _activity : null;
+        private MvxAppCompatActivity Activity => CrossCurrentActivity.Current.Activity as MvxAppCompatActivity is { } activity && activity.GetType() != typeof(SplashScreenView) ? activity : null;
 
         public void ShowIndicator(string message)
         {

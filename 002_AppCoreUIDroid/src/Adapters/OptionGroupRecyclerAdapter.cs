@@ -31,7 +31,7 @@ namespace AppCoreUI.Droid.Adapters
     public class OptionGroupRecyclerAdapter : OptionGroupRecyclerAdapterBase, ISpannableAdapter
     {
         private const int MaximumColumnCount = 2;
-        private const int TwoColumnSpan = 1;
+        private const int SingleColumnSpan = 1;
 
         private const int LayoutTypeHeader = 1;
         private const int LayoutTypeFooter = 2;
@@ -327,13 +327,13 @@ namespace AppCoreUI.Droid.Adapters
                 return MaximumColumnCount;
             }
 
-            var section = GetItem(position) as DisplayTypeOption;
-            if (section != null)
+            var option = GetItem(position) as DisplayTypeOption;
+            if (option != null)
             {
-                if (section.Style == DisplayStyle.TwoColumnWithTextGrid ||
-                    section.Style == DisplayStyle.TwoColumnWithImageGrid)
+                if (option.Style == DisplayStyle.TwoColumnWithTextGrid ||
+                    option.Style == DisplayStyle.TwoColumnWithImageGrid)
                 {
-                    return TwoColumnSpan;
+                    return SingleColumnSpan;
                 }
             }
 

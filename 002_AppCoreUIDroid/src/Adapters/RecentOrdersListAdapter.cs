@@ -45,8 +45,8 @@ namespace AppCoreUI.Droid.Adapters
 
 		private void checkInButtonClicked(object sender, EventArgs e)
 		{
-			var rawItemId = (int)((View)sender).GetTag(DroidResources.Resource.Id.CheckIn);
-			var dataContext = GetRawItem(rawItemId);
+			var position = (int)((View)sender).GetTag(DroidResources.Resource.Id.CheckIn);
+			var dataContext = GetRawItem(position);
 			_manualFireOrderCommand.Execute(dataContext);
 		}
 	}

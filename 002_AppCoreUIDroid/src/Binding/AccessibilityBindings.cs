@@ -188,9 +188,9 @@ namespace AppCoreUI.Droid.Binding
     [Preserve(AllMembers = true)]
     public class AdaViewBinding : MvxAndroidTargetBinding
     {
-        private View ViewGroup => Target as View;
+        private View View => Target as View;
 
-        public AdaViewBinding(View viewGroup) : base(viewGroup)
+        public AdaViewBinding(View view) : base(view)
         {
         }
 
@@ -199,7 +199,7 @@ namespace AppCoreUI.Droid.Binding
         protected override void SetValueImpl(object target, object value)
         {
             // Installs a delegate with no decorator. The value is ignored.
-            ViewGroup.SetAccessibilityDelegate(new ViewAccessibilityDelegate());
+            View.SetAccessibilityDelegate(new ViewAccessibilityDelegate());
         }
     }
 

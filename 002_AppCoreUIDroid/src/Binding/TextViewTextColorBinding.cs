@@ -11,7 +11,7 @@ namespace AppCoreUI.Droid.Binding
     public class TextViewTextColorBinding : MvxAndroidTargetBinding
     {
         private const int AnimationDuration = 250;
-        private const string ValueType = "textColor";
+        private const string TextColorProperty = "textColor";
 
         private TextView View => (TextView)Target;
         /// <summary>
@@ -34,7 +34,7 @@ namespace AppCoreUI.Droid.Binding
 
             // Animates the "textColor" property through its setter. ArgbEvaluator blends each
             // channel separately instead of interpolating the packed int.
-            var colorAnimator = ObjectAnimator.OfArgb(View, ValueType, (int)_previousColor, (int)currentColor);
+            var colorAnimator = ObjectAnimator.OfArgb(View, TextColorProperty, (int)_previousColor, (int)currentColor);
             colorAnimator.SetEvaluator(new ArgbEvaluator());
             colorAnimator.SetDuration(AnimationDuration);
             colorAnimator.Start();

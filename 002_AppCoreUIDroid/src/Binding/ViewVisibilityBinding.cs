@@ -41,13 +41,13 @@ namespace AppCoreUI.Droid.Binding
             // Read before the new state is assigned, so a real change can be detected.
             var previousState = View.Visibility;
 
-            var announceMessage = GetAdaAnnounceKey();
-            if (ShouldAnnounce(previousState, state, announceMessage))
+            var announceKey = GetAdaAnnounceKey();
+            if (ShouldAnnounce(previousState, state, announceKey))
             {
                 string baseMessage = (state == ViewStates.Visible ? "Ada_ViewVisibilityChange_Visible" : "Ada_ViewVisibilityChange_Hidden");
                 // The localised text for the tag key is fetched together with the generic visible
                 // or hidden text, and announced with a delay of 100.
-                Mvx.Resolve<IAccessibilityManager>().Announcement(_language.GetText(announceMessage, _language.GetText(baseMessage)), 100);
+                Mvx.Resolve<IAccessibilityManager>().Announcement(_language.GetText(announceKey, _language.GetText(baseMessage)), 100);
             }
 
             View.Visibility = state;

@@ -44,8 +44,8 @@ namespace AppCoreUI.Droid.Views
 		{
 			base.OnCreate(savedInstanceState);
 
-			var decorator = new AdapterSourceModifier { ItemSourceModified = OnItemsSourceUpdated };
-			_adapter = new OloRecyclerAdapter(BindingContext as IMvxAndroidBindingContext, decorator);
+			var sourceModifier = new AdapterSourceModifier { ItemSourceModified = OnItemsSourceUpdated };
+			_adapter = new OloRecyclerAdapter(BindingContext as IMvxAndroidBindingContext, sourceModifier);
 			// Registered before the first Execute so the completion callback is wired up when the
 			// command first runs.
 			AddFocusCommand(OnStartLocationServiceCommandFinished, ViewModel.StartLocationServiceCommand);
@@ -118,7 +118,7 @@ namespace AppCoreUI.Droid.Views
 			if (e.PropertyName != nameof(HomeViewModel.ClosestLocation)) return;
 			if (_recycler == null) return;
 			
-			// Setting ItemsSource runs OnItemsSourceUpdated through the decorator, so a new
+			// Setting ItemsSource runs OnItemsSourceUpdated through the source modifier, so a new
 			// closest location rebuilds the whole list with its header and vendor row.
 			_recycler.ItemsSource = ViewModel.MenuItems;
 		}

@@ -59,9 +59,9 @@ namespace MibeRex.Entities
 
         public override bool Equals(object obj)
         {
-            if (!(obj is CalendarType objDeliveryMode)) return false;
+            if (!(obj is CalendarType objCalendarType)) return false;
 
-            return _value == objDeliveryMode?._value;
+            return _value == objCalendarType?._value;
         }
 
         public override int GetHashCode()

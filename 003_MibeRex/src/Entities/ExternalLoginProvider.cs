@@ -51,11 +51,9 @@ namespace MibeRex.Entities
 
         public override bool Equals(object obj)
         {
-            // The pattern variable takes the name of the class itself; only the other instance's
-            // value is read.
-            if (!(obj is ExternalLoginProvider ExternalLoginProvider)) return false;
+            if (!(obj is ExternalLoginProvider other)) return false;
 
-            return _value == ExternalLoginProvider._value;
+            return _value == other._value;
         }
 
         public override int GetHashCode()

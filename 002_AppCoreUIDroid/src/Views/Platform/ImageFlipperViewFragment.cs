@@ -115,9 +115,9 @@ namespace AppCoreUI.Droid.Views.Platform
                 for (int i = 0; i < _totalPages; i++)
                 {
                     var imageView = new ImageView(_context);
-                    int value = _context.DpToPx(20);
+                    int dotSize = _context.DpToPx(20);
                     // Each dot is 20dp square with 10dp margins per side, so dots sit 20dp apart.
-                    var layoutParams = new LinearLayout.LayoutParams(value, value) {LeftMargin = value / 2, RightMargin = value / 2};
+                    var layoutParams = new LinearLayout.LayoutParams(dotSize, dotSize) {LeftMargin = dotSize / 2, RightMargin = dotSize / 2};
                     imageView.LayoutParameters = layoutParams;
                     imageView.SetImageDrawable(position == i ? _currentPageIndicator : _pageIndicator);
                     _linearLayout.AddView(imageView);

@@ -31,14 +31,14 @@ namespace AppCoreUI.Droid.Views.User
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            view.FindViewById<TextView>(Resource.Id.ApplyOfferButton).Click += OnRedeemCouponClicked;
+            view.FindViewById<TextView>(Resource.Id.ApplyOfferButton).Click += OnApplyOfferClicked;
 
             Title = GetLanguage("OfferDetails_Title");
 
             AddFocusCommand(OnApplyOfferCommandFinished, ViewModel.ApplyOfferCommand);
         }
 
-        private void OnRedeemCouponClicked(object sender, EventArgs e)
+        private void OnApplyOfferClicked(object sender, EventArgs e)
         {
             // Reapplying the offer that is already applied goes straight to the command without a
             // warning.
@@ -72,19 +72,19 @@ namespace AppCoreUI.Droid.Views.User
 
         private void SetAdaFocusOnApplyButton(bool canceled = false)
         {
-            var itemContainer = View?.FindViewById(Resource.Id.ApplyOfferButton);
-            if (itemContainer == null)
+            var applyButton = View?.FindViewById(Resource.Id.ApplyOfferButton);
+            if (applyButton == null)
             {
                 return;
             }
 
             if (canceled)
             {
-                itemContainer.DoubleSetAdaFocus();
+                applyButton.DoubleSetAdaFocus();
                 return;
             }
 
-            itemContainer.SetAdaFocus();
+            applyButton.SetAdaFocus();
         }
 
         /// <summary>

@@ -171,10 +171,10 @@ namespace AppCoreUI.Droid.Views.Vendor
                 _indicator.Visibility = _selected ? ViewStates.Visible : ViewStates.Invisible;
             }
 
-            public CalendarToggleHolder(RelativeLayout container, TextView toggle, View indicator, CalendarType calendarType, IMvxLanguageBinder languange)
+            public CalendarToggleHolder(RelativeLayout container, TextView toggle, View indicator, CalendarType calendarType, IMvxLanguageBinder language)
             {
                 _toggle = toggle;
-                _language = languange;
+                _language = language;
                 _toggle.Click += OnClick;
 
                 _indicator = indicator;
