@@ -101,7 +101,7 @@ namespace AppCoreUI.Droid
 
         private void OnMainMenuOpened(MainMenuOpenedMessage message)
         {
-            ((ViewModelBase)ViewModel).LogEvent("MainMenu", "Opened", "", null);
+            ViewModel.LogEvent("MainMenu", "Opened", "", null);
 
             // Screen-reader focus goes to the first list entry. The 360 passed to SetAdaFocus is
             // handed on as given.

@@ -38,7 +38,7 @@ namespace MibeRex
             // back to "user".
             _submission.authtoken = authToken;
             _submission.usertype = "user";
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Submits an order for an order that doesn't belong to a logged-in user. These orders are
@@ -57,7 +57,7 @@ namespace MibeRex
             _submission.emailaddress = emailAddress;
             _submission.contactnumber = contactNumber;
             _submission.reference = reference;
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Sets the contact number for the order.</summary>
@@ -65,7 +65,7 @@ namespace MibeRex
         {
             // This overwrites any contact number given to ForGuest, because the last call wins.
             _submission.contactnumber = contactNumber;
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Sets the payment for this order to be via a billing account.</summary>
@@ -85,7 +85,7 @@ namespace MibeRex
             billingAccountData.amount = amount + tip;
             billingAccountData.tipportion = tip;
             list.Add(billingAccountData);
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Sets the payment for this order to be by credit card.</summary>
@@ -125,7 +125,7 @@ namespace MibeRex
             billingAccountData.tipportion = tip;
             billingAccountData.country = country;
             list.Add(billingAccountData);
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Sets the payment for this order to be to be with cash or by gift card in store.</summary>
@@ -141,7 +141,7 @@ namespace MibeRex
             billingAccountData.amount = amount + tip;
             billingAccountData.tipportion = tip;
             list.Add(billingAccountData);
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Set the payment for this order to be by the LevelUp token.</summary>
@@ -158,7 +158,7 @@ namespace MibeRex
             billingAccountData.amount = amount + tip;
             billingAccountData.tipportion = tip;
             list.Add(billingAccountData);
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Sets the payment for this order to be by gift card.</summary>
@@ -202,7 +202,7 @@ namespace MibeRex
                     Value = pin
                 });
             _submission.billingaccounts.Add(billingAccountData);
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Sets a customer provided order reference for this order.</summary>
@@ -210,7 +210,7 @@ namespace MibeRex
         public IOrderSubmissionBuilder WithOrderReference(string reference)
         {
             _submission.orderref = reference;
-            return (IOrderSubmissionBuilder) this;
+            return this;
         }
 
         /// <summary>Validates the order and then if valid, submits it to the restaurant</summary>
@@ -219,7 +219,7 @@ namespace MibeRex
         {
             // The submitter gets the live SubmissionData, so later builder calls before the task
             // completes could change what it sees.
-            return _submitter((object) _submission);
+            return _submitter(_submission);
         }
 
         /// <summary>

@@ -301,7 +301,7 @@ namespace AppCoreUI.Droid.Adapters
             var result = bindingContext.BindingInflate(ResX.Layout.Vendor_OptionGroup_SelectableOptionItem_ImageGrid, parent, false);
 
             var color = result.Context.GetThemeColor(ResX.Attribute.olo_color_body_accent);
-            var overlayImageView = (View)result.FindViewById<Android.Widget.ImageView>(ResX.Id.SelectedOverlay);
+            var overlayImageView = result.FindViewById<Android.Widget.ImageView>(ResX.Id.SelectedOverlay);
             if (overlayImageView == null)
             {
                 return result;

@@ -55,7 +55,7 @@ namespace AppCoreUI.Droid.Views
 		private void OnStartLocationServiceCommandFinished(/* unused */ int _)
 		{
 			// Will navigate to the location if one was deep linked too
-			var targetUri = ((Activity)Activity).Intent?.Data?.ToString();
+			var targetUri = Activity.Intent?.Data?.ToString();
 			var presenter = Mvx.IoCProvider.Resolve<Presenter>();
 			UrlProcessor.HandleNavigationResult(targetUri, presenter);
 		}
