@@ -26,8 +26,7 @@ namespace AppCoreUI.Droid
                 return;
 
             var linearLayout = target as LinearLayout;
-            var orientation = (Orientation)value;
-            linearLayout.Orientation = orientation;
+            linearLayout.Orientation = (Orientation)value;
             linearLayout.Invalidate();
         }
     }

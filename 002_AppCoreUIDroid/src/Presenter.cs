@@ -197,8 +197,7 @@ namespace AppCoreUI.Droid
 
             if (isFirstInStack)
             {
-                var viewModel = (CurrentActivity as MvxAppCompatActivity)?.ViewModel;
-                return await Close(viewModel);
+                return await Close((CurrentActivity as MvxAppCompatActivity)?.ViewModel);
             }
 
             // Set before the close so the toolbar back arrow animates in reverse together with the
@@ -269,10 +268,9 @@ namespace AppCoreUI.Droid
             else if (request.IsNavigateBackAndClearStackRequest())
             {
                 transitionHint = TransitionNavigationHint.Reverse;
-                var didNavigateBack = await NavigateBackTo(FragmentJavaName(fragmentType));
                 // Returns false without showing anything when the target type is not on either
                 // back stack.
-                return didNavigateBack;
+                return await NavigateBackTo(FragmentJavaName(fragmentType));
             }
             else if (request.IsClearModalStackAndContinueRequest())
             {

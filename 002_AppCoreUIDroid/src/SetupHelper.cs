@@ -127,8 +127,7 @@ namespace AppCoreUI.Droid
 
         public static IDictionary<string, string> ViewNamespaceAbbreviations(IDictionary<string, string> abbreviations)
         {
-            var result = new Dictionary<string, string>(abbreviations) { ["Olo"] = typeof(OloToolbar).Namespace };
-            return result;
+            return new Dictionary<string, string>(abbreviations) { ["Olo"] = typeof(OloToolbar).Namespace };
         }
 
         /// <summary>The app's binding targets, by the name a binding gives after its target view.</summary>

@@ -88,9 +88,7 @@ namespace AppCoreUI.Droid.Adapters
 
         private void ExecuteItemClickCommand(object sender, RecyclerViewItemEventArgs args)
         {
-            ICommand itemCommand = ItemTemplateSelector.GetItemCommand(args.Data);
-
-            ExecuteCommandOnItem(itemCommand, args.Data);
+            ExecuteCommandOnItem(ItemTemplateSelector.GetItemCommand(args.Data), args.Data);
         }
 
         public class OloRecyclerViewHolder : MvxRecyclerViewHolder

@@ -19,8 +19,7 @@ namespace AppCoreUI.Droid.Binding
 
 		protected override void SetValueImpl(object target, object value)
 		{
-			var drawable = View.Context.GetDrawableByPath((string) value);
-			base.SetValueImpl(target, drawable);
+			base.SetValueImpl(target, View.Context.GetDrawableByPath((string) value));
 		}
 	}
 }

@@ -56,8 +56,7 @@ namespace AppCoreUI.Droid.Views
 		{
 			// Will navigate to the location if one was deep linked too
 			var targetUri = Activity.Intent?.Data?.ToString();
-			var presenter = Mvx.IoCProvider.Resolve<Presenter>();
-			UrlProcessor.HandleNavigationResult(targetUri, presenter);
+			UrlProcessor.HandleNavigationResult(targetUri, Mvx.IoCProvider.Resolve<Presenter>());
 		}
 
 		public override void OnViewCreated(View view, Bundle savedInstanceState)

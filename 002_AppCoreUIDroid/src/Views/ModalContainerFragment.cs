@@ -103,8 +103,7 @@ namespace AppCoreUI.Droid.Views
         private void InflateMenu()
         {
             _toolbar.InflateMenu(Resource.Menu.ModalDialog);
-            var ic_close = Resources.GetDrawable(Resource.Drawable.close);
-            _toolbar.Menu.SetTintedIconToMenuItem(Resource.Id.CloseModal, ic_close, Activity);
+            _toolbar.Menu.SetTintedIconToMenuItem(Resource.Id.CloseModal, Resources.GetDrawable(Resource.Drawable.close), Activity);
         }
 
         private void UpdateTitle(string title)

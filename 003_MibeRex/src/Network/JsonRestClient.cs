@@ -160,8 +160,7 @@ namespace MibeRex.Network
             {
                 // The custom converters are applied only to successful payloads, not to error
                 // bodies.
-                var payload = JsonConvert.DeserializeObject<TResponsePayload>(asString, new MellaniaDateTimeConverter(), new DayOfWeekConverter());
-                return new Response<TResponsePayload>(payload);
+                return new Response<TResponsePayload>(JsonConvert.DeserializeObject<TResponsePayload>(asString, new MellaniaDateTimeConverter(), new DayOfWeekConverter()));
             }
             else if (response.StatusCode == HttpStatusCode.BadRequest)
             {

@@ -40,8 +40,7 @@ namespace AppCoreUI.Droid.Views.Platform
             bundle.PutStringArray("images", menu.ImageFileNames.ToArray());
             bundle.PutString("title", menu.Text);
 
-            var fragment = new ImageFlipperViewFragment {Arguments = bundle};
-            return fragment;
+            return new ImageFlipperViewFragment {Arguments = bundle};
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -112,8 +112,7 @@ namespace AppCoreUI.Droid.Views.Toolbars
 
 		public void SetAdaFocusOnSearchInput()
 		{
-			var focusView = _searchViewEditText;
-			focusView?.SetAdaFocus();
+			_searchViewEditText?.SetAdaFocus();
 		}
 
 		private void OnTabSelected(object sender, TabLayout.TabSelectedEventArgs e)

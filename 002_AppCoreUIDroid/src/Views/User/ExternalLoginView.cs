@@ -51,12 +51,10 @@ namespace AppCoreUI.Droid.Views.User
             _webView.Settings.MixedContentMode = MixedContentHandling.NeverAllow;
             _webView.Settings.SetPluginState(WebSettings.PluginState.On);
 
-            var client = new OloWebViewClient(this, _webView)
+            _webView.SetWebViewClient(new OloWebViewClient(this, _webView)
             {
                 PageLoadSuccess = url => { WebViewPageLoaded(url); }
-            };
-
-            _webView.SetWebViewClient(client);
+            });
         }
 
         protected override void OnLoadingComplete()
