@@ -626,10 +626,10 @@ namespace AppCoreUI.Droid
         {
             if (fragmentManager != null)
             {
-                // Flag 1 is FragmentManager.PopBackStackInclusive, so with a null name this pops
+                // PopBackStackInclusive with a null name pops
                 // every entry and leaves only the root fragment that was never added to the back
                 // stack.
-                fragmentManager.PopBackStackImmediate(null, 1);
+                fragmentManager.PopBackStackImmediate(null, FragmentManager.PopBackStackInclusive);
             }
         }
     }

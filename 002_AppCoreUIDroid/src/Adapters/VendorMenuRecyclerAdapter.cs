@@ -47,7 +47,7 @@ namespace AppCoreUI.Droid.Adapters
 				return LayoutTypeFooter;
 			}
 
-			return 1;
+			return LayoutTypeRegular;
 		}
 
 	    protected override void SetItemsSource(IEnumerable value)
@@ -126,7 +126,7 @@ namespace AppCoreUI.Droid.Adapters
 
 			// Only regular items get the pressed background, and their template must contain a
 			// Category view.
-			if (GetItemViewType(position) == 1)
+			if (GetItemViewType(position) == LayoutTypeRegular)
 			{
 				holder.ItemView.FindViewById(Resource.Id.Category).AddPressedBackgroundState((int)_backgroundColor);
 			}

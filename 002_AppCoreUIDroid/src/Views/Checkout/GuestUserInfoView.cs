@@ -22,9 +22,9 @@ namespace AppCoreUI.Droid.Views.Checkout
 
             AddFocusCommand(new List<Tuple<int, int>>
             {
-                    Tuple.Create(101, Resource.Id.FirstName),
-                    Tuple.Create(102, Resource.Id.LastName),
-                    Tuple.Create(103, Resource.Id.Email)
+                    Tuple.Create(GuestUserInfoViewModel.FirstNameError, Resource.Id.FirstName),
+                    Tuple.Create(GuestUserInfoViewModel.LastNameError, Resource.Id.LastName),
+                    Tuple.Create(GuestUserInfoViewModel.EmailError, Resource.Id.Email)
             }, (ViewModel as GuestUserInfoViewModel).ContinueGuestCheckoutCommand);
         }
     }

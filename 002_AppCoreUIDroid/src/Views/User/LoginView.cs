@@ -48,10 +48,10 @@ namespace AppCoreUI.Droid.Views.User
 
             ViewModel.PropertyChanged += ViewModelPropertyChanged;
 
-            // The numbers pair each field with a code given to AddFocusCommand; 101 maps to Email
-            // and 201 to Password.
+            // The constants pair each field with a code given to AddFocusCommand; EmailError maps to
+            // Email and PasswordError to Password.
             AddFocusCommand(
-                new[] { Tuple.Create(101, Resource.Id.Email), Tuple.Create(201, Resource.Id.Password) },
+                new[] { Tuple.Create(LoginViewModel.EmailError, Resource.Id.Email), Tuple.Create(LoginViewModel.PasswordError, Resource.Id.Password) },
                 ViewModel.LoginCommand
             );
         }

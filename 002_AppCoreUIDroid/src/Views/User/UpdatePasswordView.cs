@@ -29,9 +29,9 @@ namespace AppCoreUI.Droid.Views.User
             AddFocusCommand(
                 new[]
                 {
-                    Tuple.Create(0, Resource.Id.Password),
-                    Tuple.Create(1, Resource.Id.NewPassword),
-                    Tuple.Create(2, Resource.Id.ConfirmNewPassword)
+                    Tuple.Create(UpdatePasswordViewModel.CurrentPasswordError, Resource.Id.Password),
+                    Tuple.Create(UpdatePasswordViewModel.NewPasswordError, Resource.Id.NewPassword),
+                    Tuple.Create(UpdatePasswordViewModel.ConfirmPasswordError, Resource.Id.ConfirmNewPassword)
                 },
                 ViewModel.UpdatePasswordCommand
             );

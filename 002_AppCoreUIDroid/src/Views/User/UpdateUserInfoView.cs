@@ -31,9 +31,9 @@ namespace AppCoreUI.Droid.Views.User
             AddFocusCommand(
                 new[]
                 {
-                    Tuple.Create(2, Resource.Id.Email),
-                    Tuple.Create(0, Resource.Id.FirstName),
-                    Tuple.Create(1, Resource.Id.LastName)
+                    Tuple.Create(UpdateUserInfoViewModel.EmailError, Resource.Id.Email),
+                    Tuple.Create(UpdateUserInfoViewModel.FirstNameError, Resource.Id.FirstName),
+                    Tuple.Create(UpdateUserInfoViewModel.LastNameError, Resource.Id.LastName)
                 },
                 ViewModel.UpdateInfoCommand
             );

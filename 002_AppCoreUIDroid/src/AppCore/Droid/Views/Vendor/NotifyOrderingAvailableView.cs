@@ -35,7 +35,7 @@ namespace AppCore.Droid.Views.Vendor
             AddFocusCommand(
                 errorCode =>
                 {
-                    if (errorCode == 100)
+                    if (errorCode == NotifyOrderingAvailableViewModel.InvalidEmail)
                         View.FindViewById(Resource.Id.EmailAddress).SetAdaFocus(360, true);
                 },
                 ViewModel.NotifyCommand);
