@@ -1,4 +1,4 @@
-// Replaces the Xamarin.Essentials members 001_AppCore calls (the served package throws for them off a
+// Replaces the Xamarin.Essentials members AppCore calls (the served package throws for them off a
 // device): the main thread, preferences, connectivity, permissions, device and app information. They
 // are the device's: values are kept in memory and can be set by the host.
 using System;

@@ -1,5 +1,5 @@
 // Replaces MvvmCross's IoC container (Mvx, MvvmCross.IoC): registration, lazy singletons, constructor
-// injection and the CreatableTypes scan, as 001_AppCore and 002_AppCoreUIDroid call them.
+// injection and the CreatableTypes scan, as AppCore and AppCoreUIDroid call them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Replaces the MvvmCross plugins 001_AppCore calls: Location (the watcher's contract and its values;
+// Replaces the MvvmCross plugins AppCore calls: Location (the watcher's contract and its values;
 // the platform supplies the watcher) and PhoneCall (the task's contract), and MvvmCross.WeakSubscription
 // (property change subscriptions that don't keep their handler's owner alive).
 using System;

@@ -2,7 +2,7 @@
 
 namespace AppCoreUI.DroidResources {
 
-	/// <summary>Resource ids of the resources under 002_AppCoreUIDroid/Resources.</summary>
+	/// <summary>Resource ids of the resources under AppCoreUIDroid/Resources.</summary>
 	public partial class Resource {
 		
 		public partial class Attribute {
