@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
+using AppCore.Converters;
 using AppCore.Data.Repositories;
 using AppCore.Extensions;
 using AppCore.Services;
@@ -262,7 +263,12 @@ namespace Tests.Droid
             RunningApp.Click(checkIn, "Check In");
             Assert.Equal("Please tell us where you are parked.", RunningApp.Answer().Message);
             RunningApp.ViewsOn<EditText>(checkIn).Single().Text = "Row 3";
-            RunningApp.Click(checkIn, "Check In");
+            // While the server holds the arrival, the screen shows that it is checking in and takes no second tap.
+            lock (RunningApp.ApiStore)
+            {
+                RunningApp.Click(checkIn, "Check In");
+                RunningApp.Until(() => RunningApp.Loading, seconds: 5, failure: "No loading indicator shows while checking in.");
+            }
             Assert.Equal("You're checked in", RunningApp.Answer().Title);
             Assert.Equal("Checked in", RunningApp.Answer().Title);
             RunningApp.Until(() => !RunningApp.Texts(RunningApp.ViewOf(details)).Contains("Check In"));
@@ -289,6 +295,7 @@ namespace Tests.Droid
             var status = app.Shows<DispatchStatusViewModel>();
             Assert.Equal(new[] { "Preparing", "The store is preparing your order. Contact the store with any questions.", "Picked up", "", "On the way", "", "Sam", "Refresh status" },
                 TextsWith(status, "Refresh status"));
+            Assert.Equal("state_current.png", new DispatchStateIconPathValueConverter().Convert(null, typeof(string), Tuple.Create(status, DispatchProgressStep.Prepare), null));
 
             // A delivery the store cancels reads as such, and the button then calls the store.
             Mvx.IoCProvider.Resolve<IOloClient>().CancelOrderAsync(orders[0].Id).GetAwaiter().GetResult();

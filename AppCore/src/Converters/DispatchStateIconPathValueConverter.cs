@@ -29,7 +29,7 @@ namespace AppCore.Converters
                 case DeliveryState.Pending:
                     return viewModel.IsCanceled
                         ? CANCEL_IMAGE
-                        : COMPLETED_IMAGE;
+                        : CURRENT_IMAGE;
                 case DeliveryState.PickupInProgress:
                 case DeliveryState.DeliveryInProgress:
                 case DeliveryState.Delivered:

@@ -107,7 +107,7 @@ namespace AppCore.ViewModels.Checkout
                     // The returned status is kept so SuccessCallback can show the thank-you dialog
                     // and return its ArrivalStatus.
                     Order = await UserService.NotifyOloCurbsideArrival(_parameters.OrderId, ParkingLocation);
-                }, onSuccessAsync: SuccessCallback);
+                }, () => IsCheckingIn, onSuccessAsync: SuccessCallback);
             }, ValidateForm, _ => !IsCheckingIn));
 
         public void Prepare(NavigationParameters parameter) => _parameters = parameter;
