@@ -34,17 +34,11 @@ namespace AppCore.Commands
                 // A null result counts as valid, so execution goes ahead.
                 if (validationResult != null && !validationResult.IsValid)
                 {
-                    // An invalid result only blocks execution when it carries an error payload; an
-                    // invalid result without one still runs the command.
+                    // An invalid result always blocks execution; its error payload, if any, goes
+                    // to the callback only, so without a callback the failure passes silently.
                     if (validationResult.ErrorPayload != null)
                     {
-                        // The error goes to the callback only; if no callback was given, the
-                        // failure passes silently.
                         _onError?.Invoke(validationResult.ErrorPayload);
-                    }
-                    else
-                    {
-                        await base.ExecuteAsyncImpl(parameter).ConfigureAwait(true);
                     }
                 }
                 else
