@@ -419,7 +419,18 @@ namespace AppCoreUI.Droid.Views
 
         private void OnModalViewChanged(ModalViewChangedMessage message)
         {
-            if (message.IsStarted)
+            if (message.IsBlocking)
+            {
+                if (message.IsStarted)
+                {
+                    _currentBlockingModalViewCount++;
+                }
+                else if (_currentBlockingModalViewCount > 0)
+                {
+                    _currentBlockingModalViewCount--;
+                }
+            }
+            else if (message.IsStarted)
             {
                 _currentModalViewCount++;
             }

@@ -10,10 +10,13 @@ namespace AppCore.Messaging.Messages
         public bool IsStarted { get; }
 
         /// <summary>
-        /// Only the started flag is kept from these arguments.
+        /// Indicates whether the modal view blocks the back button while it shows.
         /// </summary>
+        public bool IsBlocking { get; }
+
         public ModalViewChangedMessage(object sender, bool blocking, bool started) : base(sender)
         {
+            IsBlocking = blocking;
             IsStarted = started;
         }
     }
